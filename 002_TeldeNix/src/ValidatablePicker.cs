@@ -55,7 +55,7 @@ namespace TeldeNix {
 			} else if (SetValueFromKey(oldKey)) {
 				// SetValueFromKey only writes base.Value, so the key field is restored here
 				// separately.
-				SetProperty(ref _key, oldKey);
+				SetProperty(ref _key, oldKey, nameof(Key));
 			} else if (PossibleValues.Count > 0) {
 				Value = PossibleValues[0];
 			}
@@ -67,10 +67,10 @@ namespace TeldeNix {
 		bool SetKeyFromValue(TValue value) {
 			var index = PossibleValues.IndexOf(value);
 			if (index >= 0) {
-				SetProperty(ref _key, PossibleKeys[index]);
+				SetProperty(ref _key, PossibleKeys[index], nameof(Key));
 				return true;
 			} else {
-				SetProperty(ref _key, default(TKey));
+				SetProperty(ref _key, default(TKey), nameof(Key));
 				return false;
 			}
 		}
