@@ -1,0 +1,386 @@
+// Stands in for the JNI runtime of Mono.Android (Android.Runtime) and Java.Interop: the calls the
+// libvlc binding makes. Java objects live in the stand-in JVM (Jvm): a handle table whose targets are
+// C# objects: strings, arrays, JavaSide.* classes mirroring the Java ones, and Acw objects for Java
+// objects implemented by managed code. "name.signature" ids are dispatched by reflection.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using Java.Interop;
+
+namespace Android.Runtime
+{
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Constructor | AttributeTargets.Property | AttributeTargets.Field)]
+	public sealed class RegisterAttribute : Attribute
+	{
+		public RegisterAttribute(string name) => Name = name;
+		public RegisterAttribute(string name, string signature, string connector) : this(name) { Signature = signature; Connector = connector; }
+		public string Name { get; }
+		public string Signature { get; }
+		public string Connector { get; }
+		public bool DoNotGenerateAcw { get; set; }
+	}
+
+	public enum JniHandleOwnership { DoNotTransfer, TransferLocalRef, TransferGlobalRef }
+
+	public interface IJavaObject : IDisposable
+	{
+		IntPtr Handle { get; }
+	}
+
+	[StructLayout(LayoutKind.Explicit)]
+	public struct JValue
+	{
+		[FieldOffset(0)] long j;
+		public JValue(bool value) : this() => j = value ? 1 : 0;
+		public JValue(float value) : this() => j = BitConverter.SingleToInt32Bits(value) & 0xffffffffL;
+	}
+
+	public static class JNINativeWrapper
+	{
+		public static Delegate CreateDelegate(Delegate dlg) => dlg;
+	}
+
+	public class XAPeerMembers : JniPeerMembers
+	{
+		public XAPeerMembers(string jniPeerTypeName, Type managedPeerType) : base(jniPeerTypeName, managedPeerType) { }
+	}
+
+	public static unsafe class JNIEnv
+	{
+		static readonly List<(string Name, string Sig)> methodIds = new List<(string, string)> { default };
+
+		public static IntPtr NewString(string text) => Jvm.NewRef(text, false);
+		public static IntPtr NewGlobalRef(IntPtr handle) => Jvm.NewRef(Jvm.Deref(handle), true);
+		public static void DeleteLocalRef(IntPtr handle) => Jvm.DeleteRef(handle, false);
+		public static void DeleteGlobalRef(IntPtr handle) => Jvm.DeleteRef(handle, true);
+
+		public static string GetString(IntPtr handle, JniHandleOwnership transfer)
+		{
+			var text = (string)Jvm.Deref(handle);
+			Jvm.Release(handle, transfer);
+			return text;
+		}
+
+		public static Array GetArray(IntPtr handle, JniHandleOwnership transfer, Type elementType)
+		{
+			var source = (Array)Jvm.Deref(handle);
+			if (source == null)
+				return null;
+			var result = Array.CreateInstance(elementType, source.Length);
+			for (int i = 0; i < source.Length; i++)
+				result.SetValue(elementType == typeof(string) ? source.GetValue(i)
+					: Java.Lang.Object.GetObject(Jvm.NewRef(source.GetValue(i), false), JniHandleOwnership.TransferLocalRef, elementType), i);
+			Jvm.Release(handle, transfer);
+			return result;
+		}
+
+		public static IntPtr GetObjectClass(IntPtr handle) => Jvm.NewRef(Jvm.ClassOf(Jvm.Deref(handle)), false);
+		public static string GetClassNameFromInstance(IntPtr handle) => Jvm.ClassOf(Jvm.Deref(handle)).Name.Replace('/', '.');
+		public static bool IsInstanceOf(IntPtr handle, IntPtr klass) => Jvm.IsInstanceOf(Jvm.Deref(handle), (Jvm.JClass)Jvm.Deref(klass));
+
+		public static IntPtr GetMethodID(IntPtr klass, string name, string sig)
+		{
+			Jvm.Deref(klass);
+			lock (methodIds) {
+				methodIds.Add((name, sig));
+				return (IntPtr)(methodIds.Count - 1);
+			}
+		}
+
+		public static void CallVoidMethod(IntPtr handle, IntPtr methodId, JValue* args)
+		{
+			(string name, string sig) = methodIds[(int)methodId];
+			Jvm.Call(Jvm.Deref(handle), name, sig, Jvm.Decode(sig, (JniArgumentValue*)args));
+		}
+
+		public static IntPtr StartCreateInstance(string jniClassName, string sig) => Jvm.New(Jvm.FindClass(jniClassName), sig, null);
+		public static void FinishCreateInstance(IntPtr instance, string sig) { }
+	}
+}
+
+namespace Java.Interop
+{
+	public interface IJavaPeerable : IDisposable
+	{
+		JniObjectReference PeerReference { get; }
+	}
+
+	public struct JniObjectReference
+	{
+		public JniObjectReference(IntPtr handle) => Handle = handle;
+		public IntPtr Handle { get; }
+	}
+
+	[StructLayout(LayoutKind.Explicit)]
+	public struct JniArgumentValue
+	{
+		[FieldOffset(0)] internal long j;
+		[FieldOffset(0)] internal int i;
+		[FieldOffset(0)] internal float f;
+		[FieldOffset(0)] internal IntPtr l;
+		public JniArgumentValue(IntPtr value) : this() => l = value;
+		public JniArgumentValue(int value) : this() => i = value;
+	}
+
+	public sealed class JniType
+	{
+		internal JniType(IntPtr handle) => PeerReference = new JniObjectReference(handle);
+		public JniObjectReference PeerReference { get; }
+	}
+
+	public class JniPeerMembers
+	{
+		readonly Lazy<JniType> type;
+
+		public JniPeerMembers(string jniPeerTypeName, Type managedPeerType)
+		{
+			ManagedPeerType = managedPeerType;
+			type = new Lazy<JniType>(() => new JniType(Jvm.NewRef(Jvm.FindClass(jniPeerTypeName), true)));
+			InstanceMethods = new JniInstanceMethods(this);
+			StaticMethods = new JniStaticMethods(this);
+		}
+
+		internal Jvm.JClass Class => (Jvm.JClass)Jvm.Deref(JniPeerType.PeerReference.Handle);
+		public JniType JniPeerType => type.Value;
+		public Type ManagedPeerType { get; }
+		public JniInstanceMethods InstanceMethods { get; }
+		public JniStaticMethods StaticMethods { get; }
+		public JniInstanceFields InstanceFields { get; } = new JniInstanceFields();
+		public JniStaticFields StaticFields => new JniStaticFields(Class);
+	}
+
+	public sealed unsafe class JniInstanceMethods
+	{
+		readonly JniPeerMembers members;
+		internal JniInstanceMethods(JniPeerMembers members) => this.members = members;
+
+		public JniObjectReference StartCreateInstance(string ctorSig, Type declaringType, JniArgumentValue* args)
+			=> new JniObjectReference(Jvm.New(members.Class, ctorSig, args));
+		public void FinishCreateInstance(string ctorSig, IJavaPeerable self, JniArgumentValue* args) { }
+		public void InvokeVirtualVoidMethod(string id, IJavaPeerable self, JniArgumentValue* args) => Jvm.Invoke(self, id, args);
+		public int InvokeVirtualInt32Method(string id, IJavaPeerable self, JniArgumentValue* args) => (int)Jvm.Invoke(self, id, args);
+	}
+
+	public sealed unsafe class JniStaticMethods
+	{
+		readonly JniPeerMembers members;
+		internal JniStaticMethods(JniPeerMembers members) => this.members = members;
+
+		public JniObjectReference InvokeObjectMethod(string id, JniArgumentValue* args)
+			=> new JniObjectReference(Jvm.NewRef(Jvm.Invoke(members.Class, id, args), false));
+		public bool InvokeBooleanMethod(string id, JniArgumentValue* args) => (bool)Jvm.Invoke(members.Class, id, args);
+	}
+
+	public sealed class JniStaticFields
+	{
+		readonly Jvm.JClass klass;
+		internal JniStaticFields(Jvm.JClass klass) => this.klass = klass;
+		public JniObjectReference GetObjectValue(string id) => new JniObjectReference(Jvm.NewRef(Jvm.Field(klass.Impl, id).GetValue(null), false));
+	}
+
+	public sealed class JniInstanceFields
+	{
+		static object Get(string id, IJavaPeerable self) => Jvm.Field(Target(self).GetType(), id).GetValue(Target(self));
+		static void Set(string id, IJavaPeerable self, object value) => Jvm.Field(Target(self).GetType(), id).SetValue(Target(self), value);
+		static object Target(IJavaPeerable self) => Jvm.Deref(self.PeerReference.Handle);
+
+		public float GetSingleValue(string id, IJavaPeerable self) => (float)Get(id, self);
+		public bool GetBooleanValue(string id, IJavaPeerable self) => (bool)Get(id, self);
+		public int GetInt32Value(string id, IJavaPeerable self) => (int)Get(id, self);
+		public void SetValue(string id, IJavaPeerable self, float value) => Set(id, self, value);
+		public void SetValue(string id, IJavaPeerable self, bool value) => Set(id, self, value);
+		public void SetValue(string id, IJavaPeerable self, int value) => Set(id, self, value);
+	}
+
+	/// <summary>The stand-in JVM. Public so that callers can hand a Java-side object to GetObject and count references.</summary>
+	public static unsafe class Jvm
+	{
+		public sealed class JClass
+		{
+			internal JClass(string name, Type impl) { Name = name; Impl = impl; }
+			public string Name { get; }
+			public Type Impl { get; }
+		}
+
+		/// <summary>A Java object implemented by managed code (Android Callable Wrapper); its peer does the work.</summary>
+		public sealed class Acw
+		{
+			internal Acw(string className) => ClassName = className;
+			public string ClassName { get; }
+		}
+
+		static readonly object gate = new object();
+		static readonly Dictionary<IntPtr, (object Target, bool Global)> refs = new Dictionary<IntPtr, (object, bool)>();
+		static readonly Dictionary<object, Java.Lang.Object> peers = new Dictionary<object, Java.Lang.Object>(ReferenceEqualityComparer.Instance);
+		static readonly Dictionary<string, JClass> classes = new Dictionary<string, JClass>();
+		static long last;
+
+		public static int LocalRefCount { get { lock (gate) return refs.Values.Count(r => !r.Global); } }
+		public static int GlobalRefCount { get { lock (gate) return refs.Values.Count(r => r.Global); } }
+
+		public static IntPtr NewLocalRef(object target) => NewRef(target, false);
+
+		internal static IntPtr NewRef(object target, bool global)
+		{
+			if (target == null)
+				return IntPtr.Zero;
+			lock (gate) {
+				refs[(IntPtr)(++last)] = (target, global);
+				return (IntPtr)last;
+			}
+		}
+
+		public static object Deref(IntPtr handle)
+		{
+			if (handle == IntPtr.Zero)
+				return null;
+			lock (gate)
+				return refs.TryGetValue(handle, out var r) ? r.Target : throw new InvalidOperationException($"JNI ERROR: invalid reference 0x{handle:x}");
+		}
+
+		internal static void DeleteRef(IntPtr handle, bool global)
+		{
+			if (handle == IntPtr.Zero)
+				return;
+			lock (gate)
+				if (!refs.TryGetValue(handle, out var r) || r.Global != global || !refs.Remove(handle))
+					throw new InvalidOperationException($"JNI ERROR: deleting invalid {(global ? "global" : "local")} reference 0x{handle:x}");
+		}
+
+		internal static void Release(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
+		{
+			if (transfer != Android.Runtime.JniHandleOwnership.DoNotTransfer)
+				DeleteRef(handle, transfer == Android.Runtime.JniHandleOwnership.TransferGlobalRef);
+		}
+
+		internal static void Attach(object target, Java.Lang.Object peer) { lock (gate) peers[target] = peer; }
+		internal static void Detach(object target, Java.Lang.Object peer) { lock (gate) if (peers.GetValueOrDefault(target) == peer) peers.Remove(target); }
+		internal static Java.Lang.Object PeerOf(object target) { lock (gate) return target == null ? null : peers.GetValueOrDefault(target); }
+
+		public static JClass FindClass(string name)
+		{
+			lock (gate) {
+				if (!classes.TryGetValue(name, out var klass))
+					classes[name] = klass = new JClass(name, name == "java/lang/String" ? typeof(string) : name == "java/lang/Object" ? typeof(object)
+						: typeof(Jvm).Assembly.GetType("JavaSide." + name.Replace('/', '.').Replace('$', '+')));
+				return klass;
+			}
+		}
+
+		internal static JClass ClassOf(object target) => FindClass(target is Acw acw ? acw.ClassName : target is string ? "java/lang/String"
+			: target.GetType().FullName.Substring("JavaSide.".Length).Replace('.', '/').Replace('+', '$'));
+
+		/// <summary>Registered Java names of a managed type: its class chain and interfaces.</summary>
+		static IEnumerable<Type> Chain(Type type)
+		{
+			for (var t = type; t != null; t = t.BaseType)
+				yield return t;
+			foreach (var i in type.GetInterfaces())
+				yield return i;
+		}
+
+		internal static bool IsInstanceOf(object target, JClass klass) => target is Acw acw
+			? acw.ClassName == klass.Name || Chain(PeerOf(acw).GetType()).Any(t => t.GetCustomAttribute<Android.Runtime.RegisterAttribute>(false)?.Name == klass.Name)
+			: klass.Impl != null && klass.Impl.IsInstanceOfType(target);
+
+		internal static string AcwName(Type type) => type.GetCustomAttribute<Android.Runtime.RegisterAttribute>(false) is { DoNotGenerateAcw: false } r ? r.Name : "acw/" + type.FullName;
+
+		static List<string> Params(string sig)
+		{
+			var list = new List<string>();
+			for (int i = 1; sig[i] != ')';) {
+				int start = i;
+				while (sig[i] == '[')
+					i++;
+				i = sig[i] == 'L' ? sig.IndexOf(';', i) + 1 : i + 1;
+				list.Add(sig.Substring(start, i - start));
+			}
+			return list;
+		}
+
+		internal static object[] Decode(string sig, JniArgumentValue* args)
+			=> Params(sig).Select((p, i) => p == "Z" ? args[i].i != 0 : p == "I" ? args[i].i : p == "F" ? args[i].f : p == "J" ? args[i].j : Deref(args[i].l)).ToArray();
+
+		static bool Fits(Type type, string code) => code switch {
+			"Z" => type == typeof(bool),
+			"I" => type == typeof(int),
+			"F" => type == typeof(float),
+			"J" => type == typeof(long),
+			_ => !type.IsValueType && (type == typeof(object) || (code[0] == 'L' ? FindClass(code.Substring(1, code.Length - 2)).Impl : null) is Type t && type.IsAssignableFrom(t)),
+		};
+
+		static T Pick<T>(IEnumerable<T> members, string sig) where T : MethodBase
+		{
+			var ps = Params(sig);
+			return members.FirstOrDefault(m => m.GetParameters().Length == ps.Count && m.GetParameters().Zip(ps).All(p => Fits(p.First.ParameterType, p.Second)));
+		}
+
+		static object Run(MethodBase method, object target, object[] args)
+		{
+			try {
+				return method is ConstructorInfo ctor ? ctor.Invoke(args) : method.Invoke(target, args);
+			} catch (TargetInvocationException e) {
+				ExceptionDispatchInfo.Throw(e.InnerException);
+				throw;
+			}
+		}
+
+		/// <summary>Java's `new`: a JavaSide object, or an Acw for a class that managed code implements.</summary>
+		internal static IntPtr New(JClass klass, string sig, JniArgumentValue* args)
+		{
+			if (klass.Impl == null)
+				return klass.Name.StartsWith("mono/") ? NewRef(new Acw(klass.Name), false) : throw new TypeLoadException("java.lang.NoClassDefFoundError: " + klass.Name);
+			var ctor = Pick(klass.Impl.GetConstructors(), sig) ?? throw new MissingMethodException($"java.lang.NoSuchMethodError: {klass.Name}.<init>{sig}");
+			return NewRef(Run(ctor, null, Decode(sig, args)), false);
+		}
+
+		/// <summary>Binding call: `self` null means a static method of `klass`.</summary>
+		internal static object Invoke(IJavaPeerable self, string id, JniArgumentValue* args) => Invoke(null, Deref(self.PeerReference.Handle), id, args);
+		internal static object Invoke(JClass klass, string id, JniArgumentValue* args) => Invoke(klass, null, id, args);
+
+		static object Invoke(JClass klass, object target, string id, JniArgumentValue* args)
+		{
+			int dot = id.IndexOf('.');
+			string name = id.Substring(0, dot), sig = id.Substring(dot + 1);
+			return target == null ? CallOn(klass.Impl, null, name, sig, Decode(sig, args)) : Call(target, name, sig, Decode(sig, args));
+		}
+
+		/// <summary>A Java call on `target`: reflection on a JavaSide object, or the binding's [Register] connector for an Acw.</summary>
+		public static object Call(object target, string name, string sig, params object[] args)
+			=> target is Acw acw ? CallManaged(PeerOf(acw), name, sig, args) : CallOn(target.GetType(), target, name, sig, args);
+
+		static object CallOn(Type type, object target, string name, string sig, object[] args)
+		{
+			var flags = BindingFlags.Public | BindingFlags.FlattenHierarchy | (target == null ? BindingFlags.Static : BindingFlags.Instance);
+			var method = Pick(type.GetMethods(flags).Where(m => m.Name == name), sig)
+				?? throw new MissingMethodException($"java.lang.NoSuchMethodError: {type.Name}.{name}{sig}");
+			return Run(method, target, args);
+		}
+
+		internal static FieldInfo Field(Type type, string id)
+			=> type.GetField(id.Substring(0, id.IndexOf('.'))) ?? throw new MissingFieldException("java.lang.NoSuchFieldError: " + id);
+
+		/// <summary>Java calling a method that managed code implements: through the connector named by [Register(name, sig, connector)].</summary>
+		static object CallManaged(Java.Lang.Object peer, string name, string sig, object[] args)
+		{
+			var method = Chain(peer.GetType()).SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+				.FirstOrDefault(m => m.GetCustomAttribute<Android.Runtime.RegisterAttribute>() is { } r && r.Name == name && r.Signature == sig)
+				?? throw new MissingMethodException($"java.lang.AbstractMethodError: {peer.GetType()}.{name}{sig}");
+			var connector = method.GetCustomAttribute<Android.Runtime.RegisterAttribute>().Connector.Split(':');
+			var owner = connector.Length == 1 ? method.DeclaringType : method.DeclaringType.Assembly.GetType(connector[1].Split(',')[0].Replace('/', '+'), true);
+			var handler = (Delegate)owner.GetMethod(connector[0], BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, null);
+			var self = NewRef(Deref(peer.Handle), false);
+			var locals = args.Select(a => a is ValueType ? IntPtr.Zero : NewRef(a, false)).ToArray();
+			try {
+				return Run(handler.Method, handler.Target, new object[] { IntPtr.Zero, self }.Concat(args.Select((a, i) => a is ValueType ? a : locals[i])).ToArray());
+			} finally {
+				DeleteRef(self, false);
+				foreach (var r in locals)
+					DeleteRef(r, false);
+			}
+		}
+	}
+}
