@@ -139,8 +139,8 @@ namespace WeldaFen
 					var remainingValue = match.Groups["RemainingValue"].Value;
 					var remainingScale = match.Groups["RemainingScale"].Value;
 
-					var duration = ToTimeSpan(double.Parse(durationValue), durationScale);
-					var remaining = ToTimeSpan(double.Parse(remainingValue), remainingScale);
+					var duration = ToTimeSpan(double.Parse(durationValue, System.Globalization.CultureInfo.InvariantCulture), durationScale);
+					var remaining = ToTimeSpan(double.Parse(remainingValue, System.Globalization.CultureInfo.InvariantCulture), remainingScale);
 					// An exception thrown inside a catch block is not handled by the sibling catch
 					// below, so this reaches the caller unwrapped.
 					throw new ChatBannedException(duration, remaining);
@@ -216,6 +216,15 @@ namespace WeldaFen
 			// The stream is attached only after playback has started, so a failure leaves
 			// user.Stream unchanged.
 			user.Stream = stream;
+		}
+
+		/// <summary>
+		/// Ends a request still waiting for ResponseToUserRequest; its OpenStreamAsync ends cancelled.
+		/// </summary>
+		internal void CancelStreamRequest(RoomUser user)
+		{
+			if (pendingStreamRequests.TryGetValue(user.Info.Id, out var pending))
+				pending.TrySetCanceled();
 		}
 
 		internal async Task CloseStreamAsync(RoomUser user)
@@ -376,12 +385,11 @@ namespace WeldaFen
 				IDictionary<string, object> roomsDictionary = soRooms.Data[key];
 				var roomId = roomData.id;
 
-				// Add the room to the list if it doesn't exist
+				// A room that doesn't exist yet is added to the list once filled in, below
 				var room = availableRooms.FirstOrDefault(r => r.Id == roomId);
 				if (room == null)
 				{
 					room = new RoomInfo(this);
-					availableRooms.Add(room);
 				}
 				else
 				{
@@ -415,6 +423,10 @@ namespace WeldaFen
 
 				room.CreationIP = Helper.GetIP(() => roomData.ip);
 				room.CreationTime = ToLocalTime(roomData.ct);
+
+				// Added only now because the rooms view sorts (by CreationTime) when a room is added.
+				if (!availableRooms.Contains(room))
+					availableRooms.Add(room);
 			}
 
 			foreach (var room in roomsToRemove)
@@ -479,8 +491,7 @@ namespace WeldaFen
 			foreach (var room in joinedRooms.ToList())
 				await LeaveRoom(room);
 
-			// Leaving all rooms also closes the connection.
-			await rtmpClient.CloseAsync();
+			// The connection stays open: the caller closes it with its own reason.
 		}
 
 		/// <summary>
@@ -618,7 +629,7 @@ namespace WeldaFen
 			targetUserName = Helper.DecodeUri(targetUserName);
 			// A time of "now" is taken from the local clock; any other value is a server timestamp
 			// shifted by timeDifference.
-			var chatMessage = new LiveChatMessage(roomId, targetId, targetUserName, senderId, senderUserName, Helper.GetIP(() => senderIp), BuildUrl(profilePictureUrl), BuildUrl(profileUrl), (Level)Enum.Parse(typeof(Level), senderLevel, true), time == "now" ? DateTime.Now : ToLocalTime(double.Parse(time)), message, Font.FromData(fontData));
+			var chatMessage = new LiveChatMessage(roomId, targetId, targetUserName, senderId, senderUserName, Helper.GetIP(() => senderIp), BuildUrl(profilePictureUrl), BuildUrl(profileUrl), (Level)Enum.Parse(typeof(Level), senderLevel, true), time == "now" ? DateTime.Now : ToLocalTime(double.Parse(time, System.Globalization.CultureInfo.InvariantCulture)), message, Font.FromData(fontData));
 			OnPrivateChatMessage?.Invoke(this, new ChatEventArgs<LiveChatMessage>(chatMessage));
 		}
 

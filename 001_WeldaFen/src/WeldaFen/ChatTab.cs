@@ -1,0 +1,19 @@
+namespace WeldaFen {
+	/// <summary>
+	/// One conversation of a room: the main chat (Id "") or the private chat with one user
+	/// (Id = that user's id; User is null while the user is not in the room).
+	/// </summary>
+	public class ChatTab {
+
+		public string Id { get; }
+		public RoomUser User { get; internal set; }
+		public string TargetName { get; }
+
+		internal ChatTab(string id, RoomUser user, string targetName) {
+			Id = id;
+			User = user;
+			TargetName = targetName;
+		}
+
+	}
+}
