@@ -1,13 +1,13 @@
-// Stands in for the JNI runtime of Mono.Android (Android.Runtime) and Java.Interop: the calls the
-// libvlc binding makes. Java objects live in the stand-in JVM (Jvm): a handle table whose targets are
-// C# objects: strings, arrays, JavaSide.* classes mirroring the Java ones, and Acw objects for Java
-// objects implemented by managed code. "name.signature" ids are dispatched by reflection.
+// Stands in for the JNI runtime of Mono.Android (Android.Runtime) and Java.Interop as the libvlc binding calls it.
+// The stand-in JVM (Jvm) is a handle table over C# objects: strings, arrays, the JavaSide.* mirrors of Java classes
+// (JavaSide.cs), and Acw objects for Java objects that managed code implements. "name.signature" ids go by reflection.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
+using Android.Runtime;
 using Java.Interop;
 
 namespace Android.Runtime
@@ -24,6 +24,15 @@ namespace Android.Runtime
 	}
 
 	public enum JniHandleOwnership { DoNotTransfer, TransferLocalRef, TransferGlobalRef }
+
+	[AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+	public sealed class GeneratedEnumAttribute : Attribute { }
+
+	// Renumbers library resource ids; the stand-in app has a single resource set, so there is nothing to renumber.
+	public static class ResourceIdManager
+	{
+		public static void UpdateIdValues() { }
+	}
 
 	public interface IJavaObject : IDisposable
 	{
@@ -183,9 +192,9 @@ namespace Java.Interop
 
 	public sealed class JniInstanceFields
 	{
-		static object Get(string id, IJavaPeerable self) => Jvm.Field(Target(self).GetType(), id).GetValue(Target(self));
-		static void Set(string id, IJavaPeerable self, object value) => Jvm.Field(Target(self).GetType(), id).SetValue(Target(self), value);
-		static object Target(IJavaPeerable self) => Jvm.Deref(self.PeerReference.Handle);
+		static object Get(string id, IJavaPeerable self) => Field(id, self, out var o).GetValue(o);
+		static void Set(string id, IJavaPeerable self, object value) => Field(id, self, out var o).SetValue(o, value);
+		static FieldInfo Field(string id, IJavaPeerable self, out object o) => Jvm.Field((o = Jvm.Deref(self.PeerReference.Handle)).GetType(), id);
 
 		public float GetSingleValue(string id, IJavaPeerable self) => (float)Get(id, self);
 		public bool GetBooleanValue(string id, IJavaPeerable self) => (bool)Get(id, self);
@@ -195,7 +204,7 @@ namespace Java.Interop
 		public void SetValue(string id, IJavaPeerable self, int value) => Set(id, self, value);
 	}
 
-	/// <summary>The stand-in JVM. Public so that callers can hand a Java-side object to GetObject and count references.</summary>
+	// The stand-in JVM; public so that callers can hand over a Java-side object (NewLocalRef) and count references.
 	public static unsafe class Jvm
 	{
 		public sealed class JClass
@@ -205,7 +214,7 @@ namespace Java.Interop
 			public Type Impl { get; }
 		}
 
-		/// <summary>A Java object implemented by managed code (Android Callable Wrapper); its peer does the work.</summary>
+		// A Java object implemented by managed code (Android Callable Wrapper): its peer does the work.
 		public sealed class Acw
 		{
 			internal Acw(string className) => ClassName = className;
@@ -219,7 +228,6 @@ namespace Java.Interop
 		static long last;
 
 		public static int LocalRefCount { get { lock (gate) return refs.Values.Count(r => !r.Global); } }
-		public static int GlobalRefCount { get { lock (gate) return refs.Values.Count(r => r.Global); } }
 
 		public static IntPtr NewLocalRef(object target) => NewRef(target, false);
 
@@ -250,10 +258,10 @@ namespace Java.Interop
 					throw new InvalidOperationException($"JNI ERROR: deleting invalid {(global ? "global" : "local")} reference 0x{handle:x}");
 		}
 
-		internal static void Release(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
+		internal static void Release(IntPtr handle, JniHandleOwnership transfer)
 		{
-			if (transfer != Android.Runtime.JniHandleOwnership.DoNotTransfer)
-				DeleteRef(handle, transfer == Android.Runtime.JniHandleOwnership.TransferGlobalRef);
+			if (transfer != JniHandleOwnership.DoNotTransfer)
+				DeleteRef(handle, transfer == JniHandleOwnership.TransferGlobalRef);
 		}
 
 		internal static void Attach(object target, Java.Lang.Object peer) { lock (gate) peers[target] = peer; }
@@ -273,7 +281,6 @@ namespace Java.Interop
 		internal static JClass ClassOf(object target) => FindClass(target is Acw acw ? acw.ClassName : target is string ? "java/lang/String"
 			: target.GetType().FullName.Substring("JavaSide.".Length).Replace('.', '/').Replace('+', '$'));
 
-		/// <summary>Registered Java names of a managed type: its class chain and interfaces.</summary>
 		static IEnumerable<Type> Chain(Type type)
 		{
 			for (var t = type; t != null; t = t.BaseType)
@@ -283,10 +290,10 @@ namespace Java.Interop
 		}
 
 		internal static bool IsInstanceOf(object target, JClass klass) => target is Acw acw
-			? acw.ClassName == klass.Name || Chain(PeerOf(acw).GetType()).Any(t => t.GetCustomAttribute<Android.Runtime.RegisterAttribute>(false)?.Name == klass.Name)
+			? acw.ClassName == klass.Name || Chain(PeerOf(acw).GetType()).Any(t => t.GetCustomAttribute<RegisterAttribute>(false)?.Name == klass.Name)
 			: klass.Impl != null && klass.Impl.IsInstanceOfType(target);
 
-		internal static string AcwName(Type type) => type.GetCustomAttribute<Android.Runtime.RegisterAttribute>(false) is { DoNotGenerateAcw: false } r ? r.Name : "acw/" + type.FullName;
+		internal static string AcwName(Type type) => type.GetCustomAttribute<RegisterAttribute>(false) is { DoNotGenerateAcw: false } r ? r.Name : "acw/" + type.FullName;
 
 		static List<string> Params(string sig)
 		{
@@ -328,7 +335,6 @@ namespace Java.Interop
 			}
 		}
 
-		/// <summary>Java's `new`: a JavaSide object, or an Acw for a class that managed code implements.</summary>
 		internal static IntPtr New(JClass klass, string sig, JniArgumentValue* args)
 		{
 			if (klass.Impl == null)
@@ -337,7 +343,6 @@ namespace Java.Interop
 			return NewRef(Run(ctor, null, Decode(sig, args)), false);
 		}
 
-		/// <summary>Binding call: `self` null means a static method of `klass`.</summary>
 		internal static object Invoke(IJavaPeerable self, string id, JniArgumentValue* args) => Invoke(null, Deref(self.PeerReference.Handle), id, args);
 		internal static object Invoke(JClass klass, string id, JniArgumentValue* args) => Invoke(klass, null, id, args);
 
@@ -348,7 +353,7 @@ namespace Java.Interop
 			return target == null ? CallOn(klass.Impl, null, name, sig, Decode(sig, args)) : Call(target, name, sig, Decode(sig, args));
 		}
 
-		/// <summary>A Java call on `target`: reflection on a JavaSide object, or the binding's [Register] connector for an Acw.</summary>
+		// A Java call on `target`: reflection on a JavaSide object, or the binding's [Register] connector for an Acw.
 		public static object Call(object target, string name, string sig, params object[] args)
 			=> target is Acw acw ? CallManaged(PeerOf(acw), name, sig, args) : CallOn(target.GetType(), target, name, sig, args);
 
@@ -363,13 +368,12 @@ namespace Java.Interop
 		internal static FieldInfo Field(Type type, string id)
 			=> type.GetField(id.Substring(0, id.IndexOf('.'))) ?? throw new MissingFieldException("java.lang.NoSuchFieldError: " + id);
 
-		/// <summary>Java calling a method that managed code implements: through the connector named by [Register(name, sig, connector)].</summary>
 		static object CallManaged(Java.Lang.Object peer, string name, string sig, object[] args)
 		{
 			var method = Chain(peer.GetType()).SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-				.FirstOrDefault(m => m.GetCustomAttribute<Android.Runtime.RegisterAttribute>() is { } r && r.Name == name && r.Signature == sig)
+				.FirstOrDefault(m => m.GetCustomAttribute<RegisterAttribute>() is { } r && r.Name == name && r.Signature == sig)
 				?? throw new MissingMethodException($"java.lang.AbstractMethodError: {peer.GetType()}.{name}{sig}");
-			var connector = method.GetCustomAttribute<Android.Runtime.RegisterAttribute>().Connector.Split(':');
+			var connector = method.GetCustomAttribute<RegisterAttribute>().Connector.Split(':');
 			var owner = connector.Length == 1 ? method.DeclaringType : method.DeclaringType.Assembly.GetType(connector[1].Split(',')[0].Replace('/', '+'), true);
 			var handler = (Delegate)owner.GetMethod(connector[0], BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, null);
 			var self = NewRef(Deref(peer.Handle), false);
