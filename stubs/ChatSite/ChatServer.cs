@@ -138,8 +138,8 @@ namespace ChatSite {
 							lock (gate)
 								Handle(c, doc.RootElement);
 				}
-			} catch (Exception ex) {
-				Console.WriteLine($"chat {c.Id}: {ex.Message}");
+			} catch (Exception ex) when (ex is IOException || ex is JsonException) {
+				// connection closed or broken
 			}
 			lock (gate)
 				Drop(c);

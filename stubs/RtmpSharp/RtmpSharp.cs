@@ -115,7 +115,7 @@ namespace RtmpSharp {
 				case JsonValueKind.String:
 					return e.GetString();
 				case JsonValueKind.Number:
-					return e.TryGetInt32(out var i) ? i : e.GetDouble();
+					return e.TryGetInt32(out var i) ? (object)i : e.GetDouble();
 				case JsonValueKind.True:
 					return true;
 				case JsonValueKind.False:
