@@ -10,7 +10,7 @@ namespace TorleRa.Helpers {
 	/// A view to a ReadOnlyObservableCollection which maps data in real-time.
 	/// <br/> You can dispose the backing mechanism to stop updating the view.
 	/// </summary>
-	public class DataView<T, U> : ObservableCollection<U> {
+	public class DataView<T, U> : ObservableCollection<U>, IDisposable {
 
 		/// <summary>
 		/// Changing the comparer rebuilds the list in the new order from the mapped items.

@@ -3,7 +3,6 @@ using TorleRa.Helpers;
 using TorleRa.Pages;
 using TorleRa.ViewModels;
 using TeldeNix.API;
-using Plugin.CurrentActivity;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
 using WeldaFen;
@@ -48,6 +47,34 @@ namespace TorleRa.Views
         readonly Dictionary<RoomUserModel, IDisposable> initializedUsers = new Dictionary<RoomUserModel, IDisposable>();
 
         public bool UseSplitView => Device.Idiom != TargetIdiom.Phone;
+
+        public RoomPage(Models.RoomModel room)
+        {
+            ViewModel = new RoomPageModel(room);
+            InitializeComponent();
+            BindingContext = ViewModel;
+            MasterBehavior = UseSplitView ? MasterBehavior.Split : MasterBehavior.Popover;
+
+            // Leave is always there; the others come and go with the room and the open tab.
+            tbViewUsers = NewToolbarItem("Users", ToggleUserList);
+            tbEditRoom = NewToolbarItem("Edit", EditRoom);
+            tbLeaveRoom = NewToolbarItem("Leave", LeaveRoom);
+            tbOpenUserProfile = NewToolbarItem("Profile", OpenCurrentUserProfile);
+            tbBuzzUser = NewToolbarItem("Buzz", Handle_BuzzUser);
+            tbCloseConversation = NewToolbarItem("Close conversation", Handle_CloseCurrentTab);
+            ToolbarItems.Add(tbLeaveRoom);
+
+            ViewModel.PropertyChanged += Model_PropertyChanged;
+            ViewModel.TryOpenLink += Model_TryOpenLink;
+            ViewModel.Closed += Model_Closed;
+        }
+
+        static ToolbarItem NewToolbarItem(string text, EventHandler clicked)
+        {
+            var item = new ToolbarItem { Text = text };
+            item.Clicked += clicked;
+            return item;
+        }
 
         protected override async void OnAppearing()
         {
@@ -115,7 +142,7 @@ namespace TorleRa.Views
 
                 if (me != null)
                 {
-                    if (me.Info.Level == Level.ADMIN || me.IsRoomCreator)
+                    if (me.Info.Level == Level.Admin || me.IsRoomCreator)
                     {
                         AddToolbarItem(tbEditRoom);
                     }
