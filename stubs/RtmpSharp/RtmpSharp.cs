@@ -142,15 +142,15 @@ namespace RtmpSharp {
 			score++;
 			var inv = CultureInfo.InvariantCulture;
 			if (t == typeof(bool)) {
-				var ok = v is string s ? bool.TryParse(s, out var b) : (b = (v is int || v is double) && Convert.ToDouble(v) != 0) || v is int || v is double;
-				r = b;
-				return ok;
+				var number = v is int || v is double;
+				r = number ? Convert.ToDouble(v) != 0 : v is string s && bool.TryParse(s, out var b) ? b : v;
+				return r is bool;
 			}
 			if (t == typeof(int) || t == typeof(long)) {
 				if (!(v is int || v is double || v is string) || !double.TryParse(Convert.ToString(v, inv), NumberStyles.Float, inv, out var d) || d != Math.Floor(d))
 					return false;
-				r = t == typeof(int) ? (object)checked((int)d) : (long)d;
-				return true;
+				r = t == typeof(long) ? (long)d : Math.Abs(d) <= int.MaxValue ? (object)(int)d : null;
+				return r != null;
 			}
 			if (t == typeof(double) || t == typeof(float)) {
 				if (!(v is int || v is string) || !double.TryParse(Convert.ToString(v, inv), NumberStyles.Float, inv, out var d))
