@@ -6,6 +6,8 @@ using Android.Runtime;
 using Java.Interop;
 using Org.Videolan.Libvlc.Util;
 using Uri = Android.Net.Uri;
+using D = Org.Videolan.Libvlc.Util.HWDecoderUtil.Decoder;
+using A = Org.Videolan.Libvlc.Util.HWDecoderUtil.AudioOutput;
 
 class Attrs : Java.Lang.Object, Android.Util.IAttributeSet { }
 
@@ -17,48 +19,35 @@ class Listener : Java.Lang.Object, Dumper.IListener
 
 static class Program
 {
-	static int Main(string[] args)
+	static void Main(string[] args)
 	{
-		if (args.Length != 2) {
-			Console.Error.WriteLine("usage: LibVLC.Example FOLDER FILE");
-			return 2;
-		}
-		string folder = Path.GetFullPath(args[0]), file = Path.GetFullPath(args[1]);
-
+		string folder = Path.GetFullPath(args[0]), file = Path.GetFullPath(args[1]), copy = Path.GetTempFileName();
 		new VLCUtil();
-		Console.WriteLine($"VLCUtil.Tag: {VLCUtil.Tag}");
-		Console.WriteLine($"EncodeVLCString: {VLCUtil.EncodeVLCString(file)}");
 		var uri = VLCUtil.UriFromMrl(file);
-		Console.WriteLine($"UriFromMrl: {uri}");
-		Console.WriteLine($"EncodeVLCUri: {VLCUtil.EncodeVLCUri(Uri.Parse("file://" + folder + "/é x.mkv"))}");
+		Console.WriteLine($"{VLCUtil.Tag}: EncodeVLCString {VLCUtil.EncodeVLCString(file)}, UriFromMrl {uri}, EncodeVLCUri {VLCUtil.EncodeVLCUri(Uri.Parse("file://" + folder + "/é x.mkv"))}");
 		var s = VLCUtil.GetMachineSpecs();
 		Console.WriteLine($"MachineSpecs: {s.Processors} processors, {s.Frequency} MHz, {s.BogoMIPS} BogoMIPS, x86 {s.HasX86}, ARMv6 {s.HasArmV6}, "
 			+ $"ARMv7 {s.HasArmV7}, NEON {s.HasNeon}, FPU {s.HasFpu}, MIPS {s.HasMips}, 64 bits {s.Is64bits}");
-		var set = new VLCUtil.MachineSpecs { Processors = 4, Frequency = 1800, BogoMIPS = 38.4f, HasX86 = false, HasArmV6 = true,
+		s = new VLCUtil.MachineSpecs { Processors = 4, Frequency = 1800, BogoMIPS = 38.4f, HasX86 = false, HasArmV6 = true,
 			HasArmV7 = true, HasNeon = true, HasFpu = true, HasMips = false, Is64bits = true };
-		Console.WriteLine($"new MachineSpecs set: {set.Processors} processors, {set.Frequency} MHz, NEON {set.HasNeon}");
-		Console.WriteLine($"GetABIList: {string.Join(", ", VLCUtil.GetABIList())}; GetABIList21: {string.Join(", ", VLCUtil.GetABIList21())}");
+		Console.WriteLine($"new MachineSpecs: {s.Processors} processors, {s.Frequency} MHz, NEON {s.HasNeon}");
+		Console.WriteLine($"ABIs: {string.Join(", ", VLCUtil.GetABIList())}; 21: {string.Join(", ", VLCUtil.GetABIList21())}");
 		var context = new Android.Content.Context();
 		Console.WriteLine($"HasCompatibleCPU: {VLCUtil.HasCompatibleCPU(context)}, ErrorMsg: {VLCUtil.ErrorMsg ?? "(none)"}");
-
 		var attrs = new Attrs();
-		foreach (var layout in new[] { new VLCVideoLayout(context), new VLCVideoLayout(context, attrs), new VLCVideoLayout(context, attrs, 1), new VLCVideoLayout(context, attrs, 1, 2) })
-			Console.WriteLine($"VLCVideoLayout: {layout.GetType().BaseType.Name} 0x{layout.Handle:x}");
+		Android.Widget.FrameLayout[] layouts = { new VLCVideoLayout(context), new VLCVideoLayout(context, attrs), new VLCVideoLayout(context, attrs, 1), new VLCVideoLayout(context, attrs, 1, 2) };
+		Console.WriteLine($"{layouts.Length} VLCVideoLayouts");
 
 		new Extensions();
-		Console.WriteLine($"Extensions.Video ({Extensions.Video.Size()}): {Extensions.Video}");
-		Console.WriteLine($"Extensions.Audio ({Extensions.Audio.Size()}): {Extensions.Audio}");
-		Console.WriteLine($"Extensions.Subtitles ({Extensions.Subtitles.Size()}): {Extensions.Subtitles}");
-		Console.WriteLine($"Extensions.Playlist ({Extensions.Playlist.Size()}): {Extensions.Playlist}");
+		foreach (var (name, set) in new[] { ("Video", Extensions.Video), ("Audio", Extensions.Audio), ("Subtitles", Extensions.Subtitles), ("Playlist", Extensions.Playlist) })
+			Console.WriteLine($"Extensions.{name} ({set.Size()}): {set}");
 
 		new HWDecoderUtil();
-		Console.WriteLine($"DecoderFromDevice: {HWDecoderUtil.DecoderFromDevice}; AudioOutputFromDevice: {HWDecoderUtil.AudioOutputFromDevice}");
-		Console.WriteLine($"Decoder.Values: {string.Join(", ", (object[])HWDecoderUtil.Decoder.Values())}; "
-			+ $"{HWDecoderUtil.Decoder.Unknown} {HWDecoderUtil.Decoder.None} {HWDecoderUtil.Decoder.Omx} {HWDecoderUtil.Decoder.Mediacodec} {HWDecoderUtil.Decoder.All}; ValueOf(\"OMX\") {HWDecoderUtil.Decoder.ValueOf("OMX")}");
-		Console.WriteLine($"AudioOutput.Values: {string.Join(", ", (object[])HWDecoderUtil.AudioOutput.Values())}; "
-			+ $"{HWDecoderUtil.AudioOutput.Opensles} {HWDecoderUtil.AudioOutput.Audiotrack} {HWDecoderUtil.AudioOutput.All}; ValueOf(\"ALL\") {HWDecoderUtil.AudioOutput.ValueOf("ALL")}");
+		Console.WriteLine($"DecoderFromDevice {HWDecoderUtil.DecoderFromDevice}, AudioOutputFromDevice {HWDecoderUtil.AudioOutputFromDevice}");
+		Console.WriteLine($"Decoder: {string.Join(" ", (object[])D.Values())} = {D.Unknown} {D.None} {D.Omx} {D.Mediacodec} {D.All}; ValueOf(\"OMX\") {D.ValueOf("OMX")}");
+		Console.WriteLine($"AudioOutput: {string.Join(" ", (object[])A.Values())} = {A.Opensles} {A.Audiotrack} {A.All}; ValueOf(\"ALL\") {A.ValueOf("ALL")}");
 		try {
-			HWDecoderUtil.Decoder.ValueOf("NOPE");
+			D.ValueOf("NOPE");
 		} catch (ArgumentException e) {
 			Console.WriteLine($"Decoder.ValueOf(\"NOPE\"): {e.Message}");
 		}
@@ -67,23 +56,20 @@ static class Program
 		var browser = Java.Lang.Object.GetObject<MediaBrowser>(Jvm.NewLocalRef(new JavaSide.org.videolan.libvlc.util.MediaBrowser()), JniHandleOwnership.TransferLocalRef);
 		new MediaBrowser.Flag();
 		browser.Browse(folder, 0);
-		Console.WriteLine($"Browse({folder}): {browser.MediaCount} media");
+		Console.Write($"Browse: {browser.MediaCount} media; ");
 		browser.SetIgnoreFileTypes("txt,srt");
 		browser.Browse(Uri.Parse("file://" + folder), MediaBrowser.Flag.ShowHiddenFiles | MediaBrowser.Flag.Interact | MediaBrowser.Flag.NoSlavesAutodetect);
-		Console.WriteLine($"Browse(file URI, hidden files shown, txt/srt ignored): {browser.MediaCount} media");
+		Console.Write($"by URI with hidden files, txt/srt ignored: {browser.MediaCount}; ");
 		browser.DiscoverNetworkShares();
 		browser.DiscoverNetworkShares("smb");
-		Console.WriteLine($"DiscoverNetworkShares: {browser.MediaCount} media");
+		Console.WriteLine($"network shares: {browser.MediaCount}");
 		browser.Release();
 
-		string copy = Path.Combine(Path.GetTempPath(), "dump-" + Path.GetFileName(file));
 		Console.WriteLine($"Dumper {file} -> {copy}:");
 		var dumper = new Dumper(uri, copy, new Listener());
 		dumper.Start();
-		Console.WriteLine($"  copied: {File.Exists(copy) && File.ReadAllBytes(copy).AsSpan().SequenceEqual(File.ReadAllBytes(file))}");
 		dumper.Cancel();
+		Console.WriteLine($"  copied: {File.ReadAllBytes(copy).AsSpan().SequenceEqual(File.ReadAllBytes(file))}; JNI local references left: {Jvm.LocalRefCount}");
 		File.Delete(copy);
-		Console.WriteLine($"JNI local references left: {Jvm.LocalRefCount}");
-		return 0;
 	}
 }

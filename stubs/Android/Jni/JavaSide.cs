@@ -1,41 +1,38 @@
-// Stands in for the Java side of org.videolan.libvlc.util (and the android.* / java.* classes it uses): C# classes with
-// the Java names, reached by the stand-in JVM's "name.signature" dispatch (Runtime.cs); they work on this machine.
-// Java exceptions are C# exceptions whose message starts with the Java exception class.
-// Choices the binding leaves open (gaps-libvlc Appendix B):
-//  1. encodeVLCString percent-encodes every UTF-8 byte but the RFC 3986 unreserved and reserved characters; a valid %XX is
-//     kept. encodeVLCUri = encodeVLCString(uri.toString()). UriFromMrl: a bare "/path" gives "file://" + the encoded path,
-//     anything else the encoded MRL.
-//  2. Extensions: lower case with the leading dot (".mkv"); Java's HashSet.toString() format "[a, b]".
-//  3. Device (android.os.Build): ABIs from this machine's architecture, MANUFACTURER/BOARD from /sys DMI, SDK_INT 29.
-//     Decoder: ALL from SDK 18, MEDIACODEC from 16, OMX from 9, else NONE. Audio: AUDIOTRACK below SDK 9, else ALL.
+// Stands in for the Java side of org.videolan.libvlc.util (and the android.* / java.* classes it uses): C# classes with the
+// Java names, reached by the stand-in JVM's "name.signature" dispatch (Runtime.cs), working on this machine. A Java exception
+// is a C# exception whose message starts with the Java class name. Choices the binding leaves open (gaps-libvlc Appendix B):
+//  1. encodeVLCString percent-encodes each UTF-8 byte but RFC 3986 unreserved and reserved characters, keeping a valid %XX.
+//     encodeVLCUri = encodeVLCString(uri.toString()). UriFromMrl: "/path" gives "file://" + the encoded path, else the encoded MRL.
+//  2. Extensions: lower case, with the leading dot (".mkv"); toString() as Java's "[a, b]".
+//  3. Device (android.os.Build): ABIs from this machine's architecture, SDK_INT 29.
+//     Decoder: ALL from SDK 18, MEDIACODEC from 16, OMX from 9, else NONE. Audio output: AUDIOTRACK below SDK 9, else ALL.
 //  4. Enum order: UNKNOWN, NONE, OMX, MEDIACODEC, ALL and OPENSLES, AUDIOTRACK, ALL.
-//  5. hasCompatibleCPU: true when the ABI this libvlc is built for (the process architecture) is among the device's ABIs and
-//     the CPU has its features (x86 for x86*, ARMv7 + FPU for armeabi-v7a, 64 bits for 64-bit ABIs); otherwise false and
-//     getErrorMsg() says why. getErrorMsg() is null until a check fails.
+//  5. hasCompatibleCPU: the ABI libvlc is built for (the process architecture) is among the device's ABIs and the CPU has its
+//     features (x86 for x86*, ARMv7 + FPU for armeabi-v7a, 64 bits for *64*); else false and getErrorMsg() says why (null till then).
 //  6. MachineSpecs from /proc/cpuinfo; frequency in MHz (cpufreq maximum, else "cpu MHz", else -1).
-//  7. getABIList: CPU_ABI and CPU_ABI2 (the first two ABIs, "" when there is one); getABIList21: all of SUPPORTED_ABIS.
-//  8. setIgnoreFileTypes: extensions separated by commas, spaces or semicolons, the dot optional, any case.
-//  9. browse is synchronous and lists one folder level, files and folders (as VLC does); dot-files only with
-//     Flag.SHOW_HIDDEN_FILES; a non-file MRL or a missing folder finds none. After release() calls throw IllegalStateException.
+//  7. getABIList: CPU_ABI and CPU_ABI2 (the first two ABIs, "" if one); getABIList21: all SUPPORTED_ABIS.
+//  8. setIgnoreFileTypes: extensions separated by commas, spaces or semicolons, dot optional, any case.
+//  9. browse is synchronous, one folder level, files and folders (as VLC); dot-files only with SHOW_HIDDEN_FILES; a non-file
+//     MRL or a missing folder finds none. After release() calls throw IllegalStateException.
 // 10. Dumper: progress 0..100 after each 64 KiB, on the calling thread; cancel() (e.g. from a callback) stops it, deletes the
-//     partial file and reports onFinish(false); a null uri throws IllegalArgumentException; an unreadable source: onFinish(false).
-// 11. discoverNetworkShares knows "smb", "upnp" and "dsm" (others: IllegalArgumentException); with no network here it finds none.
+//     partial file, then onFinish(false); a null uri throws IllegalArgumentException; an unreadable source gives onFinish(false).
+// 11. discoverNetworkShares knows "smb", "upnp", "dsm" (others: IllegalArgumentException); no network here: it finds none.
 using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Text.RegularExpressions;
 using Java.Interop;
+using Build = JavaSide.android.os.Build;
 
 namespace JavaSide.android.os
 {
-	/// <summary>The stand-in device's facts; tests may change them.</summary>
+	// The stand-in device's facts; tests may change them.
 	public static class Build
 	{
 		public static string[] SUPPORTED_ABIS = Abis(RuntimeInformation.OSArchitecture);
-		public static string MANUFACTURER = Read("/sys/devices/virtual/dmi/id/sys_vendor");
-		public static string BOARD = Read("/sys/devices/virtual/dmi/id/board_name");
 		public static int SDK_INT = 29;
 
 		internal static string[] Abis(Architecture arch) => arch switch {
@@ -46,34 +43,17 @@ namespace JavaSide.android.os
 			_ => new[] { arch.ToString().ToLowerInvariant() },
 		};
 
-		internal static string Read(string path) => File.Exists(path) ? File.ReadAllText(path).Trim() : "unknown";
 	}
 }
 
 namespace JavaSide.android.net
 {
-	public sealed class Uri
+	public sealed class Uri(string text)
 	{
-		readonly string text;
-		Uri(string text) => this.text = text;
-
-		public static Uri parse(string uriString) => new Uri(uriString ?? throw new NullReferenceException("java.lang.NullPointerException: uriString"));
-
-		public string getScheme()
-		{
-			int colon = text.IndexOf(':'), other = text.IndexOfAny(new[] { '/', '?', '#' });
-			return colon > 0 && (other < 0 || other > colon) ? text.Substring(0, colon) : null;
-		}
-
-		public string getPath()
-		{
-			string rest = getScheme() is string scheme ? text.Substring(scheme.Length + 1) : text;
-			if (rest.StartsWith("//"))
-				rest = rest.IndexOf('/', 2) is int slash && slash >= 0 ? rest.Substring(slash) : "";
-			int end = rest.IndexOfAny(new[] { '?', '#' });
-			return System.Uri.UnescapeDataString(end < 0 ? rest : rest.Substring(0, end));
-		}
-
+		Match Parts => Regex.Match(text, "^(([^:/?#]+):)?(//[^/?#]*)?([^?#]*)");
+		public static Uri parse(string uriString) => new Uri(uriString ?? throw new NullReferenceException("java.lang.NullPointerException"));
+		public string getScheme() => Parts.Groups[2].Success ? Parts.Groups[2].Value : null;
+		public string getPath() => System.Uri.UnescapeDataString(Parts.Groups[4].Value);
 		public override string ToString() => text;
 	}
 }
@@ -134,8 +114,10 @@ namespace JavaSide.org.videolan.libvlc.util
 
 		public static android.net.Uri UriFromMrl(string mrl) => android.net.Uri.parse((mrl.StartsWith("/") ? "file://" : "") + encodeVLCString(mrl));
 
-		public static string[] getABIList() => new[] { android.os.Build.SUPPORTED_ABIS[0], android.os.Build.SUPPORTED_ABIS.Skip(1).FirstOrDefault() ?? "" };
-		public static string[] getABIList21() => (string[])android.os.Build.SUPPORTED_ABIS.Clone();
+		public static string[] getABIList() => new[] { Build.SUPPORTED_ABIS[0], Build.SUPPORTED_ABIS.Skip(1).FirstOrDefault() ?? "" };
+		public static string[] getABIList21() => (string[])Build.SUPPORTED_ABIS.Clone();
+
+		const string Freq = "/sys/devices/system/cpu/cpu0/cpufreq/cpuinfo_max_freq";
 
 		public static MachineSpecs getMachineSpecs()
 		{
@@ -143,14 +125,13 @@ namespace JavaSide.org.videolan.libvlc.util
 			string Value(string key) => lines.Where(l => l.Split(':')[0].Trim().Equals(key, StringComparison.OrdinalIgnoreCase))
 				.Select(l => l.Substring(l.IndexOf(':') + 1).Trim()).FirstOrDefault();
 			var flags = (Value("flags") ?? Value("Features") ?? "").Split(' ');
-			int.TryParse(new string((Value("CPU architecture") ?? "").TakeWhile(char.IsDigit).ToArray()), out int arm);
-			float.TryParse(android.os.Build.Read("/sys/devices/system/cpu/cpu0/cpufreq/cpuinfo_max_freq"), NumberStyles.Float, CultureInfo.InvariantCulture, out float khz);
-			float.TryParse(Value("cpu MHz"), NumberStyles.Float, CultureInfo.InvariantCulture, out float mhz);
-			float.TryParse(Value("bogomips"), NumberStyles.Float, CultureInfo.InvariantCulture, out float mips);
+			float Num(string v) => float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out var x) && x > 0 ? x : -1;
+			float arm = Num(new string((Value("CPU architecture") ?? "").TakeWhile(char.IsDigit).ToArray()));
+			float khz = Num(File.Exists(Freq) ? File.ReadAllText(Freq) : "");
 			return new MachineSpecs {
 				processors = Math.Max(lines.Count(l => l.StartsWith("processor")), 1),
-				bogoMIPS = mips > 0 ? mips : -1,
-				frequency = khz > 0 ? khz / 1000 : mhz > 0 ? mhz : -1,
+				bogoMIPS = Num(Value("bogomips")),
+				frequency = khz > 0 ? khz / 1000 : Num(Value("cpu MHz")),
 				hasNeon = flags.Contains("neon") || flags.Contains("asimd"),
 				hasFpu = flags.Contains("fpu") || flags.Contains("vfp") || flags.Contains("fp"),
 				hasArmV6 = arm >= 6,
@@ -164,8 +145,8 @@ namespace JavaSide.org.videolan.libvlc.util
 		public static bool hasCompatibleCPU(object context)
 		{
 			var specs = getMachineSpecs();
-			string abi = android.os.Build.Abis(RuntimeInformation.ProcessArchitecture)[0];
-			errorMsg = !android.os.Build.SUPPORTED_ABIS.Contains(abi) ? $"libvlc is built for {abi}; this device supports {string.Join(", ", android.os.Build.SUPPORTED_ABIS)}"
+			string abi = Build.Abis(RuntimeInformation.ProcessArchitecture)[0];
+			errorMsg = !Build.SUPPORTED_ABIS.Contains(abi) ? $"libvlc is built for {abi}; this device supports {string.Join(", ", Build.SUPPORTED_ABIS)}"
 				: abi.StartsWith("x86") && !specs.hasX86 ? "libvlc for x86 needs an x86 CPU"
 				: abi == "armeabi-v7a" && !(specs.hasArmV7 && specs.hasFpu) ? "libvlc for ARMv7 needs an ARMv7 CPU with an FPU"
 				: abi.Contains("64") && !specs.is64bits ? "libvlc for 64 bits needs a 64-bit CPU" : null;
@@ -173,7 +154,7 @@ namespace JavaSide.org.videolan.libvlc.util
 		}
 	}
 
-	/// <summary>Java's VLCVideoLayout extends FrameLayout; here it keeps what it was built from.</summary>
+	// Java's VLCVideoLayout is a FrameLayout holding the video surfaces; here it keeps what it was built from.
 	public class VLCVideoLayout
 	{
 		public readonly object context, attrs;
@@ -192,10 +173,10 @@ namespace JavaSide.org.videolan.libvlc.util
 
 	public class Extensions
 	{
-		public static readonly java.util.HashSet VIDEO = new java.util.HashSet(".3gp", ".avi", ".flv", ".m2ts", ".m4v", ".mkv", ".mov", ".mp4", ".mpeg", ".mpg", ".mts", ".ogv", ".ts", ".vob", ".webm", ".wmv");
-		public static readonly java.util.HashSet AUDIO = new java.util.HashSet(".aac", ".aiff", ".amr", ".ape", ".flac", ".m4a", ".mka", ".mp3", ".oga", ".ogg", ".opus", ".wav", ".wma");
-		public static readonly java.util.HashSet SUBTITLES = new java.util.HashSet(".ass", ".idx", ".smi", ".srt", ".ssa", ".sub", ".vtt");
-		public static readonly java.util.HashSet PLAYLIST = new java.util.HashSet(".asx", ".cue", ".m3u", ".m3u8", ".pls", ".xspf");
+		public static readonly java.util.HashSet VIDEO = new java.util.HashSet(".3gp", ".avi", ".flv", ".m4v", ".mkv", ".mov", ".mp4", ".mpg", ".ts", ".webm", ".wmv");
+		public static readonly java.util.HashSet AUDIO = new java.util.HashSet(".aac", ".flac", ".m4a", ".mka", ".mp3", ".ogg", ".opus", ".wav", ".wma");
+		public static readonly java.util.HashSet SUBTITLES = new java.util.HashSet(".ass", ".srt", ".ssa", ".sub", ".vtt");
+		public static readonly java.util.HashSet PLAYLIST = new java.util.HashSet(".cue", ".m3u", ".m3u8", ".pls", ".xspf");
 	}
 
 	public class HWDecoderUtil
@@ -216,10 +197,10 @@ namespace JavaSide.org.videolan.libvlc.util
 			public static AudioOutput valueOf(string name) => ValueOf(values(), name);
 		}
 
-		public static Decoder getDecoderFromDevice() => android.os.Build.SDK_INT >= 18 ? Decoder.ALL
-			: android.os.Build.SDK_INT >= 16 ? Decoder.MEDIACODEC : android.os.Build.SDK_INT >= 9 ? Decoder.OMX : Decoder.NONE;
+		public static Decoder getDecoderFromDevice() => Build.SDK_INT >= 18 ? Decoder.ALL
+			: Build.SDK_INT >= 16 ? Decoder.MEDIACODEC : Build.SDK_INT >= 9 ? Decoder.OMX : Decoder.NONE;
 
-		public static AudioOutput getAudioOutputFromDevice() => android.os.Build.SDK_INT < 9 ? AudioOutput.AUDIOTRACK : AudioOutput.ALL;
+		public static AudioOutput getAudioOutputFromDevice() => Build.SDK_INT < 9 ? AudioOutput.AUDIOTRACK : AudioOutput.ALL;
 	}
 
 	public class MediaBrowser
@@ -272,7 +253,7 @@ namespace JavaSide.org.videolan.libvlc.util
 		readonly object listener;
 		volatile bool cancelled;
 
-		/// <summary>The listener is any Java object implementing Listener (object here, so that a managed one, an Acw, fits).</summary>
+		// listener: any Java object implementing Listener (typed object so that a managed one, an Acw, fits).
 		public Dumper(android.net.Uri uri, string filepath, object listener)
 		{
 			this.uri = uri ?? throw new ArgumentException("java.lang.IllegalArgumentException: uri is null");

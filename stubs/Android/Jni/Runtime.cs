@@ -12,7 +12,7 @@ using Java.Interop;
 
 namespace Android.Runtime
 {
-	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Constructor | AttributeTargets.Property | AttributeTargets.Field)]
+	[AttributeUsage(AttributeTargets.All)]
 	public sealed class RegisterAttribute : Attribute
 	{
 		public RegisterAttribute(string name) => Name = name;
@@ -39,12 +39,13 @@ namespace Android.Runtime
 		IntPtr Handle { get; }
 	}
 
-	[StructLayout(LayoutKind.Explicit)]
+	[StructLayout(LayoutKind.Explicit, Size = 8)]
 	public struct JValue
 	{
-		[FieldOffset(0)] long j;
-		public JValue(bool value) : this() => j = value ? 1 : 0;
-		public JValue(float value) : this() => j = BitConverter.SingleToInt32Bits(value) & 0xffffffffL;
+		[FieldOffset(0)] int i;
+		[FieldOffset(0)] float f;
+		public JValue(bool value) : this() => i = value ? 1 : 0;
+		public JValue(float value) : this() => f = value;
 	}
 
 	public static class JNINativeWrapper
@@ -59,7 +60,7 @@ namespace Android.Runtime
 
 	public static unsafe class JNIEnv
 	{
-		static readonly List<(string Name, string Sig)> methodIds = new List<(string, string)> { default };
+		static readonly List<(string Name, string Sig)> methodIds = new() { default };
 
 		public static IntPtr NewString(string text) => Jvm.NewRef(text, false);
 		public static IntPtr NewGlobalRef(IntPtr handle) => Jvm.NewRef(Jvm.Deref(handle), true);
@@ -76,12 +77,9 @@ namespace Android.Runtime
 		public static Array GetArray(IntPtr handle, JniHandleOwnership transfer, Type elementType)
 		{
 			var source = (Array)Jvm.Deref(handle);
-			if (source == null)
-				return null;
-			var result = Array.CreateInstance(elementType, source.Length);
-			for (int i = 0; i < source.Length; i++)
-				result.SetValue(elementType == typeof(string) ? source.GetValue(i)
-					: Java.Lang.Object.GetObject(Jvm.NewRef(source.GetValue(i), false), JniHandleOwnership.TransferLocalRef, elementType), i);
+			var result = source == null ? null : Array.CreateInstance(elementType, source.Length);
+			for (int i = 0; i < result?.Length; i++)
+				result.SetValue(elementType == typeof(string) ? source.GetValue(i) : Java.Lang.Object.GetObject(Jvm.NewRef(source.GetValue(i), false), JniHandleOwnership.TransferLocalRef, elementType), i);
 			Jvm.Release(handle, transfer);
 			return result;
 		}
@@ -92,10 +90,9 @@ namespace Android.Runtime
 
 		public static IntPtr GetMethodID(IntPtr klass, string name, string sig)
 		{
-			Jvm.Deref(klass);
 			lock (methodIds) {
 				methodIds.Add((name, sig));
-				return (IntPtr)(methodIds.Count - 1);
+				return methodIds.Count - 1;
 			}
 		}
 
@@ -126,7 +123,6 @@ namespace Java.Interop
 	[StructLayout(LayoutKind.Explicit)]
 	public struct JniArgumentValue
 	{
-		[FieldOffset(0)] internal long j;
 		[FieldOffset(0)] internal int i;
 		[FieldOffset(0)] internal float f;
 		[FieldOffset(0)] internal IntPtr l;
@@ -161,32 +157,24 @@ namespace Java.Interop
 		public JniStaticFields StaticFields => new JniStaticFields(Class);
 	}
 
-	public sealed unsafe class JniInstanceMethods
+	public sealed unsafe class JniInstanceMethods(JniPeerMembers members)
 	{
-		readonly JniPeerMembers members;
-		internal JniInstanceMethods(JniPeerMembers members) => this.members = members;
-
 		public JniObjectReference StartCreateInstance(string ctorSig, Type declaringType, JniArgumentValue* args)
 			=> new JniObjectReference(Jvm.New(members.Class, ctorSig, args));
 		public void FinishCreateInstance(string ctorSig, IJavaPeerable self, JniArgumentValue* args) { }
-		public void InvokeVirtualVoidMethod(string id, IJavaPeerable self, JniArgumentValue* args) => Jvm.Invoke(self, id, args);
-		public int InvokeVirtualInt32Method(string id, IJavaPeerable self, JniArgumentValue* args) => (int)Jvm.Invoke(self, id, args);
+		public void InvokeVirtualVoidMethod(string id, IJavaPeerable self, JniArgumentValue* args) => Jvm.Invoke(null, self, id, args);
+		public int InvokeVirtualInt32Method(string id, IJavaPeerable self, JniArgumentValue* args) => (int)Jvm.Invoke(null, self, id, args);
 	}
 
-	public sealed unsafe class JniStaticMethods
+	public sealed unsafe class JniStaticMethods(JniPeerMembers members)
 	{
-		readonly JniPeerMembers members;
-		internal JniStaticMethods(JniPeerMembers members) => this.members = members;
-
 		public JniObjectReference InvokeObjectMethod(string id, JniArgumentValue* args)
-			=> new JniObjectReference(Jvm.NewRef(Jvm.Invoke(members.Class, id, args), false));
-		public bool InvokeBooleanMethod(string id, JniArgumentValue* args) => (bool)Jvm.Invoke(members.Class, id, args);
+			=> new JniObjectReference(Jvm.NewRef(Jvm.Invoke(members.Class, null, id, args), false));
+		public bool InvokeBooleanMethod(string id, JniArgumentValue* args) => (bool)Jvm.Invoke(members.Class, null, id, args);
 	}
 
-	public sealed class JniStaticFields
+	public sealed class JniStaticFields(Jvm.JClass klass)
 	{
-		readonly Jvm.JClass klass;
-		internal JniStaticFields(Jvm.JClass klass) => this.klass = klass;
 		public JniObjectReference GetObjectValue(string id) => new JniObjectReference(Jvm.NewRef(Jvm.Field(klass.Impl, id).GetValue(null), false));
 	}
 
@@ -207,25 +195,16 @@ namespace Java.Interop
 	// The stand-in JVM; public so that callers can hand over a Java-side object (NewLocalRef) and count references.
 	public static unsafe class Jvm
 	{
-		public sealed class JClass
-		{
-			internal JClass(string name, Type impl) { Name = name; Impl = impl; }
-			public string Name { get; }
-			public Type Impl { get; }
-		}
+		public sealed record JClass(string Name, Type Impl);
 
 		// A Java object implemented by managed code (Android Callable Wrapper): its peer does the work.
-		public sealed class Acw
-		{
-			internal Acw(string className) => ClassName = className;
-			public string ClassName { get; }
-		}
+		public sealed record Acw(string ClassName);
 
 		static readonly object gate = new object();
-		static readonly Dictionary<IntPtr, (object Target, bool Global)> refs = new Dictionary<IntPtr, (object, bool)>();
-		static readonly Dictionary<object, Java.Lang.Object> peers = new Dictionary<object, Java.Lang.Object>(ReferenceEqualityComparer.Instance);
-		static readonly Dictionary<string, JClass> classes = new Dictionary<string, JClass>();
-		static long last;
+		static readonly Dictionary<IntPtr, (object Target, bool Global)> refs = new();
+		static readonly Dictionary<object, Java.Lang.Object> peers = new(ReferenceEqualityComparer.Instance);
+		static readonly Dictionary<string, JClass> classes = new();
+		static nint last;
 
 		public static int LocalRefCount { get { lock (gate) return refs.Values.Count(r => !r.Global); } }
 
@@ -233,29 +212,28 @@ namespace Java.Interop
 
 		internal static IntPtr NewRef(object target, bool global)
 		{
-			if (target == null)
-				return IntPtr.Zero;
-			lock (gate) {
-				refs[(IntPtr)(++last)] = (target, global);
-				return (IntPtr)last;
-			}
+			lock (gate)
+				return target == null ? 0 : Add(++last, (target, global));
 		}
 
+		static IntPtr Add(IntPtr handle, (object, bool) r)
+		{
+			refs.Add(handle, r);
+			return handle;
+		}
+
+		// An unknown handle throws: a double delete or a use after delete.
 		public static object Deref(IntPtr handle)
 		{
-			if (handle == IntPtr.Zero)
-				return null;
 			lock (gate)
-				return refs.TryGetValue(handle, out var r) ? r.Target : throw new InvalidOperationException($"JNI ERROR: invalid reference 0x{handle:x}");
+				return handle == 0 ? null : refs.TryGetValue(handle, out var r) ? r.Target : throw new InvalidOperationException($"JNI ERROR: bad reference {handle}");
 		}
 
 		internal static void DeleteRef(IntPtr handle, bool global)
 		{
-			if (handle == IntPtr.Zero)
-				return;
 			lock (gate)
-				if (!refs.TryGetValue(handle, out var r) || r.Global != global || !refs.Remove(handle))
-					throw new InvalidOperationException($"JNI ERROR: deleting invalid {(global ? "global" : "local")} reference 0x{handle:x}");
+				if (handle != 0 && !(refs.TryGetValue(handle, out var r) && r.Global == global && refs.Remove(handle)))
+					throw new InvalidOperationException($"JNI ERROR: bad {(global ? "global" : "local")} reference {handle}");
 		}
 
 		internal static void Release(IntPtr handle, JniHandleOwnership transfer)
@@ -289,9 +267,7 @@ namespace Java.Interop
 				yield return i;
 		}
 
-		internal static bool IsInstanceOf(object target, JClass klass) => target is Acw acw
-			? acw.ClassName == klass.Name || Chain(PeerOf(acw).GetType()).Any(t => t.GetCustomAttribute<RegisterAttribute>(false)?.Name == klass.Name)
-			: klass.Impl != null && klass.Impl.IsInstanceOfType(target);
+		internal static bool IsInstanceOf(object target, JClass klass) => target is Acw acw ? acw.ClassName == klass.Name : klass.Impl?.IsInstanceOfType(target) == true;
 
 		internal static string AcwName(Type type) => type.GetCustomAttribute<RegisterAttribute>(false) is { DoNotGenerateAcw: false } r ? r.Name : "acw/" + type.FullName;
 
@@ -309,13 +285,12 @@ namespace Java.Interop
 		}
 
 		internal static object[] Decode(string sig, JniArgumentValue* args)
-			=> Params(sig).Select((p, i) => p == "Z" ? args[i].i != 0 : p == "I" ? args[i].i : p == "F" ? args[i].f : p == "J" ? args[i].j : Deref(args[i].l)).ToArray();
+			=> Params(sig).Select((p, i) => p == "Z" ? args[i].i != 0 : p == "I" ? args[i].i : p == "F" ? args[i].f : Deref(args[i].l)).ToArray();
 
 		static bool Fits(Type type, string code) => code switch {
 			"Z" => type == typeof(bool),
 			"I" => type == typeof(int),
 			"F" => type == typeof(float),
-			"J" => type == typeof(long),
 			_ => !type.IsValueType && (type == typeof(object) || (code[0] == 'L' ? FindClass(code.Substring(1, code.Length - 2)).Impl : null) is Type t && type.IsAssignableFrom(t)),
 		};
 
@@ -343,13 +318,11 @@ namespace Java.Interop
 			return NewRef(Run(ctor, null, Decode(sig, args)), false);
 		}
 
-		internal static object Invoke(IJavaPeerable self, string id, JniArgumentValue* args) => Invoke(null, Deref(self.PeerReference.Handle), id, args);
-		internal static object Invoke(JClass klass, string id, JniArgumentValue* args) => Invoke(klass, null, id, args);
-
-		static object Invoke(JClass klass, object target, string id, JniArgumentValue* args)
+		// A binding call: on `self`, or on the class when self is null.
+		internal static object Invoke(JClass klass, IJavaPeerable self, string id, JniArgumentValue* args)
 		{
-			int dot = id.IndexOf('.');
-			string name = id.Substring(0, dot), sig = id.Substring(dot + 1);
+			string name = id.Substring(0, id.IndexOf('.')), sig = id.Substring(name.Length + 1);
+			var target = Deref(self?.PeerReference.Handle ?? 0);
 			return target == null ? CallOn(klass.Impl, null, name, sig, Decode(sig, args)) : Call(target, name, sig, Decode(sig, args));
 		}
 
@@ -376,13 +349,12 @@ namespace Java.Interop
 			var connector = method.GetCustomAttribute<RegisterAttribute>().Connector.Split(':');
 			var owner = connector.Length == 1 ? method.DeclaringType : method.DeclaringType.Assembly.GetType(connector[1].Split(',')[0].Replace('/', '+'), true);
 			var handler = (Delegate)owner.GetMethod(connector[0], BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, null);
-			var self = NewRef(Deref(peer.Handle), false);
-			var locals = args.Select(a => a is ValueType ? IntPtr.Zero : NewRef(a, false)).ToArray();
+			// JNI passes (env, this, args): objects as local references that live for the call.
+			var refs = args.Prepend(Deref(peer.Handle)).Select(a => a is ValueType ? a : NewRef(a, false)).ToArray();
 			try {
-				return Run(handler.Method, handler.Target, new object[] { IntPtr.Zero, self }.Concat(args.Select((a, i) => a is ValueType ? a : locals[i])).ToArray());
+				return Run(handler.Method, handler.Target, refs.Prepend(IntPtr.Zero).ToArray());
 			} finally {
-				DeleteRef(self, false);
-				foreach (var r in locals)
+				foreach (var r in refs.OfType<IntPtr>())
 					DeleteRef(r, false);
 			}
 		}

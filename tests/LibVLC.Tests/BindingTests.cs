@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Android.Runtime;
+using Java.Interop;
+using Org.Videolan.Libvlc.Util;
+using Xunit;
+using Build = JavaSide.android.os.Build;
+using Uri = Android.Net.Uri;
+
+// One class: the tests share the stand-in JVM's counters and device facts, so they run one after another.
+public class BindingTests : IDisposable
+{
+	readonly string dir = Directory.CreateTempSubdirectory("libvlc").FullName;
+
+	public void Dispose() => Directory.Delete(dir, true);
+
+	class Listener : Java.Lang.Object, Dumper.IListener
+	{
+		public readonly List<float> Progress = new List<float>();
+		public bool? Finished;
+		public Action<float> OnEach;
+		public void OnProgress(float p0) { Progress.Add(p0); OnEach?.Invoke(p0); }
+		public void OnFinish(bool p0) => Finished = p0;
+	}
+
+	[Fact]
+	public void VLCUtil_encodes_and_checks_the_machine()
+	{
+		Assert.Equal("/a%20b%20c/%C3%A9?x=1", VLCUtil.EncodeVLCString("/a b%20c/é?x=1"));
+		Assert.Equal("file:///data/a%20b.mkv", VLCUtil.UriFromMrl("/data/a b.mkv").ToString());
+		Assert.Equal("http://h/x%20y", VLCUtil.EncodeVLCUri(Uri.Parse("http://h/x y")));
+		Assert.True(VLCUtil.GetMachineSpecs().Processors >= 1);
+		Assert.Contains(VLCUtil.GetABIList()[0], VLCUtil.GetABIList21());
+		var specs = new VLCUtil.MachineSpecs { Frequency = 1.5f, HasNeon = true, Processors = 8 };
+		Assert.Equal((1.5f, true, false, 8), (specs.Frequency, specs.HasNeon, specs.HasX86, specs.Processors));
+		Assert.True(VLCUtil.HasCompatibleCPU(new Android.Content.Context()));
+		Assert.Null(VLCUtil.ErrorMsg);
+		var abis = Build.SUPPORTED_ABIS;
+		Build.SUPPORTED_ABIS = new[] { "mips" };
+		try {
+			Assert.False(VLCUtil.HasCompatibleCPU(new Android.Content.Context()));
+			Assert.Contains("mips", VLCUtil.ErrorMsg);
+		} finally {
+			Build.SUPPORTED_ABIS = abis;
+		}
+	}
+
+	class Attrs : Java.Lang.Object, Android.Util.IAttributeSet { }
+
+	[Fact]
+	public void VLCVideoLayout_is_a_FrameLayout_built_from_its_arguments()
+	{
+		var attrs = new Attrs();
+		Android.Widget.FrameLayout layout = new VLCVideoLayout(new Android.Content.Context(), attrs, 1, 2);
+		var java = (JavaSide.org.videolan.libvlc.util.VLCVideoLayout)Jvm.Deref(layout.Handle);
+		Assert.Equal((2, 1), (java.defStyleRes, java.defStyleAttr));
+		Assert.Same(attrs, Java.Lang.Object.GetObject<Attrs>(Jvm.NewLocalRef(java.attrs), JniHandleOwnership.TransferLocalRef));
+		Assert.Throws<NullReferenceException>(() => new VLCVideoLayout(null));
+	}
+
+	[Fact]
+	public void Extensions_are_sets_of_dotted_extensions()
+	{
+		Assert.Contains(".mkv", Extensions.Video.ToString());
+		Assert.Contains(".srt", Extensions.Subtitles.ToString());
+		Assert.True(Extensions.Audio.Size() > 0 && Extensions.Playlist.Size() > 0);
+	}
+
+	[Fact]
+	public void HWDecoderUtil_enums_and_device_tables()
+	{
+		Assert.Equal("UNKNOWN NONE OMX MEDIACODEC ALL", string.Join(" ", (object[])HWDecoderUtil.Decoder.Values()));
+		Assert.Same(HWDecoderUtil.Decoder.Omx, HWDecoderUtil.Decoder.Values()[2]);
+		Assert.Same(HWDecoderUtil.AudioOutput.All, HWDecoderUtil.AudioOutput.ValueOf("ALL"));
+		var e = Assert.Throws<ArgumentException>(() => HWDecoderUtil.Decoder.ValueOf("NOPE"));
+		Assert.StartsWith("java.lang.IllegalArgumentException", e.Message);
+		int sdk = Build.SDK_INT;
+		Build.SDK_INT = 16;
+		Assert.Same(HWDecoderUtil.Decoder.Mediacodec, HWDecoderUtil.DecoderFromDevice);
+		Build.SDK_INT = 8;
+		Assert.Same(HWDecoderUtil.AudioOutput.Audiotrack, HWDecoderUtil.AudioOutputFromDevice);
+		Build.SDK_INT = sdk;
+		Assert.Same(HWDecoderUtil.Decoder.All, HWDecoderUtil.DecoderFromDevice);
+	}
+
+	[Fact]
+	public void MediaBrowser_browses_a_folder_by_path_or_uri()
+	{
+		foreach (var name in new[] { "a.mkv", "b.TXT", ".c.mp3" })
+			File.WriteAllText(Path.Combine(dir, name), name);
+		Directory.CreateDirectory(Path.Combine(dir, "sub"));
+		var mb = Java.Lang.Object.GetObject<MediaBrowser>(Jvm.NewLocalRef(new JavaSide.org.videolan.libvlc.util.MediaBrowser()), JniHandleOwnership.TransferLocalRef);
+		mb.Browse(dir, 0);
+		Assert.Equal(3, mb.MediaCount);
+		mb.SetIgnoreFileTypes("srt; txt");
+		mb.Browse(Uri.Parse("file://" + dir), MediaBrowser.Flag.ShowHiddenFiles);
+		Assert.Equal(3, mb.MediaCount);
+		mb.DiscoverNetworkShares("smb");
+		Assert.Equal(0, mb.MediaCount);
+		Assert.Throws<ArgumentException>(() => mb.DiscoverNetworkShares("nope"));
+		mb.Release();
+		Assert.Throws<InvalidOperationException>(() => mb.Browse(dir, 0));
+	}
+
+	[Fact]
+	public void Dumper_copies_with_progress_and_cancels()
+	{
+		string src = Path.Combine(dir, "in.mp4"), dst = Path.Combine(dir, "out.mp4");
+		File.WriteAllBytes(src, new byte[150_000]);
+		var listener = new Listener();
+		new Dumper(Uri.Parse("file://" + src), dst, listener).Start();
+		Assert.Equal(new[] { 131072 * 100f / 150000, 100f }, listener.Progress.GetRange(1, 2));
+		Assert.True(listener.Finished);
+		Assert.Equal(150_000, new FileInfo(dst).Length);
+
+		var canceller = new Listener();
+		var dumper = new Dumper(VLCUtil.UriFromMrl(src), dst + "2", canceller);
+		canceller.OnEach = _ => dumper.Cancel();
+		dumper.Start();
+		Assert.Equal((1, false), (canceller.Progress.Count, canceller.Finished));
+		Assert.False(File.Exists(dst + "2"));
+	}
+
+	[Fact]
+	public void Dispatch_releases_string_and_object_handles()
+	{
+		int before = Jvm.LocalRefCount;
+		VLCUtil.UriFromMrl("/x y").Dispose();
+		VLCUtil.GetABIList();
+		HWDecoderUtil.Decoder.Values();
+		Assert.Throws<ArgumentException>(() => HWDecoderUtil.AudioOutput.ValueOf("NOPE"));
+		using (var mb = Java.Lang.Object.GetObject<MediaBrowser>(Jvm.NewLocalRef(new JavaSide.org.videolan.libvlc.util.MediaBrowser()), JniHandleOwnership.TransferLocalRef))
+			mb.Browse("/nowhere", 0);
+		Assert.Equal(before, Jvm.LocalRefCount);
+		Assert.Throws<InvalidOperationException>(() => JNIEnv.DeleteLocalRef((IntPtr)int.MaxValue));
+	}
+}
