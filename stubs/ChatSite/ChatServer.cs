@@ -101,7 +101,7 @@ namespace ChatSite {
 		static bool B(JsonElement[] a, int i) => S(a, i) is "true" or "1";
 
 		void CreateStartRooms() {
-			var admin = users.First(u => u.Level == "admin");
+			var admin = users.FirstOrDefault(u => u.Level == "admin") ?? users[0];
 			NewRoom("Lobby", "Say hello", "", 0, "Welcome to the Lobby!", Uri.EscapeDataString(admin.Name), "0", admin.SiteId, "client" + admin.SiteId, "127.0.0.1", Now - 3600);
 			NewRoom("Music", "Songs and bands", "", 0, "Welcome to Music!", Uri.EscapeDataString(admin.Name), "0", admin.SiteId, "client" + admin.SiteId, "127.0.0.1", Now - 60);
 		}
