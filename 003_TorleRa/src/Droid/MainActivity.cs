@@ -1,4 +1,5 @@
 using System;
+using System.Buffers;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -31,6 +32,11 @@ using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 
+[assembly: Dependency(typeof(TorleRa.Droid.Device))]
+[assembly: ExportRenderer(typeof(HtmlFormattedLabel), typeof(HtmlFormattedLabelRenderer))]
+[assembly: ExportRenderer(typeof(UserStreamView), typeof(UserStreamViewRenderer))]
+[assembly: ExportRenderer(typeof(TorleRa.Views.ChatEntry), typeof(ChatEntryRenderer))]
+
 namespace TorleRa.Droid
 {
     [Activity(Label = "AlbeNor", Icon = "@mipmap/ic_launcher", Theme="@style/MyTheme.Splash", MainLauncher = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation, WindowSoftInputMode = SoftInput.AdjustResize | SoftInput.StateVisible)]
@@ -62,6 +68,7 @@ namespace TorleRa.Droid
             SetTheme(Resource.Style.MyTheme);
             Forms.Init(this, bundle);
             ((Device)DependencyService.Get<WeldaFen.IChatDelegate>()).Init(this);
+            App.HttpClientFactory = CreateHttpClient;
             LoadApplication(new App());
             Xamarin.Forms.Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>().UseWindowSoftInputModeAdjust(Xamarin.Forms.PlatformConfiguration.AndroidSpecific.WindowSoftInputModeAdjust.Pan);
             CrossCurrentActivity.Current.Init(this, bundle);
