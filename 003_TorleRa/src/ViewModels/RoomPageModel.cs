@@ -243,6 +243,9 @@ namespace TorleRa.ViewModels
 		{
 			Device.BeginInvokeOnMainThread(() =>
 			{
+				// A disconnect is told by the rooms list; other reasons (a kick) are told here.
+				if (e != null && !(e is RtmpSharp.Net.ClientDisconnectedException))
+					Application.Current.MainPage.DisplayAlert(Room.Info.Name, e.Message, "OK");
 				CanChat = false;
 				if (followed != null)
 					((INotifyCollectionChanged)followed.Users).CollectionChanged -= ChatUsers_CollectionChanged;
