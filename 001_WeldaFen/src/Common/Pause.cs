@@ -33,10 +33,11 @@ namespace Common {
             _count--;
 
             if (_count <= 0) {
-                // Invoking clears all waiters at once; a continuation that re-subscribes lands on
-                // the fresh list because the null assignment runs after Invoke returns.
-                _onComplete?.Invoke();
+                // Invoking clears all waiters at once; the list is emptied before they run, so a
+                // continuation that re-subscribes lands on the fresh list and is not dropped.
+                var onComplete = _onComplete;
                 _onComplete = null;
+                onComplete?.Invoke();
             }
         }
 
