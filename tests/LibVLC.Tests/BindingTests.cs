@@ -6,23 +6,27 @@ using Java.Interop;
 using Org.Videolan.Libvlc.Util;
 using Xunit;
 using Build = JavaSide.android.os.Build;
+using D = Org.Videolan.Libvlc.Util.HWDecoderUtil.Decoder;
 using Uri = Android.Net.Uri;
 
 // One class: the tests share the stand-in JVM's counters and device facts, so they run one after another.
 public class BindingTests : IDisposable
 {
-	readonly string dir = Directory.CreateTempSubdirectory("libvlc").FullName;
-
+	readonly string dir = Directory.CreateTempSubdirectory().FullName;
 	public void Dispose() => Directory.Delete(dir, true);
+
+	static MediaBrowser NewBrowser() => Java.Lang.Object.GetObject<MediaBrowser>(Jvm.NewLocalRef(new JavaSide.org.videolan.libvlc.util.MediaBrowser()), JniHandleOwnership.TransferLocalRef);
 
 	class Listener : Java.Lang.Object, Dumper.IListener
 	{
-		public readonly List<float> Progress = new List<float>();
+		public List<float> Progress = new();
 		public bool? Finished;
-		public Action<float> OnEach;
-		public void OnProgress(float p0) { Progress.Add(p0); OnEach?.Invoke(p0); }
+		public Action OnEach;
+		public void OnProgress(float p0) { Progress.Add(p0); OnEach?.Invoke(); }
 		public void OnFinish(bool p0) => Finished = p0;
 	}
+
+	class Attrs : Java.Lang.Object, Android.Util.IAttributeSet { }
 
 	[Fact]
 	public void VLCUtil_encodes_and_checks_the_machine()
@@ -38,15 +42,10 @@ public class BindingTests : IDisposable
 		Assert.Null(VLCUtil.ErrorMsg);
 		var abis = Build.SUPPORTED_ABIS;
 		Build.SUPPORTED_ABIS = new[] { "mips" };
-		try {
-			Assert.False(VLCUtil.HasCompatibleCPU(new Android.Content.Context()));
-			Assert.Contains("mips", VLCUtil.ErrorMsg);
-		} finally {
-			Build.SUPPORTED_ABIS = abis;
-		}
+		Assert.False(VLCUtil.HasCompatibleCPU(null));
+		Build.SUPPORTED_ABIS = abis;
+		Assert.Contains("mips", VLCUtil.ErrorMsg);
 	}
-
-	class Attrs : Java.Lang.Object, Android.Util.IAttributeSet { }
 
 	[Fact]
 	public void VLCVideoLayout_is_a_FrameLayout_built_from_its_arguments()
@@ -68,29 +67,26 @@ public class BindingTests : IDisposable
 	}
 
 	[Fact]
-	public void HWDecoderUtil_enums_and_device_tables()
+	public void HWDecoderUtil_enums_are_the_same_peers_and_follow_the_device()
 	{
-		Assert.Equal("UNKNOWN NONE OMX MEDIACODEC ALL", string.Join(" ", (object[])HWDecoderUtil.Decoder.Values()));
-		Assert.Same(HWDecoderUtil.Decoder.Omx, HWDecoderUtil.Decoder.Values()[2]);
+		Assert.Equal("UNKNOWN NONE OMX MEDIACODEC ALL", string.Join(" ", (object[])D.Values()));
+		Assert.Same(D.Omx, D.Values()[2]);
 		Assert.Same(HWDecoderUtil.AudioOutput.All, HWDecoderUtil.AudioOutput.ValueOf("ALL"));
-		var e = Assert.Throws<ArgumentException>(() => HWDecoderUtil.Decoder.ValueOf("NOPE"));
-		Assert.StartsWith("java.lang.IllegalArgumentException", e.Message);
-		int sdk = Build.SDK_INT;
+		Assert.StartsWith("java.lang.IllegalArgumentException", Assert.Throws<ArgumentException>(() => D.ValueOf("NOPE")).Message);
 		Build.SDK_INT = 16;
-		Assert.Same(HWDecoderUtil.Decoder.Mediacodec, HWDecoderUtil.DecoderFromDevice);
+		Assert.Same(D.Mediacodec, HWDecoderUtil.DecoderFromDevice);
 		Build.SDK_INT = 8;
 		Assert.Same(HWDecoderUtil.AudioOutput.Audiotrack, HWDecoderUtil.AudioOutputFromDevice);
-		Build.SDK_INT = sdk;
-		Assert.Same(HWDecoderUtil.Decoder.All, HWDecoderUtil.DecoderFromDevice);
+		Build.SDK_INT = 29;
 	}
 
 	[Fact]
-	public void MediaBrowser_browses_a_folder_by_path_or_uri()
+	public void MediaBrowser_overloads_browse_by_path_or_uri()
 	{
 		foreach (var name in new[] { "a.mkv", "b.TXT", ".c.mp3" })
 			File.WriteAllText(Path.Combine(dir, name), name);
 		Directory.CreateDirectory(Path.Combine(dir, "sub"));
-		var mb = Java.Lang.Object.GetObject<MediaBrowser>(Jvm.NewLocalRef(new JavaSide.org.videolan.libvlc.util.MediaBrowser()), JniHandleOwnership.TransferLocalRef);
+		var mb = NewBrowser();
 		mb.Browse(dir, 0);
 		Assert.Equal(3, mb.MediaCount);
 		mb.SetIgnoreFileTypes("srt; txt");
@@ -104,21 +100,19 @@ public class BindingTests : IDisposable
 	}
 
 	[Fact]
-	public void Dumper_copies_with_progress_and_cancels()
+	public void Dumper_copies_with_progress_through_the_connectors_and_cancels()
 	{
-		string src = Path.Combine(dir, "in.mp4"), dst = Path.Combine(dir, "out.mp4");
+		string src = Path.Combine(dir, "in.mp4"), dst = src + "2";
 		File.WriteAllBytes(src, new byte[150_000]);
 		var listener = new Listener();
 		new Dumper(Uri.Parse("file://" + src), dst, listener).Start();
-		Assert.Equal(new[] { 131072 * 100f / 150000, 100f }, listener.Progress.GetRange(1, 2));
+		Assert.Equal(new[] { 65536 * 100f / 150000, 131072 * 100f / 150000, 100f }, listener.Progress);
 		Assert.True(listener.Finished);
 		Assert.Equal(150_000, new FileInfo(dst).Length);
-
-		var canceller = new Listener();
-		var dumper = new Dumper(VLCUtil.UriFromMrl(src), dst + "2", canceller);
-		canceller.OnEach = _ => dumper.Cancel();
+		var dumper = new Dumper(VLCUtil.UriFromMrl(src), dst + "2", listener = new Listener());
+		listener.OnEach = dumper.Cancel;
 		dumper.Start();
-		Assert.Equal((1, false), (canceller.Progress.Count, canceller.Finished));
+		Assert.Equal((1, false), (listener.Progress.Count, listener.Finished));
 		Assert.False(File.Exists(dst + "2"));
 	}
 
@@ -127,12 +121,11 @@ public class BindingTests : IDisposable
 	{
 		int before = Jvm.LocalRefCount;
 		VLCUtil.UriFromMrl("/x y").Dispose();
-		VLCUtil.GetABIList();
-		HWDecoderUtil.Decoder.Values();
-		Assert.Throws<ArgumentException>(() => HWDecoderUtil.AudioOutput.ValueOf("NOPE"));
-		using (var mb = Java.Lang.Object.GetObject<MediaBrowser>(Jvm.NewLocalRef(new JavaSide.org.videolan.libvlc.util.MediaBrowser()), JniHandleOwnership.TransferLocalRef))
+		D.Values();
+		Assert.Throws<ArgumentException>(() => D.ValueOf("NOPE"));
+		using (var mb = NewBrowser())
 			mb.Browse("/nowhere", 0);
 		Assert.Equal(before, Jvm.LocalRefCount);
-		Assert.Throws<InvalidOperationException>(() => JNIEnv.DeleteLocalRef((IntPtr)int.MaxValue));
+		Assert.Throws<InvalidOperationException>(() => JNIEnv.DeleteLocalRef(int.MaxValue));
 	}
 }

@@ -1,6 +1,5 @@
-// Stands in for Mono.Android's Java.Lang.Object: a managed peer holding a global reference
-// into the stand-in JVM (Jvm.cs). A managed subclass built with `new` gets a Java object of its own
-// (the managed object itself plays its Android Callable Wrapper).
+// Stands in for Mono.Android's Java.Lang.Object: a managed peer holding a global reference into the stand-in JVM
+// (Runtime.cs). A managed subclass built with `new` gets a Java object of its own: an Acw that calls back into it.
 using System;
 using Android.Runtime;
 using Java.Interop;
@@ -18,7 +17,7 @@ namespace Java.Lang
 		public Object() => SetHandle(Jvm.NewLocalRef(new Jvm.Acw(Jvm.AcwName(GetType()))), JniHandleOwnership.TransferLocalRef);
 
 		public IntPtr Handle => handle;
-		public JniObjectReference PeerReference => new JniObjectReference(handle);
+		public JniObjectReference PeerReference => new(handle);
 		public virtual JniPeerMembers JniPeerMembers => _members;
 		protected virtual IntPtr ThresholdClass => JniPeerMembers.JniPeerType.PeerReference.Handle;
 		protected virtual Type ThresholdType => typeof(Object);
@@ -33,11 +32,7 @@ namespace Java.Lang
 			Jvm.Attach(Jvm.Deref(handle), this);
 		}
 
-		public void Dispose()
-		{
-			Dispose(true);
-			GC.SuppressFinalize(this);
-		}
+		public void Dispose() => Dispose(true);
 
 		protected virtual void Dispose(bool disposing)
 		{

@@ -13,13 +13,11 @@ using Java.Interop;
 namespace Android.Runtime
 {
 	[AttributeUsage(AttributeTargets.All)]
-	public sealed class RegisterAttribute : Attribute
+	public sealed class RegisterAttribute(string name, string signature = null, string connector = null) : Attribute
 	{
-		public RegisterAttribute(string name) => Name = name;
-		public RegisterAttribute(string name, string signature, string connector) : this(name) { Signature = signature; Connector = connector; }
-		public string Name { get; }
-		public string Signature { get; }
-		public string Connector { get; }
+		public string Name => name;
+		public string Signature => signature;
+		public string Connector => connector;
 		public bool DoNotGenerateAcw { get; set; }
 	}
 
@@ -53,10 +51,7 @@ namespace Android.Runtime
 		public static Delegate CreateDelegate(Delegate dlg) => dlg;
 	}
 
-	public class XAPeerMembers : JniPeerMembers
-	{
-		public XAPeerMembers(string jniPeerTypeName, Type managedPeerType) : base(jniPeerTypeName, managedPeerType) { }
-	}
+	public class XAPeerMembers(string jniPeerTypeName, Type managedPeerType) : JniPeerMembers(jniPeerTypeName, managedPeerType);
 
 	public static unsafe class JNIEnv
 	{
@@ -114,11 +109,7 @@ namespace Java.Interop
 		JniObjectReference PeerReference { get; }
 	}
 
-	public struct JniObjectReference
-	{
-		public JniObjectReference(IntPtr handle) => Handle = handle;
-		public IntPtr Handle { get; }
-	}
+	public readonly record struct JniObjectReference(IntPtr Handle);
 
 	[StructLayout(LayoutKind.Explicit)]
 	public struct JniArgumentValue
@@ -130,37 +121,24 @@ namespace Java.Interop
 		public JniArgumentValue(int value) : this() => i = value;
 	}
 
-	public sealed class JniType
+	public sealed record JniType(JniObjectReference PeerReference);
+
+	public class JniPeerMembers(string jniPeerTypeName, Type managedPeerType)
 	{
-		internal JniType(IntPtr handle) => PeerReference = new JniObjectReference(handle);
-		public JniObjectReference PeerReference { get; }
-	}
-
-	public class JniPeerMembers
-	{
-		readonly Lazy<JniType> type;
-
-		public JniPeerMembers(string jniPeerTypeName, Type managedPeerType)
-		{
-			ManagedPeerType = managedPeerType;
-			type = new Lazy<JniType>(() => new JniType(Jvm.NewRef(Jvm.FindClass(jniPeerTypeName), true)));
-			InstanceMethods = new JniInstanceMethods(this);
-			StaticMethods = new JniStaticMethods(this);
-		}
-
+		JniType type;
 		internal Jvm.JClass Class => (Jvm.JClass)Jvm.Deref(JniPeerType.PeerReference.Handle);
-		public JniType JniPeerType => type.Value;
-		public Type ManagedPeerType { get; }
-		public JniInstanceMethods InstanceMethods { get; }
-		public JniStaticMethods StaticMethods { get; }
-		public JniInstanceFields InstanceFields { get; } = new JniInstanceFields();
-		public JniStaticFields StaticFields => new JniStaticFields(Class);
+		public JniType JniPeerType => type ??= new(new(Jvm.NewRef(Jvm.FindClass(jniPeerTypeName), true)));
+		public Type ManagedPeerType => managedPeerType;
+		public JniInstanceMethods InstanceMethods => new(this);
+		public JniStaticMethods StaticMethods => new(this);
+		public JniInstanceFields InstanceFields => new();
+		public JniStaticFields StaticFields => new(Class);
 	}
 
 	public sealed unsafe class JniInstanceMethods(JniPeerMembers members)
 	{
 		public JniObjectReference StartCreateInstance(string ctorSig, Type declaringType, JniArgumentValue* args)
-			=> new JniObjectReference(Jvm.New(members.Class, ctorSig, args));
+			=> new(Jvm.New(members.Class, ctorSig, args));
 		public void FinishCreateInstance(string ctorSig, IJavaPeerable self, JniArgumentValue* args) { }
 		public void InvokeVirtualVoidMethod(string id, IJavaPeerable self, JniArgumentValue* args) => Jvm.Invoke(null, self, id, args);
 		public int InvokeVirtualInt32Method(string id, IJavaPeerable self, JniArgumentValue* args) => (int)Jvm.Invoke(null, self, id, args);
@@ -169,13 +147,13 @@ namespace Java.Interop
 	public sealed unsafe class JniStaticMethods(JniPeerMembers members)
 	{
 		public JniObjectReference InvokeObjectMethod(string id, JniArgumentValue* args)
-			=> new JniObjectReference(Jvm.NewRef(Jvm.Invoke(members.Class, null, id, args), false));
+			=> new(Jvm.NewRef(Jvm.Invoke(members.Class, null, id, args), false));
 		public bool InvokeBooleanMethod(string id, JniArgumentValue* args) => (bool)Jvm.Invoke(members.Class, null, id, args);
 	}
 
 	public sealed class JniStaticFields(Jvm.JClass klass)
 	{
-		public JniObjectReference GetObjectValue(string id) => new JniObjectReference(Jvm.NewRef(Jvm.Field(klass.Impl, id).GetValue(null), false));
+		public JniObjectReference GetObjectValue(string id) => new(Jvm.NewRef(Jvm.Field(klass.Impl, id).GetValue(null), false));
 	}
 
 	public sealed class JniInstanceFields
