@@ -20,7 +20,7 @@ namespace Xamarin.Forms.Platform.Android
 		readonly List<Uri> openedUris = new List<Uri>();
 		List<Page> shown = new List<Page>();
 		VisualElement focusedElement;
-		bool syncPosted, started, paused;
+		bool syncPosted, started, paused, destroyed;
 
 		public static int TabLayoutResource { get; set; }
 		public static int ToolbarResource { get; set; }
@@ -54,11 +54,11 @@ namespace Xamarin.Forms.Platform.Android
 			PopupNavigation.Instance.Pushed += (s, e) => ScheduleSync();
 			PopupNavigation.Instance.Popped += (s, e) => ScheduleSync();
 			MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, a) =>
-				Show(new Dialog(a.Title, a.Message, new[] { a.Accept, a.Cancel }, answer => a.SetResult(answer == a.Accept))));
+				ShowDialog(new Dialog(a.Title, a.Message, new[] { a.Accept, a.Cancel }, answer => a.SetResult(answer == a.Accept))));
 			MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, a) =>
-				Show(new Dialog(a.Title, null, new[] { a.Destruction }.Concat(a.Buttons).Append(a.Cancel).ToArray(), a.SetResult)));
+				ShowDialog(new Dialog(a.Title, null, new[] { a.Destruction }.Concat(a.Buttons).Append(a.Cancel).ToArray(), a.SetResult)));
 			MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, a) =>
-				Show(new Dialog(a.Title, a.Message, new[] { a.Accept, a.Cancel }, answer => a.SetResult(answer == a.Cancel ? null : answer == a.Accept ? a.InitialValue ?? "" : answer), true)));
+				ShowDialog(new Dialog(a.Title, a.Message, new[] { a.Accept, a.Cancel }, answer => a.SetResult(answer == a.Cancel ? null : answer == a.Accept ? a.InitialValue ?? "" : answer), true)));
 			Sync();
 		}
 
@@ -84,6 +84,10 @@ namespace Xamarin.Forms.Platform.Android
 
 		protected override void OnDestroy()
 		{
+			destroyed = true;
+			MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+			MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+			MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
 			foreach (var page in shown.AsEnumerable().Reverse())
 				page.SendDisappearing();
 			shown.Clear();
@@ -110,7 +114,7 @@ namespace Xamarin.Forms.Platform.Android
 			ScheduleSync();
 		}
 
-		void Show(Dialog dialog)
+		public void ShowDialog(Dialog dialog)
 		{
 			dialog.Closed += () => { dialogs.Remove(dialog); ScheduleSync(); };
 			dialogs.Add(dialog);
@@ -151,7 +155,7 @@ namespace Xamarin.Forms.Platform.Android
 
 		public void ScheduleSync()
 		{
-			if (syncPosted)
+			if (syncPosted || destroyed)
 				return;
 			syncPosted = true;
 			Looper.MainLooper.Post(Sync);
@@ -173,7 +177,7 @@ namespace Xamarin.Forms.Platform.Android
 		{
 			syncPosted = false;
 			var main = Application?.MainPage;
-			if (main == null)
+			if (main == null || destroyed)
 				return;
 			var modals = main.Navigation.ModalStack;
 			var popups = PopupNavigation.Instance.PopupStack;
