@@ -198,6 +198,12 @@ namespace WeldaFen.Tests {
 			await ana.CloseStreamAsync();
 			Assert.Null(ana.Stream);
 
+			// A close while the answer is still awaited stops the open.
+			var opening = ana.OpenStreamAsync();
+			await ana.CloseStreamAsync();
+			await Assert.ThrowsAnyAsync<OperationCanceledException>(() => opening);
+			Assert.Equal((null, false), (ana.Stream, ana.IsLoadingStream));
+
 			var dan = User(evaRoom, "Dan");
 			Assert.False(dan.IsPublicStream);
 			await Assert.ThrowsAsync<AuthenticationException>(() => dan.OpenStreamAsync());
