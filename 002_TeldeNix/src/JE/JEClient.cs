@@ -32,7 +32,7 @@ namespace TeldeNix.JE {
 		public async Task LoginAsync(string email, string password, CancellationToken cancellation = default) {
 			var error = Validations.ValidateEmail(email);
 			if (error != null)
-				throw new ArgumentException(error, nameof(email));
+				throw new ArgumentException(error.Length > 0 ? error : "Email can't be empty");
 			var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["email"] = email, ["password"] = password ?? "" });
 			using (var response = await SendAsync(HttpMethod.Post, "login", form, cancellation)) {
 				if (response.StatusCode == HttpStatusCode.Unauthorized)
