@@ -9,8 +9,6 @@ using Uri = Android.Net.Uri;
 using D = Org.Videolan.Libvlc.Util.HWDecoderUtil.Decoder;
 using A = Org.Videolan.Libvlc.Util.HWDecoderUtil.AudioOutput;
 
-class Attrs : Java.Lang.Object, Android.Util.IAttributeSet { }
-
 class Listener : Java.Lang.Object, Dumper.IListener
 {
 	public void OnProgress(float percent) => Console.WriteLine($"  onProgress {percent:0.##}%");
@@ -34,8 +32,7 @@ static class Program
 		Console.WriteLine($"ABIs: {string.Join(", ", VLCUtil.GetABIList())}; 21: {string.Join(", ", VLCUtil.GetABIList21())}");
 		var context = new Android.Content.Context();
 		Console.WriteLine($"HasCompatibleCPU: {VLCUtil.HasCompatibleCPU(context)}, ErrorMsg: {VLCUtil.ErrorMsg ?? "(none)"}");
-		var attrs = new Attrs();
-		Android.Widget.FrameLayout[] layouts = { new VLCVideoLayout(context), new VLCVideoLayout(context, attrs), new VLCVideoLayout(context, attrs, 1), new VLCVideoLayout(context, attrs, 1, 2) };
+		Android.Widget.FrameLayout[] layouts = { new VLCVideoLayout(context), new VLCVideoLayout(context, null), new VLCVideoLayout(context, null, 1), new VLCVideoLayout(context, null, 1, 2) };
 		Console.WriteLine($"{layouts.Length} VLCVideoLayouts");
 
 		new Extensions();

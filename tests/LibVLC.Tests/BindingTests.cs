@@ -54,7 +54,7 @@ public class BindingTests : IDisposable
 		Android.Widget.FrameLayout layout = new VLCVideoLayout(new Android.Content.Context(), attrs, 1, 2);
 		var java = (JavaSide.org.videolan.libvlc.util.VLCVideoLayout)Jvm.Deref(layout.Handle);
 		Assert.Equal((2, 1), (java.defStyleRes, java.defStyleAttr));
-		Assert.Same(attrs, Java.Lang.Object.GetObject<Attrs>(Jvm.NewLocalRef(java.attrs), JniHandleOwnership.TransferLocalRef));
+		Assert.Same(Jvm.Deref(attrs.Handle), java.attrs);
 		Assert.Throws<NullReferenceException>(() => new VLCVideoLayout(null));
 	}
 

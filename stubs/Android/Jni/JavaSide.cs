@@ -36,13 +36,12 @@ namespace JavaSide.android.os
 		public static int SDK_INT = 29;
 
 		internal static string[] Abis(Architecture arch) => arch switch {
-			Architecture.X64 => new[] { "x86_64", "x86" },
-			Architecture.X86 => new[] { "x86" },
-			Architecture.Arm64 => new[] { "arm64-v8a", "armeabi-v7a", "armeabi" },
-			Architecture.Arm => new[] { "armeabi-v7a", "armeabi" },
-			_ => new[] { arch.ToString().ToLowerInvariant() },
+			Architecture.X64 => ["x86_64", "x86"],
+			Architecture.X86 => ["x86"],
+			Architecture.Arm64 => ["arm64-v8a", "armeabi-v7a", "armeabi"],
+			Architecture.Arm => ["armeabi-v7a", "armeabi"],
+			_ => [arch.ToString().ToLowerInvariant()],
 		};
-
 	}
 }
 
@@ -60,13 +59,11 @@ namespace JavaSide.android.net
 
 namespace JavaSide.java.lang
 {
-	public abstract class Enum
+	public abstract class Enum(string name)
 	{
-		readonly string name;
-		protected Enum(string name) => this.name = name;
 		public override string ToString() => name;
 
-		protected static T ValueOf<T>(T[] values, string name) where T : Enum => values.FirstOrDefault(v => v.name == name)
+		protected static T ValueOf<T>(T[] values, string name) where T : Enum => values.FirstOrDefault(v => v.ToString() == name)
 			?? throw new ArgumentException($"java.lang.IllegalArgumentException: No enum constant {typeof(T).FullName.Substring(9).Replace('+', '.')}.{name}");
 	}
 }
@@ -95,20 +92,8 @@ namespace JavaSide.org.videolan.libvlc.util
 			public int processors;
 		}
 
-		public static string encodeVLCString(string mrl)
-		{
-			if (mrl == null)
-				return null;
-			var bytes = Encoding.UTF8.GetBytes(mrl);
-			var sb = new StringBuilder();
-			for (int i = 0; i < bytes.Length; i++) {
-				char c = (char)bytes[i];
-				bool keep = c < 128 && (char.IsAsciiLetterOrDigit(c) || "-._~:/?#[]@!$&'()*+,;=".IndexOf(c) >= 0)
-					|| c == '%' && i + 2 < bytes.Length && System.Uri.IsHexDigit((char)bytes[i + 1]) && System.Uri.IsHexDigit((char)bytes[i + 2]);
-				sb.Append(keep ? c.ToString() : "%" + bytes[i].ToString("X2"));
-			}
-			return sb.ToString();
-		}
+		public static string encodeVLCString(string mrl) => mrl == null ? null : Regex.Replace(mrl, @"%(?![0-9A-Fa-f]{2})|[^A-Za-z0-9_.~:/?#\[\]@!$&'()*+,;=%-]+",
+			m => string.Concat(Encoding.UTF8.GetBytes(m.Value).Select(b => $"%{b:X2}")));
 
 		public static string encodeVLCUri(android.net.Uri uri) => encodeVLCString(uri.ToString());
 
@@ -173,10 +158,10 @@ namespace JavaSide.org.videolan.libvlc.util
 
 	public class Extensions
 	{
-		public static readonly java.util.HashSet VIDEO = new java.util.HashSet(".3gp", ".avi", ".flv", ".m4v", ".mkv", ".mov", ".mp4", ".mpg", ".ts", ".webm", ".wmv");
-		public static readonly java.util.HashSet AUDIO = new java.util.HashSet(".aac", ".flac", ".m4a", ".mka", ".mp3", ".ogg", ".opus", ".wav", ".wma");
-		public static readonly java.util.HashSet SUBTITLES = new java.util.HashSet(".ass", ".srt", ".ssa", ".sub", ".vtt");
-		public static readonly java.util.HashSet PLAYLIST = new java.util.HashSet(".cue", ".m3u", ".m3u8", ".pls", ".xspf");
+		public static readonly java.util.HashSet VIDEO = new(".3gp", ".avi", ".flv", ".m4v", ".mkv", ".mov", ".mp4", ".mpg", ".ts", ".webm", ".wmv");
+		public static readonly java.util.HashSet AUDIO = new(".aac", ".flac", ".m4a", ".mka", ".mp3", ".ogg", ".opus", ".wav", ".wma");
+		public static readonly java.util.HashSet SUBTITLES = new(".ass", ".srt", ".ssa", ".sub", ".vtt");
+		public static readonly java.util.HashSet PLAYLIST = new(".cue", ".m3u", ".m3u8", ".pls", ".xspf");
 	}
 
 	public class HWDecoderUtil
@@ -184,16 +169,16 @@ namespace JavaSide.org.videolan.libvlc.util
 		public sealed class Decoder : java.lang.Enum
 		{
 			Decoder(string name) : base(name) { }
-			public static readonly Decoder UNKNOWN = new Decoder("UNKNOWN"), NONE = new Decoder("NONE"), OMX = new Decoder("OMX"), MEDIACODEC = new Decoder("MEDIACODEC"), ALL = new Decoder("ALL");
-			public static Decoder[] values() => new[] { UNKNOWN, NONE, OMX, MEDIACODEC, ALL };
+			public static readonly Decoder UNKNOWN = new("UNKNOWN"), NONE = new("NONE"), OMX = new("OMX"), MEDIACODEC = new("MEDIACODEC"), ALL = new("ALL");
+			public static Decoder[] values() => [UNKNOWN, NONE, OMX, MEDIACODEC, ALL];
 			public static Decoder valueOf(string name) => ValueOf(values(), name);
 		}
 
 		public sealed class AudioOutput : java.lang.Enum
 		{
 			AudioOutput(string name) : base(name) { }
-			public static readonly AudioOutput OPENSLES = new AudioOutput("OPENSLES"), AUDIOTRACK = new AudioOutput("AUDIOTRACK"), ALL = new AudioOutput("ALL");
-			public static AudioOutput[] values() => new[] { OPENSLES, AUDIOTRACK, ALL };
+			public static readonly AudioOutput OPENSLES = new("OPENSLES"), AUDIOTRACK = new("AUDIOTRACK"), ALL = new("ALL");
+			public static AudioOutput[] values() => [OPENSLES, AUDIOTRACK, ALL];
 			public static AudioOutput valueOf(string name) => ValueOf(values(), name);
 		}
 
@@ -242,18 +227,12 @@ namespace JavaSide.org.videolan.libvlc.util
 
 	public class Dumper
 	{
-		public interface Listener
-		{
-			void onFinish(bool success);
-			void onProgress(float progress);
-		}
-
 		readonly android.net.Uri uri;
 		readonly string filepath;
 		readonly object listener;
 		volatile bool cancelled;
 
-		// listener: any Java object implementing Listener (typed object so that a managed one, an Acw, fits).
+		// listener: any Java object with onProgress(F)V and onFinish(Z)V (Dumper$Listener), a managed one being an Acw.
 		public Dumper(android.net.Uri uri, string filepath, object listener)
 		{
 			this.uri = uri ?? throw new ArgumentException("java.lang.IllegalArgumentException: uri is null");

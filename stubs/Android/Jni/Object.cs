@@ -55,9 +55,8 @@ namespace Java.Lang
 		{
 			if (handle == IntPtr.Zero)
 				return null;
-			var peer = Jvm.PeerOf(Jvm.Deref(handle));
-			if (type.IsInstanceOfType(peer)) {
-				Jvm.Release(handle, transfer);
+			if (Jvm.PeerOf(Jvm.Deref(handle)) is var peer && type.IsInstanceOfType(peer)) {
+				Jvm.Take(handle, transfer);
 				return peer;
 			}
 			if (type.IsAbstract)

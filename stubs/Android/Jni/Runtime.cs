@@ -26,7 +26,7 @@ namespace Android.Runtime
 	[AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
 	public sealed class GeneratedEnumAttribute : Attribute { }
 
-	// Renumbers library resource ids; the stand-in app has a single resource set, so there is nothing to renumber.
+	// Renumbers library resource ids: the stand-in app has one resource set, nothing to renumber.
 	public static class ResourceIdManager
 	{
 		public static void UpdateIdValues() { }
@@ -55,27 +55,19 @@ namespace Android.Runtime
 
 	public static unsafe class JNIEnv
 	{
-		static readonly List<(string Name, string Sig)> methodIds = new() { default };
-
 		public static IntPtr NewString(string text) => Jvm.NewRef(text, false);
 		public static IntPtr NewGlobalRef(IntPtr handle) => Jvm.NewRef(Jvm.Deref(handle), true);
 		public static void DeleteLocalRef(IntPtr handle) => Jvm.DeleteRef(handle, false);
 		public static void DeleteGlobalRef(IntPtr handle) => Jvm.DeleteRef(handle, true);
 
-		public static string GetString(IntPtr handle, JniHandleOwnership transfer)
-		{
-			var text = (string)Jvm.Deref(handle);
-			Jvm.Release(handle, transfer);
-			return text;
-		}
+		public static string GetString(IntPtr handle, JniHandleOwnership transfer) => (string)Jvm.Take(handle, transfer);
 
 		public static Array GetArray(IntPtr handle, JniHandleOwnership transfer, Type elementType)
 		{
-			var source = (Array)Jvm.Deref(handle);
+			var source = (Array)Jvm.Take(handle, transfer);
 			var result = source == null ? null : Array.CreateInstance(elementType, source.Length);
 			for (int i = 0; i < result?.Length; i++)
 				result.SetValue(elementType == typeof(string) ? source.GetValue(i) : Java.Lang.Object.GetObject(Jvm.NewRef(source.GetValue(i), false), JniHandleOwnership.TransferLocalRef, elementType), i);
-			Jvm.Release(handle, transfer);
 			return result;
 		}
 
@@ -83,18 +75,14 @@ namespace Android.Runtime
 		public static string GetClassNameFromInstance(IntPtr handle) => Jvm.ClassOf(Jvm.Deref(handle)).Name.Replace('/', '.');
 		public static bool IsInstanceOf(IntPtr handle, IntPtr klass) => Jvm.IsInstanceOf(Jvm.Deref(handle), (Jvm.JClass)Jvm.Deref(klass));
 
-		public static IntPtr GetMethodID(IntPtr klass, string name, string sig)
-		{
-			lock (methodIds) {
-				methodIds.Add((name, sig));
-				return methodIds.Count - 1;
-			}
-		}
+		// A method id is a global reference to "name(sig)".
+		public static IntPtr GetMethodID(IntPtr klass, string name, string sig) => Jvm.NewRef(name + sig, true);
 
 		public static void CallVoidMethod(IntPtr handle, IntPtr methodId, JValue* args)
 		{
-			(string name, string sig) = methodIds[(int)methodId];
-			Jvm.Call(Jvm.Deref(handle), name, sig, Jvm.Decode(sig, (JniArgumentValue*)args));
+			var id = (string)Jvm.Deref(methodId);
+			string sig = id.Substring(id.IndexOf('('));
+			Jvm.Call(Jvm.Deref(handle), id.Substring(0, id.Length - sig.Length), sig, Jvm.Decode(sig, (JniArgumentValue*)args));
 		}
 
 		public static IntPtr StartCreateInstance(string jniClassName, string sig) => Jvm.New(Jvm.FindClass(jniClassName), sig, null);
@@ -214,10 +202,12 @@ namespace Java.Interop
 					throw new InvalidOperationException($"JNI ERROR: bad {(global ? "global" : "local")} reference {handle}");
 		}
 
-		internal static void Release(IntPtr handle, JniHandleOwnership transfer)
+		internal static object Take(IntPtr handle, JniHandleOwnership transfer)
 		{
+			var target = Deref(handle);
 			if (transfer != JniHandleOwnership.DoNotTransfer)
 				DeleteRef(handle, transfer == JniHandleOwnership.TransferGlobalRef);
+			return target;
 		}
 
 		internal static void Attach(object target, Java.Lang.Object peer) { lock (gate) peers[target] = peer; }
