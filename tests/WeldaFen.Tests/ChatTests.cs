@@ -112,7 +112,7 @@ namespace WeldaFen.Tests {
 		}
 
 		[Fact]
-		public async Task JoiningFailsForWrongPasswordFullRoomBanAndMissingRoom() {
+		public async Task JoiningFailsForWrongPasswordFullRoomBanAndMissingRoomAndTellsSilence() {
 			var ana = await Connect("ana");
 			var dan = await Connect("dan");
 			var secret = await ana.CreateRoomAsync("Secret", password: "pw");
@@ -124,6 +124,10 @@ namespace WeldaFen.Tests {
 			await Assert.ThrowsAsync<InvalidCredentialException>(() => Seen("Secret").JoinAsync("wrong"));
 			Assert.NotNull(await Seen("Secret").JoinAsync("pw"));
 			Assert.Equal("Room is full", (await Assert.ThrowsAsync<Exception>(() => Seen("Small").JoinAsync())).Message);
+			site.Command("silence dan 2 60");
+			var music = await Seen("Music").JoinAsync();
+			Assert.True(music.IsSilenced);
+			Assert.InRange(music.SilenceDuration.TotalSeconds, 59, 60);
 			site.Command("roomban dan 1 60");
 			Assert.Contains("Remaining penalty 60", (await Assert.ThrowsAsync<AuthenticationException>(() => Seen("Lobby").JoinAsync())).Message);
 			var gone = Seen("Small");
