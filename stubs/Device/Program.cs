@@ -24,12 +24,17 @@ namespace Device
 			new Thread(() => { for (string l; (l = Console.ReadLine()) != null;) input.Add(l); input.CompleteAdding(); }) { IsBackground = true }.Start();
 			using var phone = new Phone(site);
 			phone.Start();
-			string last = null;
+			string last = null, lastShape = null;
+			var printed = DateTime.MinValue;
 			while (true) {
+				// A change of counts alone (cam frames) prints at most every two seconds.
 				var screen = phone.Screen();
-				if (screen != last) {
+				var shape = Regex.Replace(screen, @"\d+", "#");
+				if (screen != last && (shape != lastShape || DateTime.UtcNow - printed > TimeSpan.FromSeconds(2))) {
 					Console.WriteLine(screen + "\n");
 					last = screen;
+					lastShape = shape;
+					printed = DateTime.UtcNow;
 				}
 				if (screen.StartsWith("(the app is closed)") || screen.StartsWith("The app stopped"))
 					return screen.StartsWith("The app stopped") ? 1 : 0;
