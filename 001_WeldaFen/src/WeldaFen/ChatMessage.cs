@@ -17,7 +17,7 @@ namespace WeldaFen {
 		}
 		
 		/// <summary>
-		/// data.time must be a numeric string ("1.5", in any culture), and double.Parse throws on anything else. The sender
+		/// data.time must be a numeric string, and double.Parse throws on anything else. The sender
 		/// IP goes in as a delegate so Helper.GetIP controls how a missing field is handled.
 		/// </summary>
 		internal static ChatMessage FromHistoryData(WeldaFenClient client, dynamic data) {
