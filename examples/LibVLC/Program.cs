@@ -1,4 +1,4 @@
-// Calls each member of the org.videolan.libvlc.util binding once, on a folder and a file, and prints the results.
+// Calls each member of the libvlc util binding once, on a folder and a file, and prints the results.
 // dotnet run --project examples/LibVLC -- FOLDER FILE
 using System;
 using System.IO;
@@ -55,7 +55,7 @@ static class Program
 		browser.Browse(folder, 0);
 		Console.Write($"Browse: {browser.MediaCount} media; ");
 		browser.SetIgnoreFileTypes("txt,srt");
-		browser.Browse(Uri.Parse("file://" + folder), MediaBrowser.Flag.ShowHiddenFiles | MediaBrowser.Flag.Interact | MediaBrowser.Flag.NoSlavesAutodetect);
+		browser.Browse(Uri.Parse("file://" + folder), MediaBrowser.Flag.ShowHiddenFiles);
 		Console.Write($"by URI with hidden files, txt/srt ignored: {browser.MediaCount}; ");
 		browser.DiscoverNetworkShares();
 		browser.DiscoverNetworkShares("smb");

@@ -9,7 +9,7 @@ using Build = JavaSide.android.os.Build;
 using D = Org.Videolan.Libvlc.Util.HWDecoderUtil.Decoder;
 using Uri = Android.Net.Uri;
 
-// One class: the tests share the stand-in JVM's counters and device facts, so they run one after another.
+// One class: its tests share the JVM's counters and device facts, so they run in turn.
 public class BindingTests : IDisposable
 {
 	readonly string dir = Directory.CreateTempSubdirectory().FullName;

@@ -1,6 +1,6 @@
-// Stands in for the Java side of org.videolan.libvlc.util (and the android.* / java.* classes it uses): C# classes with the
-// Java names, reached by the stand-in JVM's "name.signature" dispatch (Runtime.cs), working on this machine. A Java exception
-// is a C# exception whose message starts with the Java class name. Choices the binding leaves open (gaps-libvlc Appendix B):
+// Stands in for the Java side of org.videolan.libvlc.util (and the android/java classes it uses): C# classes with the Java
+// names, reached by the JVM's "name.signature" dispatch (Runtime.cs), working on this machine. A Java exception is a C#
+// exception whose message starts with the Java class name. Choices the binding leaves open (gaps-libvlc Appendix B):
 //  1. encodeVLCString percent-encodes each UTF-8 byte but RFC 3986 unreserved and reserved characters, keeping a valid %XX.
 //     encodeVLCUri = encodeVLCString(uri.toString()). UriFromMrl: "/path" gives "file://" + the encoded path, else the encoded MRL.
 //  2. Extensions: lower case, with the leading dot (".mkv"); toString() as Java's "[a, b]".
@@ -12,8 +12,8 @@
 //  6. MachineSpecs from /proc/cpuinfo; frequency in MHz (cpufreq maximum, else "cpu MHz", else -1).
 //  7. getABIList: CPU_ABI and CPU_ABI2 (the first two ABIs, "" if one); getABIList21: all SUPPORTED_ABIS.
 //  8. setIgnoreFileTypes: extensions separated by commas, spaces or semicolons, dot optional, any case.
-//  9. browse is synchronous, one folder level, files and folders (as VLC); dot-files only with SHOW_HIDDEN_FILES; a non-file
-//     MRL or a missing folder finds none. After release() calls throw IllegalStateException.
+//  9. browse: synchronous, one folder level, files and folders; dot-files only with SHOW_HIDDEN_FILES; a non-file MRL or a
+//     missing folder finds none. After release() calls throw IllegalStateException.
 // 10. Dumper: progress 0..100 after each 64 KiB, on the calling thread; cancel() (e.g. from a callback) stops it, deletes the
 //     partial file, then onFinish(false); a null uri throws IllegalArgumentException; an unreadable source gives onFinish(false).
 // 11. discoverNetworkShares knows "smb", "upnp", "dsm" (others: IllegalArgumentException); no network here: it finds none.
@@ -99,14 +99,14 @@ namespace JavaSide.org.videolan.libvlc.util
 
 		public static android.net.Uri UriFromMrl(string mrl) => android.net.Uri.parse((mrl.StartsWith("/") ? "file://" : "") + encodeVLCString(mrl));
 
-		public static string[] getABIList() => new[] { Build.SUPPORTED_ABIS[0], Build.SUPPORTED_ABIS.Skip(1).FirstOrDefault() ?? "" };
+		public static string[] getABIList() => [Build.SUPPORTED_ABIS[0], Build.SUPPORTED_ABIS.ElementAtOrDefault(1) ?? ""];
 		public static string[] getABIList21() => (string[])Build.SUPPORTED_ABIS.Clone();
 
 		const string Freq = "/sys/devices/system/cpu/cpu0/cpufreq/cpuinfo_max_freq";
 
 		public static MachineSpecs getMachineSpecs()
 		{
-			var lines = File.Exists("/proc/cpuinfo") ? File.ReadAllLines("/proc/cpuinfo") : new string[0];
+			var lines = File.Exists("/proc/cpuinfo") ? File.ReadAllLines("/proc/cpuinfo") : [];
 			string Value(string key) => lines.Where(l => l.Split(':')[0].Trim().Equals(key, StringComparison.OrdinalIgnoreCase))
 				.Select(l => l.Substring(l.IndexOf(':') + 1).Trim()).FirstOrDefault();
 			var flags = (Value("flags") ?? Value("Features") ?? "").Split(' ');
@@ -225,19 +225,11 @@ namespace JavaSide.org.videolan.libvlc.util
 		public void release() => released = true;
 	}
 
-	public class Dumper
+	// listener: any Java object with onProgress(F)V and onFinish(Z)V (Dumper$Listener); a managed one is an Acw.
+	public class Dumper(android.net.Uri uri, string filepath, object listener)
 	{
-		readonly android.net.Uri uri;
-		readonly string filepath;
-		readonly object listener;
+		readonly android.net.Uri uri = uri ?? throw new ArgumentException("java.lang.IllegalArgumentException: uri is null");
 		volatile bool cancelled;
-
-		// listener: any Java object with onProgress(F)V and onFinish(Z)V (Dumper$Listener), a managed one being an Acw.
-		public Dumper(android.net.Uri uri, string filepath, object listener)
-		{
-			this.uri = uri ?? throw new ArgumentException("java.lang.IllegalArgumentException: uri is null");
-			(this.filepath, this.listener) = (filepath, listener);
-		}
 
 		public void cancel() => cancelled = true;
 
@@ -264,10 +256,6 @@ namespace JavaSide.org.videolan.libvlc.util
 			Tell("onFinish", "(Z)V", ok);
 		}
 
-		void Tell(string name, string sig, object arg)
-		{
-			if (listener != null)
-				Jvm.Call(listener, name, sig, arg);
-		}
+		void Tell(string name, string sig, object arg) => _ = listener == null ? null : Jvm.Call(listener, name, sig, arg);
 	}
 }

@@ -1,6 +1,5 @@
-// Stands in for the JNI runtime of Mono.Android (Android.Runtime) and Java.Interop as the libvlc binding calls it.
-// The stand-in JVM (Jvm) is a handle table over C# objects: strings, arrays, the JavaSide.* mirrors of Java classes
-// (JavaSide.cs), and Acw objects for Java objects that managed code implements. "name.signature" ids go by reflection.
+// Stands in for Mono.Android's JNI runtime (Android.Runtime, Java.Interop) as the libvlc binding calls it. The JVM (Jvm) is
+// a handle table over C# objects: strings, arrays, JavaSide.* classes (JavaSide.cs) and Acws; ids go by reflection.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,7 +22,6 @@ namespace Android.Runtime
 
 	public enum JniHandleOwnership { DoNotTransfer, TransferLocalRef, TransferGlobalRef }
 
-	[AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
 	public sealed class GeneratedEnumAttribute : Attribute { }
 
 	// Renumbers library resource ids: the stand-in app has one resource set, nothing to renumber.
@@ -199,7 +197,7 @@ namespace Java.Interop
 		{
 			lock (gate)
 				if (handle != 0 && !(refs.TryGetValue(handle, out var r) && r.Global == global && refs.Remove(handle)))
-					throw new InvalidOperationException($"JNI ERROR: bad {(global ? "global" : "local")} reference {handle}");
+					throw new InvalidOperationException($"JNI ERROR: bad reference {handle}");
 		}
 
 		internal static object Take(IntPtr handle, JniHandleOwnership transfer)
@@ -226,14 +224,6 @@ namespace Java.Interop
 
 		internal static JClass ClassOf(object target) => FindClass(target is Acw acw ? acw.ClassName : target is string ? "java/lang/String"
 			: target.GetType().FullName.Substring("JavaSide.".Length).Replace('.', '/').Replace('+', '$'));
-
-		static IEnumerable<Type> Chain(Type type)
-		{
-			for (var t = type; t != null; t = t.BaseType)
-				yield return t;
-			foreach (var i in type.GetInterfaces())
-				yield return i;
-		}
 
 		internal static bool IsInstanceOf(object target, JClass klass) => target is Acw acw ? acw.ClassName == klass.Name : klass.Impl?.IsInstanceOfType(target) == true;
 
@@ -311,7 +301,8 @@ namespace Java.Interop
 
 		static object CallManaged(Java.Lang.Object peer, string name, string sig, object[] args)
 		{
-			var method = Chain(peer.GetType()).SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+			var type = peer.GetType();
+			var method = type.GetMethods().Concat(type.GetInterfaces().SelectMany(i => i.GetMethods())).Select(m => m.GetBaseDefinition())
 				.FirstOrDefault(m => m.GetCustomAttribute<RegisterAttribute>() is { } r && r.Name == name && r.Signature == sig)
 				?? throw new MissingMethodException($"java.lang.AbstractMethodError: {peer.GetType()}.{name}{sig}");
 			var connector = method.GetCustomAttribute<RegisterAttribute>().Connector.Split(':');
