@@ -300,13 +300,14 @@ namespace ChatSite {
 			};
 		}
 
-		/// <summary>The reply always holds every field; the first failing rule (missing, banned, password, full) answers.</summary>
+		/// <summary>The reply always holds every field; the first failing rule (missing, banned, password, full) answers; a ban answers joined "banned".</summary>
 		Dictionary<string, object> Join(Conn c, Room r, string password, bool adminPass) {
 			var reply = new Dictionary<string, object> { ["wrongPass"] = false, ["joined"] = false, ["youAreBanned"] = false, ["remainingTime"] = 0, ["suffix"] = r?.Suffix ?? "", ["silence"] = false, ["silence_duration"] = 0 };
 			if (r == null)
 				return reply;
 			if (Left(r.Bans, c.User) > 0) {
 				reply["youAreBanned"] = true;
+				reply["joined"] = "banned";
 				reply["remainingTime"] = Left(r.Bans, c.User);
 			} else if ((string)r.Info["password"] != "" && Hash(password) != (string)r.Info["password"] && !(adminPass && c.User.Level == "admin"))
 				reply["wrongPass"] = true;

@@ -532,14 +532,6 @@ namespace WeldaFen
 					throw new InvalidCredentialException("Invalid password");
 			}
 
-			// A banned user did not join either (joined false), so the ban is checked first.
-			switch (res.youAreBanned)
-			{
-				case true:
-				case "true":
-					throw new AuthenticationException(string.Format("You have been banned from this room for a period of {0}. Remaining penalty {1}.", res.remainingTime, res.remainingTime));
-			}
-
 			switch (res.joined)
 			{
 				case false:
@@ -547,6 +539,13 @@ namespace WeldaFen
 					throw new Exception("Room not found");
 				case "full":
 					throw new Exception("Room is full");
+			}
+
+			switch (res.youAreBanned)
+			{
+				case true:
+				case "true":
+					throw new AuthenticationException(string.Format("You have been banned from this room for a period of {0}. Remaining penalty {1}.", res.remainingTime, res.remainingTime));
 			}
 
 			string roomSuffix = res.suffix;
