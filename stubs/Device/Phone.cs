@@ -242,9 +242,7 @@ namespace Device
 				Render(page.Content, lines, line);
 				break;
 			case Label label:
-				var text = (Activity.GetRenderer(label)?.View as ViewGroup)?.ChildCount > 0 && ((ViewGroup)Activity.GetRenderer(label).View).GetChildAt(0) is TextView native
-					? native.Text : label.FormattedText?.ToString() ?? label.Text;
-				Add(lines, line, text?.Replace("\n", " / "));
+				Add(lines, line, (Native<TextView>(label)?.Text ?? label.FormattedText?.ToString() ?? label.Text)?.Replace("\n", " / "));
 				break;
 			case Button button:
 				Add(lines, line, Tag(button, ((IButtonController)button).SendClicked, button.IsEnabled), $"({button.Text})");
@@ -259,7 +257,7 @@ namespace Device
 				break;
 			case Slider slider:
 				Add(lines, line, Tag(slider, () => { }, slider.IsEnabled, t => slider.Value = double.Parse(t, CultureInfo.InvariantCulture)),
-					$"slider {slider.Value.ToString(CultureInfo.InvariantCulture)} ({slider.Minimum.ToString(CultureInfo.InvariantCulture)}..{slider.Maximum.ToString(CultureInfo.InvariantCulture)})");
+					FormattableString.Invariant($"slider {slider.Value} ({slider.Minimum}..{slider.Maximum})"));
 				break;
 			case Image image:
 				Add(lines, line, Describe(image.Source));
@@ -315,9 +313,13 @@ namespace Device
 				Render(view.View, lines, row);
 		}
 
+		// The native control a renderer shows for the element, if it has one.
+		T Native<T>(VisualElement element) where T : Android.Views.View =>
+			Activity.GetRenderer(element)?.View is ViewGroup g && g.ChildCount > 0 ? g.GetChildAt(0) as T : null;
+
 		void SetText(InputView input, string text)
 		{
-			if (Activity.GetRenderer(input)?.View is ViewGroup renderer && renderer.ChildCount > 0 && renderer.GetChildAt(0) is EditText edit)
+			if (Native<EditText>(input) is EditText edit)
 				edit.Text = text;
 			else
 				input.Text = text;

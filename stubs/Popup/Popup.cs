@@ -12,9 +12,7 @@ namespace Rg.Plugins.Popup
 {
 	public static class Popup
 	{
-		public static bool IsInitialized { get; private set; }
-
-		public static void Init(object context, object bundle) => IsInitialized = true;
+		public static void Init(object context, object bundle) { }
 
 		// Back goes to the top popup first: unless it keeps itself open, it is popped. Without popups
 		// the handler runs.
@@ -44,9 +42,8 @@ namespace Rg.Plugins.Popup.Events
 {
 	public class PopupNavigationEventArgs : EventArgs
 	{
-		public PopupNavigationEventArgs(PopupPage page, bool isAnimated) { Page = page; IsAnimated = isAnimated; }
+		public PopupNavigationEventArgs(PopupPage page) => Page = page;
 		public PopupPage Page { get; }
-		public bool IsAnimated { get; }
 	}
 }
 
@@ -69,7 +66,7 @@ namespace Rg.Plugins.Popup.Services
 				throw new InvalidOperationException("The page has been pushed already. Pop or remove the page before to push it again");
 			page.Parent = Application.Current;
 			stack.Add(page);
-			Pushed?.Invoke(this, new PopupNavigationEventArgs(page, animate));
+			Pushed?.Invoke(this, new PopupNavigationEventArgs(page));
 			return Task.CompletedTask;
 		}
 
@@ -78,7 +75,7 @@ namespace Rg.Plugins.Popup.Services
 			var page = stack.LastOrDefault() ?? throw new IndexOutOfRangeException("No Page in PopupStack");
 			stack.Remove(page);
 			page.Parent = null;
-			Popped?.Invoke(this, new PopupNavigationEventArgs(page, animate));
+			Popped?.Invoke(this, new PopupNavigationEventArgs(page));
 			return Task.CompletedTask;
 		}
 	}

@@ -59,6 +59,7 @@ namespace Android.App
 		public virtual void Finish() => IsFinishing = true;
 
 		public virtual View CurrentFocus => focused;
+		internal View FocusedView => focused;
 
 		internal void SetFocus(View view)
 		{

@@ -114,21 +114,10 @@ namespace Xamarin.Forms
 			public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
 		}
 
-		// The device's text styles (Device.Styles keys) as plain label styles.
+		// No system styles: the app's own resources are all it uses.
 		sealed class ResourcesProvider : ISystemResourcesProvider
 		{
-			public IResourceDictionary GetSystemResources()
-			{
-				var styles = new ResourceDictionary();
-				void Add(string key, double size) => styles[key] = new Style(typeof(Label)) { Setters = { new Setter { Property = Label.FontSizeProperty, Value = size } } };
-				Add(Device.Styles.TitleStyleKey, 24);
-				Add(Device.Styles.SubtitleStyleKey, 16);
-				Add(Device.Styles.BodyStyleKey, 14);
-				Add(Device.Styles.CaptionStyleKey, 12);
-				Add(Device.Styles.ListItemTextStyleKey, 16);
-				Add(Device.Styles.ListItemDetailTextStyleKey, 14);
-				return styles;
-			}
+			public IResourceDictionary GetSystemResources() => new ResourceDictionary();
 		}
 
 		// Application.Properties live as long as the process.

@@ -8,7 +8,7 @@ namespace Android.OS
 {
 	public class Bundle : Java.Lang.Object { }
 
-	public enum BuildVersionCodes { Lollipop = 21, M = 23, N = 24, P = 28, Q = 29 }
+	public enum BuildVersionCodes { Lollipop = 21, M = 23, N = 24 }
 
 	public static class Build
 	{
@@ -53,11 +53,6 @@ namespace Android.OS
 		sealed class MainContext : SynchronizationContext
 		{
 			public override void Post(SendOrPostCallback d, object state) => MainLooper.Post(() => d(state));
-			public override void Send(SendOrPostCallback d, object state)
-			{
-				if (MainLooper.IsCurrentThread) d(state);
-				else { using var done = new ManualResetEventSlim(); MainLooper.Post(() => { try { d(state); } finally { done.Set(); } }); done.Wait(); }
-			}
 			public override SynchronizationContext CreateCopy() => this;
 		}
 	}

@@ -4,7 +4,6 @@ namespace Plugin.CurrentActivity
 {
 	public interface ICurrentActivity
 	{
-		Android.App.Activity Activity { get; }
 		void Init(Android.App.Activity activity, Android.OS.Bundle bundle);
 	}
 
@@ -14,8 +13,7 @@ namespace Plugin.CurrentActivity
 
 		sealed class CurrentActivity : ICurrentActivity
 		{
-			public Android.App.Activity Activity { get; private set; }
-			public void Init(Android.App.Activity activity, Android.OS.Bundle bundle) => Activity = activity;
+			public void Init(Android.App.Activity activity, Android.OS.Bundle bundle) { }
 		}
 	}
 }

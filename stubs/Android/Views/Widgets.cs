@@ -11,8 +11,7 @@ using Android.OS;
 
 namespace Android.Views
 {
-	[Flags] public enum SoftInput { StateVisible = 4, AdjustResize = 16, AdjustPan = 32 }
-	public enum MotionEventActions { Down = 0, Up = 1 }
+	[Flags] public enum SoftInput { StateVisible = 4, AdjustResize = 16 }
 
 	public interface IViewParent { }
 
@@ -20,7 +19,6 @@ namespace Android.Views
 	public class MotionEvent : Java.Lang.Object
 	{
 		public MotionEvent(object target, Action perform) { Target = target; Perform = perform; }
-		public MotionEventActions Action => MotionEventActions.Up;
 		public object Target { get; }
 		public Action Perform { get; }
 	}
@@ -34,7 +32,7 @@ namespace Android.Views
 		public int Width { get; private set; }
 		public int Height { get; private set; }
 		public bool IsAttachedToWindow { get; private set; }
-		public bool IsFocused => (Context as Android.App.Activity)?.CurrentFocus == this;
+		public bool IsFocused => (Context as Android.App.Activity)?.FocusedView == this;
 
 		public event EventHandler<LayoutChangeEventArgs> LayoutChange;
 		public event EventHandler<FocusChangeEventArgs> FocusChange;
@@ -45,11 +43,10 @@ namespace Android.Views
 		internal virtual void OnFocusChanged(bool hasFocus) => FocusChange?.Invoke(this, new FocusChangeEventArgs(hasFocus));
 
 		protected virtual void OnAttachedToWindow() { }
-		protected virtual void OnDetachedFromWindow() { }
 		internal virtual void DispatchAttach(bool attached)
 		{
 			IsAttachedToWindow = attached;
-			if (attached) OnAttachedToWindow(); else { ClearFocus(); OnDetachedFromWindow(); }
+			if (attached) OnAttachedToWindow(); else ClearFocus();
 		}
 
 		// Lays the view out at the given size; children that match their parent follow.
@@ -57,21 +54,14 @@ namespace Android.Views
 		{
 			if (width == Width && height == Height)
 				return;
-			int oldWidth = Width, oldHeight = Height;
 			Width = width;
 			Height = height;
-			LayoutChange?.Invoke(this, new LayoutChangeEventArgs(0, 0, width, height, 0, 0, oldWidth, oldHeight));
+			LayoutChange?.Invoke(this, new LayoutChangeEventArgs());
 		}
 
 		public override string ToString() => GetType().FullName;
 
-		public class LayoutChangeEventArgs : EventArgs
-		{
-			public LayoutChangeEventArgs(int left, int top, int right, int bottom, int oldLeft, int oldTop, int oldRight, int oldBottom)
-			{ Left = left; Top = top; Right = right; Bottom = bottom; OldRight = oldRight; OldBottom = oldBottom; }
-			public int Left { get; } public int Top { get; } public int Right { get; } public int Bottom { get; }
-			public int OldRight { get; } public int OldBottom { get; }
-		}
+		public class LayoutChangeEventArgs : EventArgs { }
 
 		public class FocusChangeEventArgs : EventArgs
 		{
@@ -93,7 +83,6 @@ namespace Android.Views
 			child.Parent = this;
 			if (Width > 0 || Height > 0) LayoutChild(child);
 			if (IsAttachedToWindow) child.DispatchAttach(true);
-			OnViewAdded(child);
 		}
 
 		public virtual void RemoveView(View child)
@@ -106,7 +95,6 @@ namespace Android.Views
 		}
 
 		public virtual void RemoveAllViews() { foreach (var child in children.ToArray()) RemoveView(child); }
-		public virtual void OnViewAdded(View child) { }
 		public virtual void OnViewRemoved(View child) { }
 
 		internal override void DispatchAttach(bool attached)
@@ -131,7 +119,6 @@ namespace Android.Views
 		public class LayoutParams : Java.Lang.Object
 		{
 			public const int MatchParent = -1;
-			public const int WrapContent = -2;
 			public LayoutParams(int width, int height) { Width = width; Height = height; }
 			public int Width { get; set; }
 			public int Height { get; set; }
@@ -219,14 +206,11 @@ namespace Java.Lang
 
 namespace Android.Text
 {
-	public interface ISpanned : Java.Lang.ICharSequence
-	{
-		IReadOnlyList<(string Text, string Url)> Links { get; }
-	}
+	public interface ISpanned : Java.Lang.ICharSequence { }
 
-	[Flags] public enum FromHtmlOptions { ModeLegacy = 0, ModeCompact = 63 }
+	[Flags] public enum FromHtmlOptions { ModeLegacy = 0 }
 
-	// Html.fromHtml: the text without tags and entities decoded; links keep their URLs.
+	// Html.fromHtml: the text without tags, entities decoded.
 	public static class Html
 	{
 		public static ISpanned FromHtml(string source) => FromHtml(source, FromHtmlOptions.ModeLegacy);
@@ -234,18 +218,13 @@ namespace Android.Text
 		public static ISpanned FromHtml(string source, FromHtmlOptions flags)
 		{
 			source = Regex.Replace(source ?? "", @"<br\s*/?>", "\n", RegexOptions.IgnoreCase);
-			var links = Regex.Matches(source, "<a\\s[^>]*href\\s*=\\s*[\"']([^\"']*)[\"'][^>]*>(.*?)</a>", RegexOptions.IgnoreCase | RegexOptions.Singleline)
-				.Select(m => (Strip(m.Groups[2].Value), WebUtility.HtmlDecode(m.Groups[1].Value))).ToList();
-			return new Spanned(Strip(source), links);
+			return new Spanned(WebUtility.HtmlDecode(Regex.Replace(source, "<[^>]*>", "")));
 		}
-
-		static string Strip(string html) => WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", ""));
 
 		sealed class Spanned : Java.Lang.Object, ISpanned
 		{
 			readonly string text;
-			public Spanned(string text, IReadOnlyList<(string, string)> links) { this.text = text; Links = links; }
-			public IReadOnlyList<(string Text, string Url)> Links { get; }
+			public Spanned(string text) => this.text = text;
 			public override string ToString() => text;
 		}
 	}
