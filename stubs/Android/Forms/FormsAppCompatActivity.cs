@@ -93,6 +93,8 @@ namespace Xamarin.Forms.Platform.Android
 			shown.Clear();
 			foreach (var element in renderers.Keys.ToList())
 				RemoveRenderer(element);
+			while (PopupNavigation.Instance.PopupStack.Count > 0)
+				PopupNavigation.Instance.PopAsync();
 		}
 
 		public override void OnBackPressed()
