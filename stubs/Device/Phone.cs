@@ -103,7 +103,13 @@ namespace Device
 			item.Type(text);
 		});
 
-		public void Back() => Run(() => Activity.OnBackPressed());
+		// Back cancels a dialog, as the dialog's window takes it before the activity.
+		public void Back() => Run(() => {
+			if (Activity.CurrentDialog is Dialog dialog)
+				dialog.Cancel();
+			else
+				Activity.OnBackPressed();
+		});
 
 		public bool DialogShown => Run(() => Activity?.CurrentDialog != null);
 
@@ -252,7 +258,7 @@ namespace Device
 				Add(lines, line, Tag(input, () => Activity.Focus(input), input.IsEnabled && !input.IsReadOnly, t => SetText(input, t)), $"{input.Placeholder}: {shown}");
 				break;
 			case Picker picker:
-				Add(lines, line, Tag(picker, () => Activity.ShowDialog(new Dialog(picker.Title, null, picker.Items.ToArray(), a => picker.SelectedIndex = picker.Items.IndexOf(a))), picker.IsEnabled),
+				Add(lines, line, Tag(picker, () => Activity.ShowDialog(new Dialog(picker.Title, null, picker.Items.ToArray(), a => { if (a != null) picker.SelectedIndex = picker.Items.IndexOf(a); })), picker.IsEnabled),
 					$"{picker.Title}: {picker.SelectedItem?.ToString() ?? "(none)"}");
 				break;
 			case Slider slider:

@@ -235,7 +235,8 @@ namespace Xamarin.Forms.Platform.Android
 		}
 	}
 
-	// An alert, action sheet or prompt waiting for the phone's answer. Buttons without a label are left out.
+	// An alert, action sheet or prompt waiting for the phone's answer; a cancel answers null. Buttons
+	// without a label are left out.
 	public sealed class Dialog
 	{
 		readonly Action<string> answer;
@@ -262,6 +263,12 @@ namespace Xamarin.Forms.Platform.Android
 				throw new ArgumentException($"No button '{text}' in the dialog");
 			Closed?.Invoke();
 			answer(text);
+		}
+
+		public void Cancel()
+		{
+			Closed?.Invoke();
+			answer(null);
 		}
 	}
 }

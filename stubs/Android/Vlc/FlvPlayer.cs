@@ -15,6 +15,7 @@ namespace Com.Videoplayer.Vlc
 		public IDelegate Delegate { get; set; }
 		public double Volume { get; private set; } = 1;
 		public bool IsPlaying => thread?.IsAlive == true;
+		public int Tags { get; private set; }
 
 		public void SetVolume(double volume) => Volume = volume;
 
@@ -49,6 +50,7 @@ namespace Com.Videoplayer.Vlc
 						}
 						if (pending.Count < 11) break;
 						int type = pending[0] & 0x1f, size = pending[1] << 16 | pending[2] << 8 | pending[3];
+						Tags++;
 						var view = source.TextureView;
 						if (view != null) {
 							if (type == 9) view.VideoFrames++;
