@@ -1,0 +1,263 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using ChatSite;
+using Device;
+using TeldeNix.JE;
+using TorleRa.Pages;
+using TorleRa.ViewModels;
+using TorleRa.Views;
+using WeldaFen;
+using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+using static TorleRa.ViewModels.RoomPageModel;
+
+namespace TorleRa.Tests
+{
+	public sealed class PhoneFixture : IDisposable
+	{
+		public Site Site { get; } = new Site();
+		public Phone Phone { get; }
+
+		public PhoneFixture()
+		{
+			Site.Start();
+			Phone = new Phone(Site.BaseUri);
+			Phone.Start();
+		}
+
+		public void Dispose()
+		{
+			Phone.Dispose();
+			Site.Dispose();
+		}
+	}
+
+	// Xamarin.Forms state is process-wide: one phone, its tests one at a time, in name order.
+	[CollectionDefinition("phone", DisableParallelization = true)]
+	public class PhoneCollection : ICollectionFixture<PhoneFixture> { }
+
+	public class ByName : ITestCaseOrderer
+	{
+		public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> testCases) where T : ITestCase => testCases.OrderBy(t => t.TestMethod.Method.Name);
+	}
+
+	[Collection("phone"), TestCaseOrderer("TorleRa.Tests.ByName", "TorleRa.Tests")]
+	public class PhoneTests
+	{
+		static readonly TimeSpan Long = TimeSpan.FromSeconds(30);
+		readonly Site site;
+		readonly Phone phone;
+
+		public PhoneTests(PhoneFixture fixture)
+		{
+			site = fixture.Site;
+			phone = fixture.Phone;
+		}
+
+		sealed class Delegate : IChatDelegate
+		{
+			public string Platform => "test";
+			public string Version => "1";
+			public bool SupportsEmoji => true;
+			public int NumberOfCameras { get; set; }
+			public int NumberOfMicrophones => NumberOfCameras;
+			public Task UpdateUserInfoAsync(Settings settings, CancellationToken cancellation) => Task.CompletedTask;
+		}
+
+		// A second participant: a plain client, logged in on its own session.
+		async Task<ChatRoom> Join(string user, int cameras, string room = "Lobby")
+		{
+			var je = new JEClient(new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }), site.BaseUri);
+			await je.LoginAsync(user + "@example.com", user + "pass");
+			var client = await WeldaFenClient.Connect(await je.GetChatPopupAsync(), new Delegate { NumberOfCameras = cameras });
+			return await client.AvailableRooms.First(r => r.Name == room).JoinAsync();
+		}
+
+		// The number of the tappable item whose text follows it, on the first line that also holds `line`.
+		static int N(string screen, string text, string line = "")
+		{
+			foreach (var l in screen.Split('\n').Where(l => l.Contains(line)))
+				foreach (Match m in Regex.Matches(l, @"\[(\d+)\]"))
+					if (Regex.IsMatch(l.Substring(m.Index + m.Length), @"^[^\[]*" + Regex.Escape(text)))
+						return int.Parse(m.Groups[1].Value);
+			throw new XunitException($"Nothing '{text}' to tap on:\n{screen}");
+		}
+
+		static void Until(Func<bool> ok)
+		{
+			var end = DateTime.UtcNow + Long;
+			while (!ok())
+			{
+				Assert.True(DateTime.UtcNow < end, "timed out");
+				Thread.Sleep(100);
+			}
+		}
+
+		RoomPage Page => phone.Run(() => App.Current.MainPage.Navigation.NavigationStack.OfType<RoomPage>().Last());
+
+		T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+
+		void Call(RoomPage page, string method, RoomUserModel user, bool manually)
+		{
+			var task = phone.Run(() => (Task)typeof(RoomPage).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { user, manually }));
+			Until(() => task.IsCompleted);
+		}
+
+		[Fact]
+		public async Task A_TermsLoginRoomsCreateAndRestoreAfterKick()
+		{
+			phone.WaitFor("Terms of service", Long);
+			phone.Answer("Accept");
+			var s = phone.WaitFor("Email:");
+			phone.Type(N(s, "Email:"), "admin@example.com");
+			phone.Type(N(s, "Password:"), "wrong");
+			phone.Tap(N(s, "(Log in)"));
+			phone.WaitFor("Wrong email or password");
+			phone.Type(N(s, "Password:"), "adminpass");
+			phone.Tap(N(s, "(Log in)"));
+
+			s = phone.WaitFor("<img> · Music · 0 in room", Long); // with the owner's picture
+			Assert.True(s.IndexOf("Lobby · 0 in room") < s.IndexOf("Music · "), s);
+
+			phone.Tap(N(s, "Create room"));
+			s = phone.WaitFor("Room name:");
+			phone.Tap(N(s, "(Save)"));
+			phone.WaitFor("Room Name can't be empty");
+			phone.Type(N(s, "Room name:"), "Jazz");
+			phone.Tap(N(s, "(Save)"));
+			s = phone.WaitFor("Jazz · ", Long);
+			Assert.True(s.IndexOf("Music · ") < s.IndexOf("Jazz · "), s);
+
+			var ana = await Join("ana", 1, "Jazz");
+			Assert.Contains(ana.Client.AvailableRooms, r => r.Name == "Jazz");
+
+			site.Command("kick Admin");
+			phone.WaitFor("Disconnected: You have been kicked", Long);
+			s = phone.WaitFor("Jazz · 1 in room", Long);
+			Assert.DoesNotContain("Log in", s);
+			await ana.LeaveRoom();
+		}
+
+		[Fact]
+		public async Task B_RoomChatLinksPrivateTabBuzzCamAndProfile()
+		{
+			var ana = await Join("ana", 1);
+			var heard = new List<string>();
+			ana.OnMessage += (s, e) => { lock (heard) heard.Add(e.Message.Text); };
+			var buzzed = false;
+			ana.OnNotification += (s, e) => buzzed |= e.Event.Type == ChatNotificationType.Buzz;
+			await ana.SendMessageAsync("see https://example.com/x :)", null);
+
+			var s = phone.WaitFor("Lobby · 1 in room", Long);
+			phone.Tap(N(s, "Lobby · "));
+			s = phone.WaitFor("see https://example.com/x 🙂", Long);
+			Assert.Contains("Edit", s); // admin
+			Until(() => ana.Users.Any(u => u.Info.Name == "Admin" && u.StreamStatus == (RoomUser.UserStreamStatus.Audio | RoomUser.UserStreamStatus.Video)));
+
+			phone.Tap(N(s, "see https"));
+			phone.Tap(N(phone.WaitFor("Open this link?"), "(Cancel)"));
+			Assert.False(OpenLinkPopup.AcceptedUrl(new Uri("https://example.com/x")));
+			phone.Tap(N(phone.WaitFor("see https"), "see https"));
+			phone.Tap(N(phone.WaitFor("Open this link?"), "(Open)"));
+			phone.WaitFor("browser: https://example.com/x");
+			Assert.True(OpenLinkPopup.AcceptedUrl(new Uri("https://example.com/x")));
+
+			s = phone.Screen();
+			phone.Type(N(s, "Message:"), "hello ana");
+			phone.Tap(N(s, "(Send)"));
+			Until(() => { lock (heard) return heard.Contains("hello ana"); });
+
+			phone.Tap(N(phone.Screen(), "Users"));
+			s = phone.WaitFor("<img chat_user_female>");
+			Assert.Contains("<img chat_user_admin>", s);
+			Assert.Contains("<img chat_user_cam>", s);
+			phone.Tap(N(s, "(Cam)", "Ana"));
+			phone.Tap(N(phone.Screen(), "Ana"));
+			s = phone.WaitFor("== Private chat with Ana ==");
+			Assert.Contains("Buzz", s);
+			Assert.DoesNotContain("Close conversation", s);
+			await ana.SendMessageAsync("psst", null, ana.Users.First(u => u.Info.Name == "Admin"));
+			phone.Tap(N(phone.Screen(), "Users"));
+			s = phone.WaitFor("psst", Long);
+			Assert.DoesNotContain("see https", s);
+			Until(() => Regex.IsMatch(phone.Screen(), @"cam Ana: [1-9]\d* frames"));
+
+			phone.Tap(N(phone.Screen(), "Buzz"));
+			Until(() => buzzed);
+
+			phone.Tap(N(phone.Screen(), "Profile"));
+			s = phone.WaitFor("Listening to jazz tonight.", Long);
+			Assert.Contains("City", s);
+			phone.Back();
+			s = phone.WaitFor("psst");
+			phone.Tap(N(s, "Users"));
+			phone.Tap(N(phone.WaitFor("Main chat"), "Main chat"));
+			Assert.DoesNotContain("psst", phone.WaitFor("== Lobby =="));
+			await ana.LeaveRoom();
+		}
+
+		[Fact]
+		public async Task C_OpenUserStreamViewBranches()
+		{
+			var dan = await Join("dan", 0);
+			var ana = await Join("ana", 1);
+			var page = Page;
+			RoomUserModel User(string name) => phone.Run(() => page.ViewModel.Users.FirstOrDefault(u => u.Name == name && u.User != null && u.User.IsOnTheRoom && u.User.StreamStatus != RoomUser.UserStreamStatus.OFF == (name == "Ana")));
+			Until(() => User("Dan") != null && User("Ana") != null);
+			int Cams(RoomUserModel m) => phone.Run(() => Field<Xamarin.Forms.StackLayout>(page, "UserWebcams").Children.OfType<UserStreamView>().Count(v => v.User == m.User));
+
+			var model = User("Dan");
+			Call(page, "OpenUserStreamView", model, true); // no cam: nothing, even by hand
+			Assert.Equal(0, Cams(model));
+
+			model = User("Ana");
+			Call(page, "OpenUserStreamView", model, false); // the site does not auto-play
+			Assert.Equal(0, Cams(model));
+			phone.Run(() => model.ClosedStreamManually = true);
+			Call(page, "OpenUserStreamView", model, true);  // by hand: opens, and clears the mark
+			Assert.Equal(1, Cams(model));
+			Assert.False(model.ClosedStreamManually);
+			Call(page, "CloseUserStreamView", model, true);
+			Assert.Equal(0, Cams(model));
+			Assert.True(model.ClosedStreamManually);
+			await ana.LeaveRoom();
+			await dan.LeaveRoom();
+		}
+
+		[Fact]
+		public void D_CurrentTabChangedShowsTheTabsToolbar()
+		{
+			var page = Page;
+			string Toolbar() => phone.Run(() => string.Join(",", page.ToolbarItems.Select(t => t.Text)));
+			var me = phone.Run(() => page.ViewModel.Users.First(u => u.Name == "Admin"));
+
+			phone.Run(() => page.ViewModel.OpenChatWithUser(me));
+			Assert.Equal("Leave,Edit,Users", Toolbar()); // own tab: back to the main chat
+
+			var gone = new RoomCombinedUserModel("99", "Gone");
+			phone.Run(() => page.ViewModel.OpenChatWithUser(gone));
+			Assert.Equal("Leave,Edit,Users,Close conversation", Toolbar()); // nobody to buzz
+			phone.Run(() => page.ViewModel.CloseCurrentTab());
+			Assert.Equal("Leave,Edit,Users", Toolbar());
+			Assert.Same(page.ViewModel.MainTab, page.ViewModel.CurrentTab);
+		}
+
+		[Fact]
+		public void E_KickFromTheRoomClosesThePageWithItsReason()
+		{
+			var id = site.Command("rooms").Split('\n').First(l => l.Contains(" Lobby ")).Split(' ')[0];
+			site.Command("kickroom Admin " + id);
+			phone.WaitFor("You have been kicked from Lobby", Long);
+			phone.Answer("OK");
+			phone.WaitFor("== Rooms ==");
+		}
+	}
+}
