@@ -23,7 +23,7 @@ namespace Android.App
 		public SoftInput WindowSoftInputMode { get; set; }
 	}
 
-	public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+	public enum Result { Canceled = 0, Ok = -1 }
 
 	public class Application : Context
 	{

@@ -31,11 +31,9 @@ namespace Xamarin.Forms
 	public static class Forms
 	{
 		public static bool IsInitialized { get; private set; }
-		public static global::Android.Content.Context Context { get; private set; }
 
 		public static void Init(global::Android.Content.Context activity, Bundle bundle)
 		{
-			Context = activity;
 			if (IsInitialized)
 				return;
 			IsInitialized = true;
