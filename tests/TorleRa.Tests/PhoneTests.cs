@@ -23,7 +23,7 @@ namespace TorleRa.Tests
 {
 	public sealed class PhoneFixture : IDisposable
 	{
-		public Site Site { get; } = new Site();
+		public Site Site { get; } = new Site(idleTime: TimeSpan.FromSeconds(5));
 		public Phone Phone { get; }
 
 		public PhoneFixture()
@@ -258,6 +258,37 @@ namespace TorleRa.Tests
 			phone.WaitFor("You have been kicked from Lobby", Long);
 			phone.Answer("OK");
 			phone.WaitFor("== Rooms ==");
+		}
+
+		[Fact]
+		public async Task F_EditRoomCamPopupLockedProfileAndIdleGhost()
+		{
+			var dan = await Join("dan", 0);
+			var ana = await Join("ana", 1);
+			phone.Tap(N(phone.WaitFor("Lobby · 2 in room", Long), "Lobby · "));
+			var s = phone.WaitFor("Edit", Long);
+			phone.Tap(N(s, "Edit"));
+			s = phone.WaitFor("Room name: Lobby");
+			phone.Type(N(s, "Room name:"), "Lobby 2");
+			phone.Tap(N(s, "(Save)"));
+			Until(() => ana.Info.Name == "Lobby 2");
+
+			phone.Tap(N(phone.WaitFor("== Lobby"), "Users"));
+			phone.Tap(N(phone.WaitFor("Ana"), "(Cam)", "Ana"));
+			phone.Tap(N(phone.Screen(), "Users"));
+			phone.Tap(N(phone.WaitFor("cam Ana:", Long), "cam Ana:"));
+			s = phone.WaitFor("Cam of Ana");
+			phone.Type(N(s, "slider"), "0.5");
+			Assert.Equal(0.5, phone.Run(() => Field<Xamarin.Forms.StackLayout>(Page, "UserWebcams").Children.OfType<UserStreamView>().Single().Volume));
+			phone.Tap(N(s, "(Close)"));
+			Until(() => !phone.Screen().Contains("cam Ana:"));
+
+			phone.Tap(N(phone.Screen(), "Users"));
+			phone.Tap(N(phone.WaitFor("Dan"), "Dan"));
+			phone.Tap(N(phone.WaitFor("Private chat with Dan"), "Profile"));
+			phone.WaitFor("Profile: Locked", Long);
+			phone.WaitFor("Disconnected: Communication failed", Long); // left behind past the idle time
+			phone.WaitFor("== Rooms ==", Long);
 		}
 	}
 }
