@@ -290,5 +290,24 @@ namespace TorleRa.Tests
 			phone.WaitFor("Disconnected: Communication failed", Long); // left behind past the idle time
 			phone.WaitFor("== Rooms ==", Long);
 		}
+
+		[Fact]
+		public async Task G_UpdateUserInfoAsksForNameAndGender()
+		{
+			Settings Ask() => new Settings(new Dictionary<string, string> { ["changeUser"] = "1", ["changeGender"] = "1" }, new User("", Level.User, Gender.Hidden, "5", null, null, null, null));
+			var settings = Ask();
+			var update = phone.Run(() => App.Current.UpdateUserInfoAsync(settings, CancellationToken.None));
+			phone.WaitFor("Chat name");
+			phone.Answer("Bob");
+			phone.WaitFor("Female");
+			phone.Answer("Female");
+			await update;
+			Assert.Equal(("Bob", Gender.Female), (settings.User.Name, settings.User.Gender));
+
+			update = phone.Run(() => App.Current.UpdateUserInfoAsync(Ask(), CancellationToken.None));
+			phone.WaitFor("Chat name");
+			phone.Answer("Cancel");
+			await Assert.ThrowsAnyAsync<OperationCanceledException>(() => update);
+		}
 	}
 }
