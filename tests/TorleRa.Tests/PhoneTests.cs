@@ -309,5 +309,17 @@ namespace TorleRa.Tests
 			phone.Answer("Cancel");
 			await Assert.ThrowsAnyAsync<OperationCanceledException>(() => update);
 		}
+
+		[Fact]
+		public void H_SilencedInARoomCannotChat()
+		{
+			var id = site.Command("rooms").Split('\n').First(l => l.Contains(" Music ")).Split(' ')[0];
+			site.Command($"silence Admin {id} 60");
+			phone.Tap(N(phone.WaitFor("Music · ", Long), "Music · "));
+			phone.WaitFor("== Music ==", Long);
+			Until(() => phone.Run(() => Page.ViewModel.Users.Count > 0));
+			Assert.False(Page.ViewModel.CanChat);
+			Assert.DoesNotMatch(@"\[\d+\] Message:", phone.Screen());
+		}
 	}
 }
