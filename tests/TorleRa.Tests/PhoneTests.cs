@@ -23,7 +23,7 @@ namespace TorleRa.Tests
 {
 	public sealed class PhoneFixture : IDisposable
 	{
-		public Site Site { get; } = new Site(idleTime: TimeSpan.FromSeconds(5));
+		public Site Site { get; } = new Site(idleTime: TimeSpan.FromSeconds(8));
 		public Phone Phone { get; }
 
 		public PhoneFixture()
