@@ -1,7 +1,8 @@
 namespace WeldaFen {
 	/// <summary>
 	/// One conversation of a room: the main chat (Id "") or the private chat with one user
-	/// (Id = that user's id; User is null while the user is not in the room).
+	/// (Id = that user's id; User is null until that user has been seen in the room, and then stays,
+	/// with IsOnTheRoom false once the user left).
 	/// </summary>
 	public class ChatTab {
 
