@@ -29,7 +29,9 @@ namespace TorleRa.Views
 
             if (!model.Save.CanExecute)
             {
-                Error.Text = model.Name.Error ?? "Fill in the room's details";
+                // A field's own error already shows under it.
+                if (model.Name.Error == null)
+                    Error.Text = "Fill in the room's details";
                 return;
             }
 
