@@ -108,7 +108,6 @@ namespace Android.Content
 		public virtual Context ApplicationContext => Android.App.Application.Context ?? this;
 		public virtual PackageManager PackageManager { get; } = new PackageManager();
 		public virtual string PackageName => ManifestAttribute("package");
-		public override string ToString() => GetType().FullName;
 	}
 
 	public class ContextThemeWrapper : Context

@@ -43,7 +43,8 @@ namespace Java.Lang
 			handle = IntPtr.Zero;
 		}
 
-		public override string ToString() => handle == IntPtr.Zero ? base.ToString() : Jvm.Deref(handle).ToString();
+		// The Java object's toString; one the managed side implements (an Acw) has java.lang.Object's, here the managed type's name.
+		public override string ToString() => Jvm.Deref(handle) is { } target and not Jvm.Acw ? target.ToString() : base.ToString();
 
 		public static T GetObject<T>(IntPtr jnienv, IntPtr handle, JniHandleOwnership transfer) where T : class, IJavaObject
 			=> GetObject<T>(handle, transfer);

@@ -59,8 +59,6 @@ namespace Android.Views
 			LayoutChange?.Invoke(this, new LayoutChangeEventArgs());
 		}
 
-		public override string ToString() => GetType().FullName;
-
 		public class LayoutChangeEventArgs : EventArgs { }
 
 		public class FocusChangeEventArgs : EventArgs
