@@ -390,6 +390,9 @@ namespace ChatSite {
 				play.Cancel();
 		}
 
+		/// <summary>The operator commands, as the usage text lists them.</summary>
+		public const string Commands = "kick USER | ban USER SECONDS | kickroom USER ROOMID | roomban USER ROOMID SECONDS | silence USER ROOMID SECONDS | users | rooms";
+
 		/// <summary>An operator console line; returns the reply text.</summary>
 		public string Command(string line) {
 			var w = (line ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -404,7 +407,7 @@ namespace ChatSite {
 				if (verb == "rooms")
 					return string.Join("\n", rooms.Values.Select(r => $"{r.Id} {Uri.UnescapeDataString((string)r.Info["name"])} users={r.Members.Count}/{r.Info["maxusers"]} owner={Uri.UnescapeDataString((string)r.Info["ownerName"])}{((string)r.Info["password"] != "" ? " password" : "")}").DefaultIfEmpty("no rooms"));
 				if (user == null || verb is "kickroom" or "roomban" or "silence" && room == null || verb is "ban" or "roomban" or "silence" && seconds == 0)
-					return "usage: kick USER | ban USER SECONDS | kickroom USER ROOMID | roomban USER ROOMID SECONDS | silence USER ROOMID SECONDS | users | rooms" + (w.Length > 1 && user == null ? $"\nno user {w[1]}" : room == null && w.Length > 2 ? $"\nno room {w[2]}" : "");
+					return "usage: " + Commands + (w.Length > 1 && user == null ? $"\nno user {w[1]}" : room == null && w.Length > 2 ? $"\nno room {w[2]}" : "");
 				switch (verb) {
 					case "kick":
 					case "ban":

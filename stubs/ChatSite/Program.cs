@@ -14,7 +14,7 @@ namespace ChatSite {
 			site.Start();
 			Console.WriteLine($"Web pages:   {site.BaseUri}");
 			Console.WriteLine($"Chat server: rtmp://127.0.0.1:{site.ChatPort}/chat");
-			Console.WriteLine("Operator commands: kick USER | ban USER SECONDS | kickroom USER ROOMID | roomban USER ROOMID SECONDS | silence USER ROOMID SECONDS | users | rooms");
+			Console.WriteLine("Operator commands: " + Site.Commands);
 			string line;
 			while ((line = Console.ReadLine()) != null)
 				if (line.Trim() != "")
