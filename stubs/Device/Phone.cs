@@ -268,6 +268,9 @@ namespace Device
 			case Image image:
 				Add(lines, line, Describe(image.Source));
 				break;
+			case WebView web:
+				Add(lines, line, Native<TextView>(web)?.Text);
+				break;
 			case ActivityIndicator indicator:
 				Add(lines, line, indicator.IsRunning ? "(loading…)" : null);
 				break;

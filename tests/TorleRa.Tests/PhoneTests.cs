@@ -196,6 +196,15 @@ namespace TorleRa.Tests
 			phone.Tap(N(phone.Screen(), "Profile"));
 			s = phone.WaitFor("Listening to jazz tonight.", Long);
 			Assert.Contains("City", s);
+			phone.Tap(N(s, "(View page)"));
+			Assert.DoesNotContain("(busy)", phone.WaitFor("Ana Listening to jazz tonight. About me Age 25 City Cluj", Long));
+			phone.Back();
+			var profile = phone.Run(() => App.Current.MainPage.Navigation.NavigationStack.OfType<UserProfilePage>().Last());
+			typeof(UserInfo).GetProperty("ProfileUrl").SetValue(Field<UserInfo>(profile, "user"), new Uri(site.BaseUri, "/profile/99"));
+			phone.Tap(N(phone.WaitFor("(View page)"), "(View page)"));
+			Assert.DoesNotContain("(busy)", phone.WaitFor("No such profile", Long));
+			phone.Back();
+			phone.WaitFor("(View page)");
 			phone.Back();
 			s = phone.WaitFor("psst");
 			phone.Tap(N(s, "Users"));

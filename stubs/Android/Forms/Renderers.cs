@@ -1,15 +1,19 @@
 // Stands in for Xamarin.Forms.Platform.Android's renderers (VisualElementRenderer, ViewRenderer, LabelRenderer,
-// EntryRenderer, ElementChangedEventArgs) and image source handlers (IImageSourceHandler for stream sources):
+// EntryRenderer, WebViewRenderer, ElementChangedEventArgs) and image source handlers (IImageSourceHandler for stream sources):
 // a renderer is a ViewGroup holding the element's native control and keeping the two in step.
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Widget;
 using Xamarin.Forms;
 
+[assembly: ExportRenderer(typeof(WebView), typeof(Xamarin.Forms.Platform.Android.WebViewRenderer))]
 [assembly: ExportImageSourceHandler(typeof(StreamImageSource), typeof(Xamarin.Forms.Platform.Android.StreamImagesourceHandler))]
 
 namespace Xamarin.Forms.Platform.Android
@@ -153,6 +157,50 @@ namespace Xamarin.Forms.Platform.Android
 			base.OnElementPropertyChanged(sender, e);
 			if (e.PropertyName == Entry.TextProperty.PropertyName && Control.Text != (Element.Text ?? ""))
 				Control.Text = Element.Text;
+		}
+	}
+
+	// Loads the source's page over HTTP and shows its text with the tags dropped, or the error's text; either way
+	// the element then hears Navigated, with the failure result when the page could not be had.
+	public class WebViewRenderer : ViewRenderer<WebView, TextView>, IWebViewDelegate
+	{
+		static readonly HttpClient http = new HttpClient();
+
+		public WebViewRenderer(Context context) : base(context) { }
+
+		protected override void OnElementChanged(ElementChangedEventArgs<WebView> e)
+		{
+			base.OnElementChanged(e);
+			if (Control == null)
+				SetNativeControl(new TextView(Context));
+			e.NewElement?.Source?.Load(this);
+		}
+
+		protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			base.OnElementPropertyChanged(sender, e);
+			if (e.PropertyName == WebView.SourceProperty.PropertyName)
+				Element.Source?.Load(this);
+		}
+
+		public void LoadHtml(string html, string baseUrl) => Show(baseUrl, html, WebNavigationResult.Success);
+
+		public async void LoadUrl(string url)
+		{
+			try {
+				using var response = await http.GetAsync(url);
+				Show(url, await response.Content.ReadAsStringAsync(), response.IsSuccessStatusCode ? WebNavigationResult.Success : WebNavigationResult.Failure);
+			} catch (Exception e) {
+				Show(url, e.Message, WebNavigationResult.Failure);
+			}
+		}
+
+		void Show(string url, string html, WebNavigationResult result)
+		{
+			if (Element == null)
+				return;
+			Control.Text = Regex.Replace(WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", " ")), @"\s+", " ").Trim();
+			((IWebViewController)Element).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, Element.Source, url, result));
 		}
 	}
 
