@@ -215,7 +215,9 @@ namespace ChatSite {
 					// The snapshots were uploaded as "{rnd}_{siteId}" + "TEXT.jpg"/"CAM.jpg"; the TEXT path names the prefix.
 					var prefix = Regex.Match(S(a, 8), @"([^/]+)_TEXT\.jpg$").Groups[1].Value;
 					var shots = new[] { prefix + "TEXT.jpg", prefix + "CAM.jpg" }.Where(snapshots.ContainsKey).Select(k => $"{k} ({snapshots[k].Length} bytes)");
-					reports.Add($"{c.User.Name} reported {S(a, 2)} (site id {S(a, 1)}, user {S(a, 0)}) in {S(a, 6)} ({S(a, 5)}): {S(a, 3)}; {S(a, 4)}; snapshots: {string.Join(", ", shots.DefaultIfEmpty("none"))}");
+					var report = $"{c.User.Name} reported {S(a, 2)} (site id {S(a, 1)}, user {S(a, 0)}) in {S(a, 6)} ({S(a, 5)}): {S(a, 3)}; {S(a, 4)}; snapshots: {string.Join(", ", shots.DefaultIfEmpty("none"))}";
+					reports.Add(report);
+					Console.WriteLine("report: " + report);
 					return null;
 				case "createStream":
 					return ++c.Streams;
@@ -271,7 +273,7 @@ namespace ChatSite {
 				throw new InvalidOperationException($"You have been banned for {Span(ban.Seconds)}. You still have to wait {Span((ban.Until - DateTime.UtcNow).TotalSeconds)} of penalty.");
 			c.User = user;
 			c.Id = (++lastConn).ToString();
-			c.Name = Uri.EscapeDataString(user.Name);
+			c.Name = Uri.EscapeDataString(S(a, 1) == "" ? user.Name : Uri.UnescapeDataString(S(a, 1)));
 			c.Gender = S(a, 0) == "" ? user.Gender : S(a, 0);
 			c.Mics = (int)D(a, 5);
 			c.Cams = (int)D(a, 6);

@@ -10,7 +10,8 @@ namespace ChatSite {
 				var i = Array.IndexOf(args, name);
 				return i >= 0 && i + 1 < args.Length ? args[i + 1] : fallback;
 			}
-			using var site = new Site(int.Parse(Option("--http-port", "8080")), int.Parse(Option("--chat-port", "1935")), Option("--users", null), TimeSpan.FromSeconds(int.Parse(Option("--idle-seconds", "600"))));
+			using var site = new Site(int.Parse(Option("--http-port", "8080")), int.Parse(Option("--chat-port", "1935")), Option("--users", null), TimeSpan.FromSeconds(int.Parse(Option("--idle-seconds", "600"))),
+				Option("--room-privacy", "any"), int.Parse(Option("--auto-play-streams", "0")));
 			site.Start();
 			Console.WriteLine($"Web pages:   {site.BaseUri}");
 			Console.WriteLine($"Chat server: rtmp://127.0.0.1:{site.ChatPort}/chat");

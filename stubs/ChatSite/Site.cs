@@ -38,17 +38,22 @@ namespace ChatSite {
 		readonly object gate = new object();
 		readonly List<UserRecord> users;
 		readonly TimeSpan idleTime;
+		readonly string roomPrivacy;
+		readonly int autoPlayStreams;
 		readonly TcpListener http, chat;
 		readonly CancellationTokenSource stop = new CancellationTokenSource();
 		readonly Dictionary<string, UserRecord> sessions = new Dictionary<string, UserRecord>(), tokens = new Dictionary<string, UserRecord>();
 		readonly Dictionary<string, byte[]> snapshots = new Dictionary<string, byte[]>();
 		readonly List<string> reports = new List<string>();
 
-		/// <summary>Port 0 takes a free port; usersFile null reads users.txt beside this assembly.</summary>
-		public Site(int httpPort = 0, int chatPort = 0, string usersFile = null, TimeSpan? idleTime = null) {
+		/// <summary>Port 0 takes a free port; usersFile null reads users.txt beside this assembly. roomPrivacy is any, public
+		/// or private; autoPlayStreams is the most cams a client plays by itself, 0 for none.</summary>
+		public Site(int httpPort = 0, int chatPort = 0, string usersFile = null, TimeSpan? idleTime = null, string roomPrivacy = "any", int autoPlayStreams = 0) {
 			usersFile ??= Path.Combine(Path.GetDirectoryName(typeof(Site).Assembly.Location), "users.txt");
 			users = File.ReadAllLines(usersFile).Where(l => l.Trim() != "" && !l.StartsWith("#")).Select(UserRecord.Parse).ToList();
 			this.idleTime = idleTime ?? TimeSpan.FromMinutes(10);
+			this.roomPrivacy = roomPrivacy;
+			this.autoPlayStreams = autoPlayStreams;
 			http = new TcpListener(IPAddress.Loopback, httpPort);
 			chat = new TcpListener(IPAddress.Loopback, chatPort);
 			CreateStartRooms();
@@ -165,11 +170,11 @@ namespace ChatSite {
 					return (200, "text/html", Encoding.UTF8.GetBytes($"<html><head><title>Chat</title></head><body><embed src=\"{(me.Level == "admin" ? "admin" : "user")}.swf\" width=\"100%\" height=\"100%\"></body></html>"), "");
 				case "/chat/avc_settings.php":
 					return Text(200, string.Join("&", new (string, object)[] {
-						("username", me.Name), ("gender", me.Gender), ("siteId", me.SiteId), ("profileUrl", "/profile/" + me.SiteId),
+						("username", me.Name == "" ? me.Email.Split('@')[0] : me.Name), ("gender", me.Gender), ("siteId", me.SiteId), ("profileUrl", "/profile/" + me.SiteId),
 						("thumbnailUrl", $"/pictures/{me.SiteId}.png"), ("profileCountryFlag", "/flags/ro.png"), ("connectionString", $"rtmp://127.0.0.1:{ChatPort}/chat"),
 						("changeUser", me.Name == "" ? 1 : 0), ("changeGender", me.Gender == "" ? 1 : 0), ("clientId", "client" + me.SiteId), ("encrypted", 0),
-						("timeBetweenBuzzes", 1), ("kickAfterIdleTime", idleTime.TotalSeconds), ("newRoomPrivacy", "any"), ("adminCanViewPrivateStreams", 1),
-						("adminCanJoinPrivateRooms", 1), ("textChatCharLimit", 300), ("autoPlayStreams", 0), ("maxStreams", 4),
+						("timeBetweenBuzzes", 1), ("kickAfterIdleTime", idleTime.TotalSeconds), ("newRoomPrivacy", roomPrivacy), ("adminCanViewPrivateStreams", 1),
+						("adminCanJoinPrivateRooms", 1), ("textChatCharLimit", 300), ("autoPlayStreams", autoPlayStreams > 0 ? 1 : 0), ("maxStreams", autoPlayStreams),
 					}.Select(p => p.Item1 + "=" + WebUtility.UrlEncode(Convert.ToString(p.Item2, CultureInfo.InvariantCulture)))));
 				case "/chat/token_request.php":
 					var token = RandomHex();

@@ -73,11 +73,11 @@ namespace TorleRa.Tests
 		}
 
 		// A second participant: a plain client, logged in on its own session.
-		async Task<ChatRoom> Join(string user, int cameras, string room = "Lobby")
+		async Task<ChatRoom> Join(string user, int cameras, string room = "Lobby", IChatDelegate chatDelegate = null)
 		{
 			var je = new JEClient(new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }), site.BaseUri);
 			await je.LoginAsync(user + "@example.com", user + "pass");
-			var client = await WeldaFenClient.Connect(await je.GetChatPopupAsync(), new Delegate { NumberOfCameras = cameras });
+			var client = await WeldaFenClient.Connect(await je.GetChatPopupAsync(), chatDelegate ?? new Delegate { NumberOfCameras = cameras });
 			return await client.AvailableRooms.First(r => r.Name == room).JoinAsync();
 		}
 
@@ -301,22 +301,24 @@ namespace TorleRa.Tests
 		}
 
 		[Fact]
-		public async Task G_UpdateUserInfoAsksForNameAndGender()
+		public async Task G_UpdateUserInfoAsksForTheNameAndGenderTheSiteWants()
 		{
-			Settings Ask() => new Settings(new Dictionary<string, string> { ["changeUser"] = "1", ["changeGender"] = "1" }, new User("", Level.User, Gender.Hidden, "5", null, null, null, null));
-			var settings = Ask();
-			var update = phone.Run(() => App.Current.UpdateUserInfoAsync(settings, CancellationToken.None));
+			var ana = await Join("ana", 0, "Music");
+			var device = Xamarin.Forms.DependencyService.Get<IChatDelegate>();
+			var kim = Join("kim", 0, "Music", device); // no name or gender on the site
 			phone.WaitFor("Chat name");
 			phone.Answer("Bob");
 			phone.WaitFor("Female");
-			phone.Answer("Female");
-			await update;
-			Assert.Equal(("Bob", Gender.Female), (settings.User.Name, settings.User.Gender));
+			phone.Answer("Male");
+			await kim;
+			Until(() => ana.Users.Any(u => u.Info.Name == "Bob" && u.Info.Gender == Gender.Male));
 
-			update = phone.Run(() => App.Current.UpdateUserInfoAsync(Ask(), CancellationToken.None));
+			// A refused name keeps the site's, taken from the e-mail address.
+			kim = Join("kim", 0, "Music", device);
 			phone.WaitFor("Chat name");
 			phone.Answer("Cancel");
-			await Assert.ThrowsAnyAsync<OperationCanceledException>(() => update);
+			await kim;
+			Until(() => ana.Users.Any(u => u.Info.Name == "kim"));
 		}
 
 		[Fact]

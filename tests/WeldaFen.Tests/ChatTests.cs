@@ -31,29 +31,19 @@ namespace WeldaFen.Tests {
 			public Task UpdateUserInfoAsync(Settings settings, CancellationToken cancellation) => Task.CompletedTask;
 		}
 
-		/// <summary>The site's pages with the room privacy the site sends replaced.</summary>
-		sealed class Privacy : BaseWebPage.IWebClient {
-			readonly HttpWebClient web;
-			readonly string privacy;
-			public Privacy(HttpWebClient web, string privacy) { this.web = web; this.privacy = privacy; }
-			public HttpClient HttpClient => web.HttpClient;
-			public Task<string> RequestAsync(Uri uri, string method, HttpContent data = null, CancellationToken cancellation = default) => web.RequestAsync(uri, method, data, cancellation);
-			public async Task<string> RequestAsync(Uri uri, string method, IDictionary<string, string> data = null, CancellationToken cancellation = default) => (await web.RequestAsync(uri, method, data, cancellation)).Replace("newRoomPrivacy=any", "newRoomPrivacy=" + privacy);
-			public Task<Stream> RequestStreamAsync(Uri uri, string method, IDictionary<string, string> data = null, CancellationToken cancellation = default) => web.RequestStreamAsync(uri, method, data, cancellation);
-		}
-
 		readonly Site site = new Site(idleTime: TimeSpan.FromSeconds(1));
 
 		public ChatTests() => site.Start();
 
 		public void Dispose() => site.Dispose();
 
-		async Task<WeldaFenClient> Connect(string name, string privacy = null) {
+		async Task<WeldaFenClient> Connect(string name, Site on = null) {
+			var site = on ?? this.site;
 			var web = new HttpWebClient(new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }));
 			await web.RequestAsync(new Uri(site.BaseUri, "login"), "POST", new Dictionary<string, string> { ["email"] = name + "@example.com", ["password"] = name + "pass" });
 			var page = new Uri(site.BaseUri, "chat/index.php");
 			var swf = new Uri(page, Regex.Match(await web.RequestAsync(page, "GET", (IDictionary<string, string>)null), "<embed src=\"([^\"]+)\"").Groups[1].Value);
-			return await WeldaFenClient.Connect(new ChatPopup(privacy == null ? web : new Privacy(web, privacy), page, swf), new Device());
+			return await WeldaFenClient.Connect(new ChatPopup(web, page, swf), new Device());
 		}
 
 		static async Task Until(Func<bool> condition) {
@@ -104,8 +94,12 @@ namespace WeldaFen.Tests {
 
 		[Fact]
 		public async Task RoomPrivacyPolicyIsEnforcedBeforeCreating() {
-			var open = await Connect("ana", "public");
-			var closed = await Connect("dan", "private");
+			using var publicOnly = new Site(roomPrivacy: "public");
+			using var privateOnly = new Site(roomPrivacy: "private");
+			publicOnly.Start();
+			privateOnly.Start();
+			var open = await Connect("ana", publicOnly);
+			var closed = await Connect("dan", privateOnly);
 			Assert.Equal("Only public rooms are allowed!", (await Assert.ThrowsAsync<InvalidOperationException>(() => open.CreateRoomAsync("A", password: "pw"))).Message);
 			Assert.Equal("Only private rooms are allowed!", (await Assert.ThrowsAsync<InvalidOperationException>(() => closed.CreateRoomAsync("B"))).Message);
 			Assert.NotNull(await closed.CreateRoomAsync("C", password: "pw"));
