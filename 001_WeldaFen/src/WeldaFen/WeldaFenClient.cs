@@ -161,7 +161,8 @@ namespace WeldaFen
 			{
 				// A disconnect ends membership in every room, so local room state is dropped
 				// before listeners run.
-				weldafen.joinedRooms.Clear();
+				lock (weldafen.joinedRooms)
+					weldafen.joinedRooms.Clear();
 				// The exception is stored so that handlers subscribing to Disconnected after the
 				// drop still receive it.
 				weldafen.DisconnectException = e;
@@ -262,6 +263,7 @@ namespace WeldaFen
 
 		private readonly Dictionary<string, TaskCompletionSource<string>> pendingStreamRequests = new Dictionary<string, TaskCompletionSource<string>>();
 		private readonly ObservableCollection<RoomInfo> availableRooms = new ObservableCollection<RoomInfo>();
+		// Locked on each use: leaves, joins, kicks and disconnects reach it from several threads at once.
 		private readonly HashSet<ChatRoom> joinedRooms = new HashSet<ChatRoom>();
 
 		public readonly ReadOnlyObservableCollection<RoomInfo> AvailableRooms;
@@ -488,7 +490,10 @@ namespace WeldaFen
 		internal async Task LeaveRooms()
 		{
 			// Copied first because LeaveRoom removes entries from joinedRooms during the loop.
-			foreach (var room in joinedRooms.ToList())
+			List<ChatRoom> rooms;
+			lock (joinedRooms)
+				rooms = joinedRooms.ToList();
+			foreach (var room in rooms)
 				await LeaveRoom(room);
 
 			// The connection stays open: the caller closes it with its own reason.
@@ -511,7 +516,8 @@ namespace WeldaFen
 			{
 			}
 
-			joinedRooms.Remove(room);
+			lock (joinedRooms)
+				joinedRooms.Remove(room);
 		}
 
 		internal async Task<ChatRoom> JoinRoom(RoomInfo description, string password = null, bool comesFromInvite = false)
@@ -560,7 +566,8 @@ namespace WeldaFen
 
 			// The silence duration is zero when the room is not silenced.
 			var room = new ChatRoom(this, description, await getUsers.ConfigureAwait(false), await getViewers.ConfigureAwait(false), await getBlocked.ConfigureAwait(false), await getHistory.ConfigureAwait(false), res.silence, !res.silence ? TimeSpan.Zero : TimeSpan.FromSeconds(res.silence_duration), roomSuffix);
-			joinedRooms.Add(room);
+			lock (joinedRooms)
+				joinedRooms.Add(room);
 			return room;
 		}
 
@@ -690,7 +697,9 @@ namespace WeldaFen
 
 		private void KickedFromThisRoom(string roomId, string userId, string adminName)
 		{
-			var room = joinedRooms.FirstOrDefault(j => j.Info.Id == roomId);
+			ChatRoom room;
+			lock (joinedRooms)
+				room = joinedRooms.FirstOrDefault(j => j.Info.Id == roomId);
 			if (room == null)
 				return;
 
