@@ -2,7 +2,6 @@ using System;
 using System.Buffers;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.IO;
 using System.IO.Pipelines;
 using System.Linq;
 using System.Net;
