@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using Common;
 using Xunit;
@@ -9,9 +12,18 @@ namespace WeldaFen.Tests {
 	public class RuleTests {
 
 		sealed class Page : ChatPopup {
-			public Page(string page) : base(null, new Uri(page), new Uri("http://site/chat/user.swf")) { }
+			public Page(string page, IWebClient client = null) : base(client, new Uri(page), new Uri("http://site/chat/user.swf")) { }
 			public IDictionary<string, string> Form(string text) => ReadFormData(text);
 			public Uri Build(string name, bool normalize, Dictionary<string, string> data = null) => BuildUri(name, normalize, data);
+			public Task<string> Read(string name, Dictionary<string, string> urlData) => ReadStringAsync(name, HttpMethod.Post, new StringContent("x"), urlData);
+		}
+
+		sealed class Recorder : BaseWebPage.IWebClient {
+			public Uri Uri;
+			public HttpClient HttpClient => null;
+			public Task<string> RequestAsync(Uri uri, string method, HttpContent data = null, CancellationToken cancellation = default) => Task.FromResult((Uri = uri).ToString());
+			public Task<string> RequestAsync(Uri uri, string method, IDictionary<string, string> data = null, CancellationToken cancellation = default) => throw new NotSupportedException();
+			public Task<Stream> RequestStreamAsync(Uri uri, string method, IDictionary<string, string> data = null, CancellationToken cancellation = default) => throw new NotSupportedException();
 		}
 
 		[Fact]
@@ -36,6 +48,14 @@ namespace WeldaFen.Tests {
 			Assert.Null(page.Build(" ", true));
 			Assert.Equal("/app/avc_settings.aspx", new Page("http://site/app/chat.aspx").Build("avc_settings", true).AbsolutePath);
 			Assert.Equal("/app/avc_settings.php", new Page("http://site/app/").Build("avc_settings", true).AbsolutePath);
+		}
+
+		[Fact]
+		public async Task UrlDataIsAddedToTheQueryOfTheRequest() {
+			var web = new Recorder();
+			await new Page("http://site/chat/index.php", web).Read("report_snapshot_upload", new Dictionary<string, string> { ["siteId"] = "1_2", ["type"] = "CAM.jpg" });
+			Assert.Equal("http://site/chat/report_snapshot_upload.php", web.Uri.GetLeftPart(UriPartial.Path));
+			Assert.Matches(@"^\?rand=[^&]+&siteId=1_2&type=CAM.jpg$", web.Uri.Query);
 		}
 
 		[Theory]

@@ -78,15 +78,17 @@ namespace WeldaFen {
 		}
 		
 		/// <summary>
-		/// The query built from urlData never reaches the request: only relativeUri goes to
-		/// BuildUri, so the call sends the same address whether or not urlData is given.
+		/// The pairs of urlData are added to the query of the address BuildUri gives; data is sent
+		/// as the body.
 		/// </summary>
 		protected async Task<string> ReadStringAsync(string relativeUri, HttpMethod method = null, HttpContent data = null, Dictionary<string, string> urlData = null, CancellationToken cancellation = default) {
-			var query = HttpUtility.ParseQueryString(string.Empty);
+			var uri = new UriBuilder(BuildUri(relativeUri));
+			var query = HttpUtility.ParseQueryString(uri.Query);
 			if (urlData != null)
 				foreach (var row in urlData)
 					query[row.Key] = row.Value;
-			return await client.RequestAsync(BuildUri(relativeUri), (method ?? HttpMethod.Get).ToString(), data, cancellation);
+			uri.Query = query.ToString();
+			return await client.RequestAsync(uri.Uri, (method ?? HttpMethod.Get).ToString(), data, cancellation);
 		}
 		
 	}
