@@ -12,7 +12,6 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Channels;
 using System.Threading.Tasks;
@@ -212,9 +211,8 @@ namespace ChatSite {
 					}
 					return null;
 				case "reportThisUser":
-					// The snapshots were uploaded as "{rnd}_{siteId}" + "TEXT.jpg"/"CAM.jpg"; the TEXT path names the prefix.
-					var prefix = Regex.Match(S(a, 8), @"([^/]+)_TEXT\.jpg$").Groups[1].Value;
-					var shots = new[] { prefix + "TEXT.jpg", prefix + "CAM.jpg" }.Where(snapshots.ContainsKey).Select(k => $"{k} ({snapshots[k].Length} bytes)");
+					// The report names the uploaded snapshots by their paths: the TEXT one, then the CAM one.
+					var shots = new[] { S(a, 8), S(a, 7) }.Where(snapshots.ContainsKey).Select(k => $"{k} ({snapshots[k].Length} bytes)");
 					var report = $"{c.User.Name} reported {S(a, 2)} (site id {S(a, 1)}, user {S(a, 0)}) in {S(a, 6)} ({S(a, 5)}): {S(a, 3)}; {S(a, 4)}; snapshots: {string.Join(", ", shots.DefaultIfEmpty("none"))}";
 					reports.Add(report);
 					Console.WriteLine("report: " + report);

@@ -183,7 +183,7 @@ namespace ChatSite {
 					return Text(200, "token=" + token);
 				case "/chat/report_snapshot_upload.php":
 					lock (gate)
-						snapshots[query["siteId"] + query["type"]] = body;
+						snapshots["report_snaps/" + query["siteId"] + "_" + query["type"]] = body;
 					return Text(200, "OK");
 			}
 			return Text(404, "Not found");

@@ -214,7 +214,7 @@ namespace WeldaFen.Tests {
 			await Until(() => anaRoom.UnfilteredUsers.Count == 2);
 			await ana.ReportUserAsync(User(anaRoom, "Dan"), "spam", "links", new byte[] { 1, 2, 3 }, new byte[] { 4, 5, 6, 7 });
 			var report = Assert.Single(site.Reports);
-			Assert.Matches("Ana reported Dan .*Lobby.*spam; links; snapshots: .*_3TEXT.jpg \\(3 bytes\\), .*_3CAM.jpg \\(4 bytes\\)", report);
+			Assert.Matches("Ana reported Dan .*Lobby.*spam; links; snapshots: report_snaps/(-?\\d+)_3_TEXT.jpg \\(3 bytes\\), report_snaps/\\1_3_CAM.jpg \\(4 bytes\\)", report);
 		}
 
 		[Fact]

@@ -29,10 +29,12 @@ namespace WeldaFen {
 		}
 
 		public async Task SendFileAsync(string targetUrl, byte[] data, Dictionary<string, string> urlData, string contentType, CancellationToken cancellation = default) {
-			var response = await client.HttpClient.PostAsync(BuildUri(targetUrl, true, urlData), new ByteArrayContent(data) {
+			using (var response = await client.HttpClient.PostAsync(BuildUri(targetUrl, true, urlData), new ByteArrayContent(data) {
 				Headers = { ContentType = new MediaTypeHeaderValue(contentType) }
-			}, cancellation);
-			Console.WriteLine($"Send file response: {response}");
+			}, cancellation)) {
+				Console.WriteLine($"Send file response: {response}");
+				response.EnsureSuccessStatusCode();
+			}
 		}
 
 		public async Task<string> GetConnectionTokenAsync(string userName, CancellationToken cancellation) {

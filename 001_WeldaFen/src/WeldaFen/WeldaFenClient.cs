@@ -211,11 +211,19 @@ namespace WeldaFen
 
 			var rtmpStream = await rtmpClient.CreateStreamAsync().ConfigureAwait(false);
 			var stream = new UserStream(user, rtmpStream, videoFile);
-			await stream.Play().ConfigureAwait(false);
+			try
+			{
+				await stream.Play().ConfigureAwait(false);
 
-			await rtmpClient.InvokeAsync<object>("iala", user.Info.Id, user.Info.Name).ConfigureAwait(false);
-			// The stream is attached only after playback has started, so a failure leaves
-			// user.Stream unchanged.
+				await rtmpClient.InvokeAsync<object>("iala", user.Info.Id, user.Info.Name).ConfigureAwait(false);
+			}
+			catch
+			{
+				stream.Close();
+				throw;
+			}
+			// The stream is attached only after playback has started, so a failure closes it and
+			// leaves user.Stream unchanged.
 			user.Stream = stream;
 		}
 
@@ -597,7 +605,7 @@ namespace WeldaFen
 			if (camImageData != null)
 				await SendReportImageAsync(camImageData, ReportImageType.Cam, rnd + "_" + user.Info.SiteId, "image/jpg", cancellation);
 
-			await rtmpClient.InvokeAsync<object>("reportThisUser", user.Info.Id, user.Info.SiteId, user.Info.Name, reason, moreInfo, user.Room.Info.Id, user.Room.Info.Name, user.Info.SiteId + "_CAM.jpg", "report_snaps/" + rnd + "_" + user.Info.SiteId + "_TEXT.jpg").ConfigureAwait(false);
+			await rtmpClient.InvokeAsync<object>("reportThisUser", user.Info.Id, user.Info.SiteId, user.Info.Name, reason, moreInfo, user.Room.Info.Id, user.Room.Info.Name, "report_snaps/" + rnd + "_" + user.Info.SiteId + "_CAM.jpg", "report_snaps/" + rnd + "_" + user.Info.SiteId + "_TEXT.jpg").ConfigureAwait(false);
 		}
 
 		private async Task SendReportImageAsync(byte[] data, ReportImageType type, string siteId, string contentType, CancellationToken cancellation = default)
