@@ -16,6 +16,8 @@ namespace TorleRa.Tests
 			public int Value { get => value; set => SetProperty(ref this.value, value); }
 			Item inner;
 			public Item Inner { get => inner; set => SetProperty(ref inner, value); }
+			ObservableCollection<Item> items;
+			public ObservableCollection<Item> Items { get => items; set => SetProperty(ref items, value); }
 		}
 
 		[Fact]
@@ -40,9 +42,13 @@ namespace TorleRa.Tests
 			view.Comparer = s => -int.Parse(s.Substring(1));
 			Assert.Equal(new[] { "n20" }, view); // rebuilt from the tracked items only
 
+			var other = new ObservableCollection<int> { 20, 15 }; // shares 20 with the old source
+			view.Source = new ReadOnlyObservableCollection<int>(other);
+			Assert.Equal(new[] { "n20", "n15" }, view);
+
 			((IDisposable)view).Dispose();
-			source.Add(5);
-			Assert.Equal(new[] { "n20" }, view);
+			other.Add(5);
+			Assert.Equal(new[] { "n20", "n15" }, view);
 		}
 
 		[Fact]
@@ -66,6 +72,11 @@ namespace TorleRa.Tests
 			listener.Dispose();
 			outer.Inner.Value = 4;
 			Assert.Equal(afterSwap + 1, fired);
+
+			// A null value is not handed on when a listener with a chained one is disposed.
+			var parent = BindingListener.FromObject(new Item(), o => o.Inner);
+			parent.Listen(i => i?.Value);
+			parent.Dispose();
 		}
 
 		[Fact]
@@ -86,6 +97,27 @@ namespace TorleRa.Tests
 			fired = 0;
 			a.Value = 2;
 			Assert.Equal(0, fired);
+
+			// Removed and added again, an item's nested object is followed again.
+			var b = new Item { Inner = new Item() };
+			var nested = 0;
+			BindingListener.FromObject(owner, o => items).Listen(i => i.Inner).Listen(i => i.Value).Then(() => nested++);
+			items.Add(b);
+			items.Remove(b);
+			items.Add(b);
+			nested = 0;
+			b.Inner.Value = 1;
+			Assert.Equal(1, nested);
+
+			// Items added after registration are dropped with their collection when it is replaced.
+			owner.Items = new ObservableCollection<Item>();
+			var replaced = 0;
+			BindingListener.FromObject(owner, o => o.Items).Listen(i => i.Value).Then(() => replaced++);
+			owner.Items.Add(a);
+			owner.Items = new ObservableCollection<Item>();
+			replaced = 0;
+			a.Value = 3;
+			Assert.Equal(0, replaced);
 		}
 
 		[Fact]
@@ -122,6 +154,7 @@ namespace TorleRa.Tests
 			Assert.Equal("now", Convert(new TimeAgoConverter(), DateTime.Now));
 			Assert.Equal("2 hours ago", Convert(new TimeAgoConverter(), DateTime.Now.AddMinutes(-150)));
 			Assert.Null(Convert(new UserBadgeConverter(), null));
+			Assert.Equal("/data/pic.png", Assert.IsType<Xamarin.Forms.FileImageSource>(Convert(new ToImageSourceConverter(), "/data/pic.png")).File);
 		}
 	}
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Linq;
 
 namespace TorleRa.Helpers
 {
@@ -83,16 +84,20 @@ namespace TorleRa.Helpers
                 else
                 {
                     // Replace and Move fill both lists, so old items are removed before new ones
-                    // are added.
+                    // are added. The collection's set follows, so UnregisterCollection drops
+                    // exactly the items it holds now.
+                    var set = registeredItems[(ObservableCollection<TSource>)sender];
                     if (args.OldItems != null)
                     {
                         foreach (TSource item in args.OldItems)
-                            wrapper.UnregisterItem(item);
+                            if (set.Remove(item))
+                                wrapper.UnregisterItem(item);
                     }
                     if (args.NewItems != null)
                     {
                         foreach (TSource item in args.NewItems)
-                            wrapper.RegisterItem(item);
+                            if (set.Add(item))
+                                wrapper.RegisterItem(item);
                     }
                 }
             }
@@ -132,7 +137,8 @@ namespace TorleRa.Helpers
 
         public event Action<TValue> UnregisterValue;
 
-        public IEnumerable<TValue> RegisteredValues => values.Values;
+        // Null values are left out, as RegisterValue never reports them.
+        public IEnumerable<TValue> RegisteredValues => values.Values.Where(v => v != null);
 
         public event Action BindingTriggered;
 
@@ -160,9 +166,9 @@ namespace TorleRa.Helpers
                 changed.PropertyChanged -= Item_PropertyChanged;
             }
 
-            // A null value was never reported through RegisterValue, so it is not reported as
-            // removed.
-            if (values.TryGetValue(item, out var oldValue) && oldValue != null)
+            // The item's value is dropped. A null value was never reported through RegisterValue,
+            // so it is not reported as removed.
+            if (values.Remove(item, out var oldValue) && oldValue != null)
             {
                 UnregisterValue?.Invoke(oldValue);
             }
@@ -198,10 +204,12 @@ namespace TorleRa.Helpers
 
         public void Dispose()
         {
-            // Every stored value is reported as removed here, null ones included.
+            // Every stored value is reported as removed here, but null ones, which were never
+            // registered.
             foreach (var item in values)
             {
-                UnregisterValue?.Invoke(item.Value);
+                if (item.Value != null)
+                    UnregisterValue?.Invoke(item.Value);
             }
             values.Clear();
 

@@ -34,6 +34,7 @@ namespace TorleRa.Helpers {
 				if (source == value) return;
 				if(source != null) {
 					((System.Collections.Specialized.INotifyCollectionChanged)source).CollectionChanged -= Backend_CollectionChanged;
+					mappedItems.Clear();
 					// Clearing only when a new source follows; with a null source the else branch
 					// below clears.
 					if (value != null) Clear(); // Avoids the callback back-resetting us
@@ -146,7 +147,8 @@ namespace TorleRa.Helpers {
 		}
 
 		public void Dispose() {
-			((System.Collections.Specialized.INotifyCollectionChanged)source).CollectionChanged -= Backend_CollectionChanged;
+			if (source != null)
+				((System.Collections.Specialized.INotifyCollectionChanged)source).CollectionChanged -= Backend_CollectionChanged;
 		}
 
 		internal void AddSorted(U item) {
