@@ -91,9 +91,9 @@ namespace TorleRa.Tests
 			throw new XunitException($"Nothing '{text}' to tap on:\n{screen}");
 		}
 
-		static void Until(Func<bool> ok)
+		static void Until(Func<bool> ok, TimeSpan? timeout = null)
 		{
-			var end = DateTime.UtcNow + Long;
+			var end = DateTime.UtcNow + (timeout ?? Long);
 			while (!ok())
 			{
 				Assert.True(DateTime.UtcNow < end, "timed out");
@@ -144,6 +144,15 @@ namespace TorleRa.Tests
 			s = phone.WaitFor("Jazz · 1 in room", Long);
 			Assert.DoesNotContain("Log in", s);
 			await ana.LeaveRoom();
+
+			// A session the chat server refuses goes on to the login page.
+			site.Command("ban Admin 3");
+			s = phone.WaitFor("Email:", Long);
+			Thread.Sleep(3000);
+			phone.Type(N(s, "Email:"), "admin@example.com");
+			phone.Type(N(s, "Password:"), "adminpass");
+			phone.Tap(N(s, "(Log in)"));
+			phone.WaitFor("Jazz · 0 in room", Long);
 		}
 
 		[Fact]
@@ -285,6 +294,16 @@ namespace TorleRa.Tests
 			phone.Tap(N(phone.WaitFor("== Lobby"), "Users"));
 			phone.Tap(N(phone.WaitFor("Ana"), "(Cam)", "Ana"));
 			phone.Tap(N(phone.Screen(), "Users"));
+			// The same cam view plays the stream that follows a closed one.
+			var cam = phone.Run(() => Field<Xamarin.Forms.StackLayout>(Page, "UserWebcams").Children.OfType<UserStreamView>().Single().User);
+			int Frames() => int.Parse(Regex.Match(phone.WaitFor("cam Ana:", Long), @"cam Ana: (\d+) frames").Groups[1].Value);
+			Until(() => Frames() > 0);
+			phone.Run(() => cam.CloseStreamAsync());
+			Until(() => phone.Run(() => cam.Stream == null));
+			var frames = Frames();
+			phone.Run(() => cam.OpenStreamAsync());
+			Until(() => Frames() > frames);
+
 			phone.Tap(N(phone.WaitFor("cam Ana:", Long), "cam Ana:"));
 			s = phone.WaitFor("Cam of Ana");
 			phone.Type(N(s, "slider"), "0.5");
@@ -331,6 +350,24 @@ namespace TorleRa.Tests
 			Until(() => phone.Run(() => Page.ViewModel.Users.Count > 0));
 			Assert.False(Page.ViewModel.CanChat);
 			Assert.DoesNotMatch(@"\[\d+\] Message:", phone.Screen());
+
+			phone.Back(); // from the main chat: leaves the room, well before the idle client would
+			Until(() => !Regex.IsMatch(site.Command("users"), @" Admin .*rooms=\d"), TimeSpan.FromSeconds(4));
+		}
+
+		[Fact]
+		public void I_AFailedJoinIsTriedAgainWhenThePageAppearsAgain()
+		{
+			var id = site.Command("rooms").Split('\n').First(l => l.Contains(" Music ")).Split(' ')[0];
+			site.Command($"roomban Admin {id} 2");
+			phone.Tap(N(phone.WaitFor("Music · ", Long), "Music · "));
+			phone.WaitFor("You have been banned from this room", Long);
+			Assert.DoesNotContain("Users", phone.Screen());
+			phone.Run(() => Page.Navigation.PushAsync(new Xamarin.Forms.ContentPage { Title = "Other" }));
+			phone.WaitFor("== Other ==");
+			Thread.Sleep(2000);
+			phone.Back();
+			phone.WaitFor("Users", Long);
 		}
 	}
 }

@@ -189,10 +189,10 @@ namespace TorleRa.Droid
 
             TextureView textureView;
 
-            private readonly System.IO.Pipelines.Pipe videoPipe = new System.IO.Pipelines.Pipe();
+            private System.IO.Pipelines.Pipe videoPipe = new System.IO.Pipelines.Pipe();
 
 
-            private readonly System.IO.Pipelines.Pipe audioPipe = new System.IO.Pipelines.Pipe();
+            private System.IO.Pipelines.Pipe audioPipe = new System.IO.Pipelines.Pipe();
 
             private readonly FlvPlayer audioFlvPlayer = new FlvPlayer();
             private readonly FlvPlayer videoFlvPlayer = new FlvPlayer();
@@ -398,11 +398,19 @@ namespace TorleRa.Droid
                 this.userStream = null;
 
                 // Completing the writers makes the delegates' reads end with -1, which ends
-                // playback. These pipes are readonly fields and are not replaced, so a later Start
-                // writes into pipes whose writers are already complete.
+                // playback. Fresh pipes take their place for a later Start, and players that
+                // already have a delegate get one over the new pipe.
                 this.videoPipe.Writer.Complete();
 
                 audioPipe.Writer.Complete();
+
+                this.videoPipe = new System.IO.Pipelines.Pipe();
+                audioPipe = new System.IO.Pipelines.Pipe();
+                if (videoFlvPlayer.Delegate != null)
+                {
+                    audioFlvPlayer.Delegate = new Delegate(this, audioPipe.Reader);
+                    videoFlvPlayer.Delegate = new Delegate(this, videoPipe.Reader);
+                }
             }
 
             /// <summary>
@@ -481,7 +489,8 @@ namespace TorleRa.Droid
                     }
 
                  
-                    if (readResult.IsCanceled || readResult.IsCompleted)
+                    // A completed pipe still hands out the bytes left in it before it ends.
+                    if (readResult.IsCanceled || readResult.IsCompleted && readResult.Buffer.IsEmpty)
                     {
                         this.pipe.Complete();
                         return -1;

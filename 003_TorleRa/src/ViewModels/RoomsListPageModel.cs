@@ -36,6 +36,7 @@ namespace TorleRa.ViewModels
 				if (value == null)
 				{
 					torlera.Disconnected -= TorleRa_Disconnected;
+					(Rooms as IDisposable)?.Dispose();
 					Rooms = null;
 					SetProperty(ref torlera, null);
 					return;
@@ -73,11 +74,11 @@ namespace TorleRa.ViewModels
 				if (App.Current.Chat == null && App.Current.Cookies.Count > 0)
 				{
 					// Connect and a two-second delay run together, so restoring a login always
-					// takes at least two seconds; await rethrows the first failure.
+					// takes at least two seconds; a failure comes out as an AggregateException.
 					await Task.WhenAll(
 						App.Current.Connect(),
 						Task.Delay(TimeSpan.FromSeconds(2))
-					);
+					).ContinueWith(t => t.Wait());
 				}
 				await Delegate.AcceptTermsOfServiceAsync();
 			}

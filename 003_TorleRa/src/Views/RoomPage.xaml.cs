@@ -124,8 +124,9 @@ namespace TorleRa.Views
                 }
                 catch (Exception)
                 {
-                    // If initialization fails, no user handlers or toolbar items are added, and
-                    // later appearances will not retry because the flag is already set.
+                    // If initialization fails, no user handlers or toolbar items are added; the
+                    // flag is cleared so that the next appearance tries again.
+                    _initialized = false;
                     return;
                 }
 
@@ -282,7 +283,7 @@ namespace TorleRa.Views
         {
             if (ViewModel.CurrentTab == userModel.Tab)
             {
-                if (userModel.User.IsOnTheRoom)
+                if (userModel.User?.IsOnTheRoom != false)
                 {
                     RemoveToolbarItem(tbCloseConversation);
                 }
@@ -377,7 +378,7 @@ namespace TorleRa.Views
                 return true;
             }
 
-            Navigation.PopAsync();
+            SafeClosePage();
             return true;
         }
 
