@@ -101,6 +101,9 @@ namespace TorleRa.Tests
 			}
 		}
 
+		// The site's id of the room with this name, from its operator console.
+		string RoomId(string name) => site.Command("rooms").Split('\n').First(l => l.Contains($" {name} ")).Split(' ')[0];
+
 		RoomPage Page => phone.Run(() => App.Current.MainPage.Navigation.NavigationStack.OfType<RoomPage>().Last());
 
 		T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
@@ -271,7 +274,7 @@ namespace TorleRa.Tests
 		[Fact]
 		public void E_KickFromTheRoomClosesThePageWithItsReason()
 		{
-			var id = site.Command("rooms").Split('\n').First(l => l.Contains(" Lobby ")).Split(' ')[0];
+			var id = RoomId("Lobby");
 			site.Command("kickroom Admin " + id);
 			phone.WaitFor("You have been kicked from Lobby", Long);
 			phone.Answer("OK");
@@ -343,7 +346,7 @@ namespace TorleRa.Tests
 		[Fact]
 		public void H_SilencedInARoomCannotChat()
 		{
-			var id = site.Command("rooms").Split('\n').First(l => l.Contains(" Music ")).Split(' ')[0];
+			var id = RoomId("Music");
 			site.Command($"silence Admin {id} 60");
 			phone.Tap(N(phone.WaitFor("Music · ", Long), "Music · "));
 			phone.WaitFor("== Music ==", Long);
@@ -358,7 +361,7 @@ namespace TorleRa.Tests
 		[Fact]
 		public void I_AFailedJoinIsTriedAgainWhenThePageAppearsAgain()
 		{
-			var id = site.Command("rooms").Split('\n').First(l => l.Contains(" Music ")).Split(' ')[0];
+			var id = RoomId("Music");
 			site.Command($"roomban Admin {id} 2");
 			phone.Tap(N(phone.WaitFor("Music · ", Long), "Music · "));
 			phone.WaitFor("You have been banned from this room", Long);
