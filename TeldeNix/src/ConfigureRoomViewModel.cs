@@ -60,7 +60,7 @@ namespace TeldeNix {
 		public async Task SaveAsync() {
 			// Null is sent when the field is empty or still holds the loaded hash, so only a newly
 			// typed password is passed.
-			var newPassword = string.IsNullOrEmpty(Password.Value) || chatRoom != null && Password.Value == chatRoom.Info.PasswordHash ? (string)null : Password.Value;
+			var newPassword = string.IsNullOrEmpty(Password.Value) || chatRoom != null && Password.Value == chatRoom.Info.PasswordHash ? null : Password.Value;
 			if (chatRoom != null) {
 				await chatRoom.EditInfoAsync(Name.Value, Description.Value, Welcome.Value, newPassword, MaxUsers.Key);
 			} else {

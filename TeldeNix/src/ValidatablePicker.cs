@@ -78,8 +78,8 @@ namespace TeldeNix {
 		/// <summary>
 		/// An unknown key sets the value to default(TValue), which then fails IsValidOption.
 		/// </summary>
-		bool SetValueFromKey(TKey value) {
-			var index = PossibleKeys.IndexOf(value);
+		bool SetValueFromKey(TKey key) {
+			var index = PossibleKeys.IndexOf(key);
 			if (index >= 0) {
 				base.Value = PossibleValues[index];
 				return true;

@@ -165,7 +165,7 @@ namespace TorleRa.Droid
                 
                 // API 24 (Nougat) added the FromHtml overload that takes options; older versions
                 // only have the one-argument form.
-                if ((int)Build.VERSION.SdkInt >= 24)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
                 {
                     Control.SetText(Html.FromHtml(html, FromHtmlOptions.ModeLegacy), TextView.BufferType.Spannable);
                 }
@@ -320,8 +320,8 @@ namespace TorleRa.Droid
 
                 try
                 {
-                    var s = (await App.Current.JE.GetUserPictureAsync((this.Element.User.Info as WeldaFen.User).SiteId));
-                    var source = ImageSource.FromStream(s);
+                    var openPicture = await App.Current.JE.GetUserPictureAsync((this.Element.User.Info as WeldaFen.User).SiteId);
+                    var source = ImageSource.FromStream(openPicture);
                     var handler = Xamarin.Forms.Internals.Registrar.Registered.GetHandlerForObject<IImageSourceHandler>(source);
                     var bitmap = await handler.LoadImageAsync(source, mainView.Context);
                     imageView.SetImageBitmap(bitmap);
@@ -364,7 +364,7 @@ namespace TorleRa.Droid
                 }
                 else if (e.PropertyName == "Volume")
                 {
-                    audioFlvPlayer.SetVolume((this.Element.Volume));
+                    audioFlvPlayer.SetVolume(this.Element.Volume);
                 }
             }
 
@@ -531,7 +531,7 @@ namespace TorleRa.Droid
         {
             
             // CameraManager requires API 21; older devices use the legacy Camera count.
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
 
                 using (var manager = (CameraManager)context.GetSystemService(global::Android.Content.Context.CameraService))
@@ -548,7 +548,7 @@ namespace TorleRa.Droid
             {
                 // Listing audio input devices requires API 23; older versions assume a single
                 // microphone.
-                if ((int)Build.VERSION.SdkInt >= 23)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 {
                     this.NumberOfMicrophones = manager.GetDevices(GetDevicesTargets.Inputs).Length;
                 }

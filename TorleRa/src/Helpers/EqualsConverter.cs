@@ -7,9 +7,9 @@ namespace TorleRa.Helpers {
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
 			// The parameter lists accepted values split by '|'; a null value or parameter compares
 			// as the text "null", e.g. null matches "a|null".
-			var destination = (parameter?.ToString() ?? "null").Split('|');
+			var acceptedValues = (parameter?.ToString() ?? "null").Split('|');
 			var value_string = value?.ToString() ?? "null";
-			return destination.Contains(value_string);
+			return acceptedValues.Contains(value_string);
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {

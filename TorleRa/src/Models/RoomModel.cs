@@ -125,8 +125,8 @@ namespace TorleRa.Models {
 
 		private static async Task<ImageSource> GetUserImageSource(string ownerId) {
 			try {
-				var bytes = await App.Current.JE.GetUserPictureAsync(ownerId);
-				return ImageSource.FromStream(() => bytes());
+				var openPicture = await App.Current.JE.GetUserPictureAsync(ownerId);
+				return ImageSource.FromStream(openPicture);
 			}
 			catch {
 				return ImageSource.FromFile("je_logo");

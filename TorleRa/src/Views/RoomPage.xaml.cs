@@ -139,7 +139,7 @@ namespace TorleRa.Views
 
                 // Only admins and the room creator get the edit button; if the current user is not
                 // found, no button is added.
-                var me = ViewModel.Room.Chat.UnfilteredUsers.FirstOrDefault(c => c.Info.Id == (App.Current.Chat.MyId));
+                var me = ViewModel.Room.Chat.UnfilteredUsers.FirstOrDefault(c => c.Info.Id == App.Current.Chat.MyId);
 
                 if (me != null)
                 {

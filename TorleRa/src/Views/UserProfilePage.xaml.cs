@@ -83,14 +83,13 @@ namespace TorleRa.Views
 
         void Handle_PictureTapped(object sender, EventArgs e)
         {
-            var nav = Navigation;
             var imageContentPage = new ContentPage
             {
                 BackgroundColor = Color.Black,
                 Content = new Image { Source = ((Image)sender).Source }
             };
             // The sender must be an Image, and its source is reused.
-            nav.PushAsync(imageContentPage);
+            Navigation.PushAsync(imageContentPage);
         }
 
         void Handle_ViewPageClicked(object sender, EventArgs e)

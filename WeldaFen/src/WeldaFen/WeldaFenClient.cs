@@ -392,7 +392,7 @@ namespace WeldaFen
 					continue;
 
 				dynamic roomData = soRooms.Data[key];
-				IDictionary<string, object> roomsDictionary = soRooms.Data[key];
+				IDictionary<string, object> roomDictionary = soRooms.Data[key];
 				var roomId = roomData.id;
 
 				// A room that doesn't exist yet is added to the list once filled in, below
@@ -426,7 +426,7 @@ namespace WeldaFen
 
 				// clientId may be absent, so it is read through the dictionary view rather than
 				// the dynamic one.
-				if (roomsDictionary.TryGetValue("clientId", out var ids))
+				if (roomDictionary.TryGetValue("clientId", out var ids))
 				{
 					room.OwnerClientId = ((object[])ids).OfType<string>().ToArray();
 				}
@@ -597,15 +597,15 @@ namespace WeldaFen
 		public async Task ReportUserAsync(RoomUser user, string reason, string moreInfo, byte[] textImageData, byte[] camImageData, CancellationToken cancellation = default)
 		{
 			// One tick-based prefix links both uploaded snapshots to the report sent below.
-			var rnd = Environment.TickCount.ToString();
+			var prefix = Environment.TickCount.ToString();
 
 			if (textImageData != null)
-				await SendReportImageAsync(textImageData, ReportImageType.Text, rnd + "_" + user.Info.SiteId, "image/jpg", cancellation);
+				await SendReportImageAsync(textImageData, ReportImageType.Text, prefix + "_" + user.Info.SiteId, "image/jpg", cancellation);
 
 			if (camImageData != null)
-				await SendReportImageAsync(camImageData, ReportImageType.Cam, rnd + "_" + user.Info.SiteId, "image/jpg", cancellation);
+				await SendReportImageAsync(camImageData, ReportImageType.Cam, prefix + "_" + user.Info.SiteId, "image/jpg", cancellation);
 
-			await rtmpClient.InvokeAsync<object>("reportThisUser", user.Info.Id, user.Info.SiteId, user.Info.Name, reason, moreInfo, user.Room.Info.Id, user.Room.Info.Name, "report_snaps/" + rnd + "_" + user.Info.SiteId + "_CAM.jpg", "report_snaps/" + rnd + "_" + user.Info.SiteId + "_TEXT.jpg").ConfigureAwait(false);
+			await rtmpClient.InvokeAsync<object>("reportThisUser", user.Info.Id, user.Info.SiteId, user.Info.Name, reason, moreInfo, user.Room.Info.Id, user.Room.Info.Name, "report_snaps/" + prefix + "_" + user.Info.SiteId + "_CAM.jpg", "report_snaps/" + prefix + "_" + user.Info.SiteId + "_TEXT.jpg").ConfigureAwait(false);
 		}
 
 		private async Task SendReportImageAsync(byte[] data, ReportImageType type, string siteId, string contentType, CancellationToken cancellation = default)
