@@ -152,15 +152,15 @@ namespace ChatSite {
 				return;
 			}
 			var id = msg.GetProperty("id").GetInt32();
-			var m = msg.GetProperty("m").GetString();
+			var method = msg.GetProperty("m").GetString();
 			var a = msg.TryGetProperty("a", out var args) ? args.EnumerateArray().Select(x => x.Clone()).ToArray() : new JsonElement[0];
 			try {
-				if (m != "connect" && (c.User == null || c.Gone))
+				if (method != "connect" && (c.User == null || c.Gone))
 					throw new InvalidOperationException("Not connected");
-				c.Send(new { t = "result", id, v = Call(c, m, a) });
+				c.Send(new { t = "result", id, v = Call(c, method, a) });
 			} catch (Exception ex) {
 				c.Send(new { t = "error", id, msg = ex.Message });
-				if (m == "connect")
+				if (method == "connect")
 					c.Close();
 			}
 		}
@@ -395,25 +395,25 @@ namespace ChatSite {
 
 		/// <summary>An operator console line; returns the reply text.</summary>
 		public string Command(string line) {
-			var w = (line ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			var words = (line ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
 			lock (gate) {
-				var user = w.Length > 1 ? FindUser(w[1]) : null;
-				var room = w.Length > 2 ? RoomOf(w[2]) : null;
-				var mine = conns.Where(c => c.User == user).ToList();
-				var seconds = w.Length > 2 && double.TryParse(w[^1], NumberStyles.Float, inv, out var s) && s > 0 ? s : 0;
-				var verb = w.FirstOrDefault();
+				var user = words.Length > 1 ? FindUser(words[1]) : null;
+				var room = words.Length > 2 ? RoomOf(words[2]) : null;
+				var targets = conns.Where(c => c.User == user).ToList();
+				var seconds = words.Length > 2 && double.TryParse(words[^1], NumberStyles.Float, inv, out var s) && s > 0 ? s : 0;
+				var verb = words.FirstOrDefault();
 				if (verb == "users")
 					return string.Join("\n", conns.Select(c => $"{c.Id} {c.User.Name} site={c.User.SiteId} {c.User.Level} {(c.Idle ? "idle" : "available")} keepalives={c.KeepAlives} rooms={string.Join(",", rooms.Values.Where(r => r.Members.Contains(c)).Select(r => r.Id))}").DefaultIfEmpty("no users"));
 				if (verb == "rooms")
 					return string.Join("\n", rooms.Values.Select(r => $"{r.Id} {Uri.UnescapeDataString((string)r.Info["name"])} users={r.Members.Count}/{r.Info["maxusers"]} owner={Uri.UnescapeDataString((string)r.Info["ownerName"])}{((string)r.Info["password"] != "" ? " password" : "")}").DefaultIfEmpty("no rooms"));
 				if (user == null || verb is "kickroom" or "roomban" or "silence" && room == null || verb is "ban" or "roomban" or "silence" && seconds == 0)
-					return "usage: " + Commands + (w.Length > 1 && user == null ? $"\nno user {w[1]}" : room == null && w.Length > 2 ? $"\nno room {w[2]}" : "");
+					return "usage: " + Commands + (words.Length > 1 && user == null ? $"\nno user {words[1]}" : room == null && words.Length > 2 ? $"\nno room {words[2]}" : "");
 				switch (verb) {
 					case "kick":
 					case "ban":
 						if (verb == "ban")
 							bans[user.SiteId] = (seconds, DateTime.UtcNow.AddSeconds(seconds));
-						foreach (var c in mine) {
+						foreach (var c in targets) {
 							if (verb == "ban")
 								c.Call("SetDisconnectionReason", "banned", seconds);
 							else
@@ -421,12 +421,12 @@ namespace ChatSite {
 							Drop(c);
 							c.Close();
 						}
-						return $"{verb}{(verb == "ban" ? "ned" : "ed")} {user.Name} ({mine.Count} connections){(verb == "ban" ? $" for {Span(seconds)}" : "")}";
+						return $"{verb}{(verb == "ban" ? "ned" : "ed")} {user.Name} ({targets.Count} connections){(verb == "ban" ? $" for {Span(seconds)}" : "")}";
 					case "kickroom":
 					case "roomban":
 						if (verb == "roomban")
 							room.Bans[user.SiteId] = DateTime.UtcNow.AddSeconds(seconds);
-						foreach (var c in mine.Where(room.Members.Contains).ToList()) {
+						foreach (var c in targets.Where(room.Members.Contains).ToList()) {
 							c.Call("KickedFromThisRoom", room.Id, c.Id, "Admin");
 							Leave(room, c);
 						}

@@ -104,10 +104,10 @@ namespace ChatSite {
 		async Task ServeHttp(TcpClient tcp) {
 			using (tcp)
 				try {
-					var s = tcp.GetStream();
+					var stream = tcp.GetStream();
 					var head = new List<byte>();
 					while (head.Count < 4 || head[^1] != '\n' || head[^3] != '\n') {
-						var b = s.ReadByte();
+						var b = stream.ReadByte();
 						if (b < 0)
 							return;
 						head.Add((byte)b);
@@ -115,18 +115,18 @@ namespace ChatSite {
 					var lines = Encoding.ASCII.GetString(head.ToArray()).Split("\r\n");
 					var request = lines[0].Split(' ');
 					var headers = new Dictionary<string, string>();
-					foreach (var l in lines.Skip(1).Where(l => l.Contains(':')))
-						headers[l.Substring(0, l.IndexOf(':')).Trim().ToLowerInvariant()] = l.Substring(l.IndexOf(':') + 1).Trim();
+					foreach (var header in lines.Skip(1).Where(l => l.Contains(':')))
+						headers[header.Substring(0, header.IndexOf(':')).Trim().ToLowerInvariant()] = header.Substring(header.IndexOf(':') + 1).Trim();
 					var body = new byte[headers.TryGetValue("content-length", out var length) ? int.Parse(length) : 0];
 					for (int read = 0, n; read < body.Length; read += n)
-						if ((n = await s.ReadAsync(body, read, body.Length - read)) == 0)
+						if ((n = await stream.ReadAsync(body, read, body.Length - read)) == 0)
 							return;
 					var target = new Uri(BaseUri, request[1]);
 					var cookie = Regex.Match(headers.GetValueOrDefault("cookie") ?? "", @"(?:^|;\s*)session=([^;]+)").Groups[1].Value;
 					var (status, type, content, setCookie) = Route(request[0], target.AbsolutePath, HttpUtility.ParseQueryString(target.Query), cookie, body);
 					var reason = status == 200 ? "OK" : status == 401 ? "Unauthorized" : "Not Found";
 					var reply = $"HTTP/1.1 {status} {reason}\r\nContent-Type: {type}\r\nContent-Length: {content.Length}\r\nConnection: close\r\n{setCookie}\r\n";
-					await s.WriteAsync(Encoding.ASCII.GetBytes(reply).Concat(content).ToArray());
+					await stream.WriteAsync(Encoding.ASCII.GetBytes(reply).Concat(content).ToArray());
 				} catch (Exception ex) {
 					Console.WriteLine("http: " + ex.Message);
 				}
@@ -196,16 +196,16 @@ namespace ChatSite {
 		static (int, string, byte[], string) Profile(UserRecord user) {
 			if (user == null)
 				return Text(404, "No such profile");
-			Func<string, string> e = WebUtility.HtmlEncode;
-			var html = new StringBuilder($"<html><body><h1 class=\"name\">{e(user.Name)}</h1>");
+			Func<string, string> encode = WebUtility.HtmlEncode;
+			var html = new StringBuilder($"<html><body><h1 class=\"name\">{encode(user.Name)}</h1>");
 			if (!user.PublicProfile)
 				html.Append("<div class=\"locked\">This profile is private.</div>");
 			else {
-				html.Append($"<p class=\"status\">{e(user.Status)}</p>");
+				html.Append($"<p class=\"status\">{encode(user.Status)}</p>");
 				foreach (var category in user.Categories.Split(';', StringSplitOptions.RemoveEmptyEntries).Select(c => c.Split(':', 2))) {
-					html.Append($"<div class=\"category\"><h2>{e(category[0].Trim())}</h2>");
+					html.Append($"<div class=\"category\"><h2>{encode(category[0].Trim())}</h2>");
 					foreach (var info in category[1].Split(',').Select(i => i.Split('=', 2)))
-						html.Append($"<div class=\"info\"><span class=\"label\">{e(info[0].Trim())}</span><span class=\"value\">{e(info[1].Trim())}</span></div>");
+						html.Append($"<div class=\"info\"><span class=\"label\">{encode(info[0].Trim())}</span><span class=\"value\">{encode(info[1].Trim())}</span></div>");
 					html.Append("</div>");
 				}
 			}

@@ -218,72 +218,72 @@ namespace Device
 			return text;
 		}
 
-		static void Add(List<string> lines, List<string> line, params string[] parts)
+		static void Add(List<string> lines, List<string> row, params string[] parts)
 		{
-			if (line != null)
-				line.AddRange(parts);
+			if (row != null)
+				row.AddRange(parts);
 			else if (Join(parts) is string text && text.Length > 0)
 				lines.Add(text);
 		}
 
 		// Each leaf on a line of its own; a tappable view, or a list row, on one line with what it holds.
-		void Render(Element e, List<string> lines, List<string> line)
+		void Render(Element element, List<string> lines, List<string> row)
 		{
-			if (e == null || e is VisualElement { IsVisible: false })
+			if (element == null || element is VisualElement { IsVisible: false })
 				return;
-			var taps = (e as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
-			if (taps?.Count > 0 && !(e is ListView)) {
-				var view = (View)e;
-				var own = new List<string> { Tag(e, () => taps.ForEach(t => t.SendTapped(view)), view.IsEnabled) };
-				RenderContent(e, lines, own);
-				Add(lines, line, own.ToArray());
+			var taps = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+			if (taps?.Count > 0 && !(element is ListView)) {
+				var view = (View)element;
+				var own = new List<string> { Tag(element, () => taps.ForEach(t => t.SendTapped(view)), view.IsEnabled) };
+				RenderContent(element, lines, own);
+				Add(lines, row, own.ToArray());
 			} else
-				RenderContent(e, lines, line);
+				RenderContent(element, lines, row);
 		}
 
-		void RenderContent(Element e, List<string> lines, List<string> line)
+		void RenderContent(Element element, List<string> lines, List<string> row)
 		{
-			switch (e) {
+			switch (element) {
 			case ContentPage page:
-				Render(page.Content, lines, line);
+				Render(page.Content, lines, row);
 				break;
 			case Label label:
-				Add(lines, line, (Native<TextView>(label)?.Text ?? label.FormattedText?.ToString() ?? label.Text)?.Replace("\n", " / "));
+				Add(lines, row, (Native<TextView>(label)?.Text ?? label.FormattedText?.ToString() ?? label.Text)?.Replace("\n", " / "));
 				break;
 			case Button button:
-				Add(lines, line, Tag(button, ((IButtonController)button).SendClicked, button.IsEnabled), $"({button.Text})");
+				Add(lines, row, Tag(button, ((IButtonController)button).SendClicked, button.IsEnabled), $"({button.Text})");
 				break;
 			case InputView input:
 				var shown = string.IsNullOrEmpty(input.Text) ? "(empty)" : input is Entry { IsPassword: true } ? new string('•', input.Text.Length) : input.Text;
-				Add(lines, line, Tag(input, () => Activity.Focus(input), input.IsEnabled && !input.IsReadOnly, t => SetText(input, t)), $"{input.Placeholder}: {shown}");
+				Add(lines, row, Tag(input, () => Activity.Focus(input), input.IsEnabled && !input.IsReadOnly, t => SetText(input, t)), $"{input.Placeholder}: {shown}");
 				break;
 			case Picker picker:
-				Add(lines, line, Tag(picker, () => Activity.ShowDialog(new Dialog(picker.Title, null, picker.Items.ToArray(), a => { if (a != null) picker.SelectedIndex = picker.Items.IndexOf(a); })), picker.IsEnabled),
+				Add(lines, row, Tag(picker, () => Activity.ShowDialog(new Dialog(picker.Title, null, picker.Items.ToArray(), a => { if (a != null) picker.SelectedIndex = picker.Items.IndexOf(a); })), picker.IsEnabled),
 					$"{picker.Title}: {picker.SelectedItem?.ToString() ?? "(none)"}");
 				break;
 			case Slider slider:
-				Add(lines, line, Tag(slider, () => { }, slider.IsEnabled, t => slider.Value = double.Parse(t, CultureInfo.InvariantCulture)),
+				Add(lines, row, Tag(slider, () => { }, slider.IsEnabled, t => slider.Value = double.Parse(t, CultureInfo.InvariantCulture)),
 					FormattableString.Invariant($"slider {slider.Value} ({slider.Minimum}..{slider.Maximum})"));
 				break;
 			case Image image:
-				Add(lines, line, Describe(image.Source));
+				Add(lines, row, Describe(image.Source));
 				break;
 			case WebView web:
-				Add(lines, line, Native<TextView>(web)?.Text);
+				Add(lines, row, Native<TextView>(web)?.Text);
 				break;
 			case ActivityIndicator indicator:
-				Add(lines, line, indicator.IsRunning ? "(loading…)" : null);
+				Add(lines, row, indicator.IsRunning ? "(loading…)" : null);
 				break;
 			case UserStreamView cam:
 				var surface = Surface(Activity.GetRenderer(cam)?.View);
-				Add(lines, line, $"cam {cam.User?.Info?.Name}: " + (surface == null ? "not shown" : $"{surface.VideoFrames} frames, {surface.AudioTags} audio tags"));
+				Add(lines, row, $"cam {cam.User?.Info?.Name}: " + (surface == null ? "not shown" : $"{surface.VideoFrames} frames, {surface.AudioTags} audio tags"));
 				break;
 			case ListView list:
 				RenderList(list, lines);
 				break;
 			default:
-				foreach (var child in ((IElementController)e).LogicalChildren)
-					Render(child, lines, line);
+				foreach (var child in ((IElementController)element).LogicalChildren)
+					Render(child, lines, row);
 				break;
 			}
 		}

@@ -127,55 +127,55 @@ namespace RtmpSharp {
 
 		public static object[] Args(JsonElement msg) => msg.TryGetProperty("a", out var a) ? a.EnumerateArray().Select(From).ToArray() : new object[0];
 
-		/// <summary>Converts v to type t; an exact type scores 2, a conversion 1, a number to text 0.</summary>
-		public static bool TryConvert(object v, Type t, out object r, ref int score) {
-			r = v;
-			if (v == null) {
+		/// <summary>Converts value to type; an exact type scores 2, a conversion 1, a number to text 0.</summary>
+		public static bool TryConvert(object value, Type type, out object result, ref int score) {
+			result = value;
+			if (value == null) {
 				score++;
-				return !t.IsValueType || Nullable.GetUnderlyingType(t) != null;
+				return !type.IsValueType || Nullable.GetUnderlyingType(type) != null;
 			}
-			t = Nullable.GetUnderlyingType(t) ?? t;
-			if (t == typeof(object) || t.IsInstanceOfType(v)) {
+			type = Nullable.GetUnderlyingType(type) ?? type;
+			if (type == typeof(object) || type.IsInstanceOfType(value)) {
 				score += 2;
 				return true;
 			}
 			score++;
 			var inv = CultureInfo.InvariantCulture;
-			if (t == typeof(bool)) {
-				var number = v is int || v is double;
-				r = number ? Convert.ToDouble(v) != 0 : v is string s && bool.TryParse(s, out var b) ? b : v;
-				return r is bool;
+			if (type == typeof(bool)) {
+				var number = value is int || value is double;
+				result = number ? Convert.ToDouble(value) != 0 : value is string s && bool.TryParse(s, out var b) ? b : value;
+				return result is bool;
 			}
-			if (t == typeof(int) || t == typeof(long)) {
-				if (!(v is int || v is double || v is string) || !double.TryParse(Convert.ToString(v, inv), NumberStyles.Float, inv, out var d) || d != Math.Floor(d))
+			if (type == typeof(int) || type == typeof(long)) {
+				if (!(value is int || value is double || value is string) || !double.TryParse(Convert.ToString(value, inv), NumberStyles.Float, inv, out var d) || d != Math.Floor(d))
 					return false;
-				r = t == typeof(long) ? (long)d : Math.Abs(d) <= int.MaxValue ? (object)(int)d : null;
-				return r != null;
+				result = type == typeof(long) ? (long)d : Math.Abs(d) <= int.MaxValue ? (object)(int)d : null;
+				return result != null;
 			}
-			if (t == typeof(double) || t == typeof(float)) {
-				if (!(v is int || v is string) || !double.TryParse(Convert.ToString(v, inv), NumberStyles.Float, inv, out var d))
+			if (type == typeof(double) || type == typeof(float)) {
+				if (!(value is int || value is string) || !double.TryParse(Convert.ToString(value, inv), NumberStyles.Float, inv, out var d))
 					return false;
-				r = Convert.ChangeType(d, t, inv);
+				result = Convert.ChangeType(d, type, inv);
 				return true;
 			}
-			if (t == typeof(string) && (v is int || v is double || v is bool)) {
+			if (type == typeof(string) && (value is int || value is double || value is bool)) {
 				score--;
-				r = Convert.ToString(v, inv).ToLowerInvariant();
+				result = Convert.ToString(value, inv).ToLowerInvariant();
 				return true;
 			}
-			if (v is IDictionary<string, object> dict && t.IsAssignableFrom(typeof(Dictionary<string, object>))) {
-				r = new Dictionary<string, object>(dict);
+			if (value is IDictionary<string, object> dict && type.IsAssignableFrom(typeof(Dictionary<string, object>))) {
+				result = new Dictionary<string, object>(dict);
 				return true;
 			}
-			if (v is object[] items && t.IsArray) {
-				var array = Array.CreateInstance(t.GetElementType(), items.Length);
+			if (value is object[] items && type.IsArray) {
+				var array = Array.CreateInstance(type.GetElementType(), items.Length);
 				var ignored = 0;
 				for (var i = 0; i < items.Length; i++) {
-					if (!TryConvert(items[i], t.GetElementType(), out var item, ref ignored))
+					if (!TryConvert(items[i], type.GetElementType(), out var item, ref ignored))
 						return false;
 					array.SetValue(item, i);
 				}
-				r = array;
+				result = array;
 				return true;
 			}
 			return false;
@@ -315,9 +315,9 @@ namespace RtmpSharp.Net {
 		}
 
 		public async Task<NetStream> CreateStreamAsync() {
-			var stream = new NetStream(this, await InvokeAsync<int>("createStream").ConfigureAwait(false));
-			Streams[stream.Id] = stream;
-			return stream;
+			var netStream = new NetStream(this, await InvokeAsync<int>("createStream").ConfigureAwait(false));
+			Streams[netStream.Id] = netStream;
+			return netStream;
 		}
 
 		public Task CloseAsync() => CloseAsync("Connection closed", null);
@@ -372,7 +372,7 @@ namespace RtmpSharp.Net {
 		}
 
 		void Dispatch(JsonElement msg) {
-			var n = msg.TryGetProperty("n", out var name) ? name.GetString() : null;
+			var soName = msg.TryGetProperty("n", out var nameProperty) ? nameProperty.GetString() : null;
 			TaskCompletionSource<object> call;
 			switch (msg.GetProperty("t").GetString()) {
 				case "result":
@@ -387,16 +387,16 @@ namespace RtmpSharp.Net {
 					Deliver(clientDelegate, "client", msg);
 					break;
 				case "so":
-					if (sharedObjects.TryGetValue(n, out var so))
+					if (sharedObjects.TryGetValue(soName, out var so))
 						so.Apply(msg);
 					break;
 				case "somsg":
-					if (sharedObjects.TryGetValue(n, out so))
-						Deliver(so.ClientDelegate, n, msg);
+					if (sharedObjects.TryGetValue(soName, out so))
+						Deliver(so.ClientDelegate, soName, msg);
 					break;
 				case "media":
-					if (Streams.TryGetValue(msg.GetProperty("s").GetInt32(), out var stream))
-						stream.OnMedia(msg.GetProperty("k").GetInt32(), msg.GetProperty("ts").GetInt32(), msg.GetProperty("b").GetBytesFromBase64());
+					if (Streams.TryGetValue(msg.GetProperty("s").GetInt32(), out var netStream))
+						netStream.OnMedia(msg.GetProperty("k").GetInt32(), msg.GetProperty("ts").GetInt32(), msg.GetProperty("b").GetBytesFromBase64());
 					break;
 			}
 		}

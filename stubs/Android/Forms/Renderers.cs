@@ -216,9 +216,9 @@ namespace Xamarin.Forms.Platform.Android
 			using var stream = await ((IStreamImageSource)imagesource).GetStreamAsync(cancelationToken).ConfigureAwait(false);
 			if (stream == null)
 				return null;
-			var bytes = new MemoryStream();
-			await stream.CopyToAsync(bytes, cancelationToken).ConfigureAwait(false);
-			return new global::Android.Graphics.Bitmap(bytes.ToArray());
+			var buffer = new MemoryStream();
+			await stream.CopyToAsync(buffer, cancelationToken).ConfigureAwait(false);
+			return new global::Android.Graphics.Bitmap(buffer.ToArray());
 		}
 	}
 }

@@ -1,6 +1,6 @@
 // Stands in for the Java side of org.videolan.libvlc.util (and the android/java classes it uses): C# classes with the Java
 // names, reached by the JVM's "name.signature" dispatch (Runtime.cs), working on this machine. A Java exception is a C#
-// exception whose message starts with the Java class name. Choices the binding leaves open (gaps-libvlc Appendix B):
+// exception whose message starts with the Java class name. Choices the binding leaves open:
 //  1. encodeVLCString percent-encodes each UTF-8 byte but RFC 3986 unreserved and reserved characters, keeping a valid %XX.
 //     encodeVLCUri = encodeVLCString(uri.toString()). UriFromMrl: "/path" gives "file://" + the encoded path, else the encoded MRL.
 //  2. Extensions: lower case, with the leading dot (".mkv"); toString() as Java's "[a, b]".
@@ -102,7 +102,7 @@ namespace JavaSide.org.videolan.libvlc.util
 		public static string[] getABIList() => [Build.SUPPORTED_ABIS[0], Build.SUPPORTED_ABIS.ElementAtOrDefault(1) ?? ""];
 		public static string[] getABIList21() => (string[])Build.SUPPORTED_ABIS.Clone();
 
-		const string Freq = "/sys/devices/system/cpu/cpu0/cpufreq/cpuinfo_max_freq";
+		const string MaxFreqFile = "/sys/devices/system/cpu/cpu0/cpufreq/cpuinfo_max_freq";
 
 		public static MachineSpecs getMachineSpecs()
 		{
@@ -111,19 +111,19 @@ namespace JavaSide.org.videolan.libvlc.util
 				.Select(l => l.Substring(l.IndexOf(':') + 1).Trim()).FirstOrDefault();
 			var flags = (Value("flags") ?? Value("Features") ?? "").Split(' ');
 			float Num(string v) => float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out var x) && x > 0 ? x : -1;
-			float arm = Num(new string((Value("CPU architecture") ?? "").TakeWhile(char.IsDigit).ToArray()));
-			float khz = Num(File.Exists(Freq) ? File.ReadAllText(Freq) : "");
+			float armVersion = Num(new string((Value("CPU architecture") ?? "").TakeWhile(char.IsDigit).ToArray()));
+			float khz = Num(File.Exists(MaxFreqFile) ? File.ReadAllText(MaxFreqFile) : "");
 			return new MachineSpecs {
 				processors = Math.Max(lines.Count(l => l.StartsWith("processor")), 1),
 				bogoMIPS = Num(Value("bogomips")),
 				frequency = khz > 0 ? khz / 1000 : Num(Value("cpu MHz")),
 				hasNeon = flags.Contains("neon") || flags.Contains("asimd"),
 				hasFpu = flags.Contains("fpu") || flags.Contains("vfp") || flags.Contains("fp"),
-				hasArmV6 = arm >= 6,
-				hasArmV7 = arm >= 7,
+				hasArmV6 = armVersion >= 6,
+				hasArmV7 = armVersion >= 7,
 				hasX86 = Value("vendor_id") != null,
 				hasMips = (Value("cpu model") ?? "").Contains("MIPS"),
-				is64bits = flags.Contains("lm") || arm >= 8,
+				is64bits = flags.Contains("lm") || armVersion >= 8,
 			};
 		}
 

@@ -309,11 +309,11 @@ namespace Java.Interop
 			var owner = connector.Length == 1 ? method.DeclaringType : method.DeclaringType.Assembly.GetType(connector[1].Split(',')[0].Replace('/', '+'), true);
 			var handler = (Delegate)owner.GetMethod(connector[0], BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, null);
 			// JNI passes (env, this, args): objects as local references that live for the call.
-			var refs = args.Prepend(Deref(peer.Handle)).Select(a => a is ValueType ? a : NewRef(a, false)).ToArray();
+			var callArgs = args.Prepend(Deref(peer.Handle)).Select(a => a is ValueType ? a : NewRef(a, false)).ToArray();
 			try {
-				return Run(handler.Method, handler.Target, refs.Prepend(IntPtr.Zero).ToArray());
+				return Run(handler.Method, handler.Target, callArgs.Prepend(IntPtr.Zero).ToArray());
 			} finally {
-				foreach (var r in refs.OfType<IntPtr>())
+				foreach (var r in callArgs.OfType<IntPtr>())
 					DeleteRef(r, false);
 			}
 		}
