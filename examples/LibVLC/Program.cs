@@ -23,12 +23,12 @@ static class Program
 		new VLCUtil();
 		var uri = VLCUtil.UriFromMrl(file);
 		Console.WriteLine($"{VLCUtil.Tag}: EncodeVLCString {VLCUtil.EncodeVLCString(file)}, UriFromMrl {uri}, EncodeVLCUri {VLCUtil.EncodeVLCUri(Uri.Parse("file://" + folder + "/é x.mkv"))}");
-		var s = VLCUtil.GetMachineSpecs();
-		Console.WriteLine($"MachineSpecs: {s.Processors} processors, {s.Frequency} MHz, {s.BogoMIPS} BogoMIPS, x86 {s.HasX86}, ARMv6 {s.HasArmV6}, "
-			+ $"ARMv7 {s.HasArmV7}, NEON {s.HasNeon}, FPU {s.HasFpu}, MIPS {s.HasMips}, 64 bits {s.Is64bits}");
-		s = new VLCUtil.MachineSpecs { Processors = 4, Frequency = 1800, BogoMIPS = 38.4f, HasX86 = false, HasArmV6 = true,
+		var specs = VLCUtil.GetMachineSpecs();
+		Console.WriteLine($"MachineSpecs: {specs.Processors} processors, {specs.Frequency} MHz, {specs.BogoMIPS} BogoMIPS, x86 {specs.HasX86}, ARMv6 {specs.HasArmV6}, "
+			+ $"ARMv7 {specs.HasArmV7}, NEON {specs.HasNeon}, FPU {specs.HasFpu}, MIPS {specs.HasMips}, 64 bits {specs.Is64bits}");
+		specs = new VLCUtil.MachineSpecs { Processors = 4, Frequency = 1800, BogoMIPS = 38.4f, HasX86 = false, HasArmV6 = true,
 			HasArmV7 = true, HasNeon = true, HasFpu = true, HasMips = false, Is64bits = true };
-		Console.WriteLine($"new MachineSpecs: {s.Processors} processors, {s.Frequency} MHz, NEON {s.HasNeon}");
+		Console.WriteLine($"new MachineSpecs: {specs.Processors} processors, {specs.Frequency} MHz, NEON {specs.HasNeon}");
 		Console.WriteLine($"ABIs: {string.Join(", ", VLCUtil.GetABIList())}; 21: {string.Join(", ", VLCUtil.GetABIList21())}");
 		var context = new Android.Content.Context();
 		Console.WriteLine($"HasCompatibleCPU: {VLCUtil.HasCompatibleCPU(context)}, ErrorMsg: {VLCUtil.ErrorMsg ?? "(none)"}");

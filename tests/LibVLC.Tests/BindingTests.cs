@@ -22,8 +22,8 @@ public class BindingTests : IDisposable
 		public List<float> Progress = new();
 		public bool? Finished;
 		public Action OnEach;
-		public void OnProgress(float p0) { Progress.Add(p0); OnEach?.Invoke(); }
-		public void OnFinish(bool p0) => Finished = p0;
+		public void OnProgress(float percent) { Progress.Add(percent); OnEach?.Invoke(); }
+		public void OnFinish(bool success) => Finished = success;
 	}
 
 	class Attrs : Java.Lang.Object, Android.Util.IAttributeSet { }

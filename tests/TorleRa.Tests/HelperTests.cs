@@ -46,7 +46,7 @@ namespace TorleRa.Tests
 			view.Source = new ReadOnlyObservableCollection<int>(other);
 			Assert.Equal(new[] { "n20", "n15" }, view);
 
-			((IDisposable)view).Dispose();
+			view.Dispose();
 			other.Add(5);
 			Assert.Equal(new[] { "n20", "n15" }, view);
 		}

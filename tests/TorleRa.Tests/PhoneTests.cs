@@ -62,7 +62,7 @@ namespace TorleRa.Tests
 			phone = fixture.Phone;
 		}
 
-		sealed class Delegate : IChatDelegate
+		sealed class ChatDelegate : IChatDelegate
 		{
 			public string Platform => "test";
 			public string Version => "1";
@@ -77,7 +77,7 @@ namespace TorleRa.Tests
 		{
 			var je = new JEClient(new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }), site.BaseUri);
 			await je.LoginAsync(user + "@example.com", user + "pass");
-			var client = await WeldaFenClient.Connect(await je.GetChatPopupAsync(), chatDelegate ?? new Delegate { NumberOfCameras = cameras });
+			var client = await WeldaFenClient.Connect(await je.GetChatPopupAsync(), chatDelegate ?? new ChatDelegate { NumberOfCameras = cameras });
 			return await client.AvailableRooms.First(r => r.Name == room).JoinAsync();
 		}
 
@@ -139,14 +139,14 @@ namespace TorleRa.Tests
 			s = phone.WaitFor("Jazz · ", Long);
 			Assert.True(s.IndexOf("Music · ") < s.IndexOf("Jazz · "), s);
 
-			var ana = await Join("ana", 1, "Jazz");
-			Assert.Contains(ana.Client.AvailableRooms, r => r.Name == "Jazz");
+			var anaRoom = await Join("ana", 1, "Jazz");
+			Assert.Contains(anaRoom.Client.AvailableRooms, r => r.Name == "Jazz");
 
 			site.Command("kick Admin");
 			phone.WaitFor("Disconnected: You have been kicked", Long);
 			s = phone.WaitFor("Jazz · 1 in room", Long);
 			Assert.DoesNotContain("Log in", s);
-			await ana.LeaveRoom();
+			await anaRoom.LeaveRoom();
 
 			// A session the chat server refuses goes on to the login page.
 			site.Command("ban Admin 3");
@@ -161,18 +161,18 @@ namespace TorleRa.Tests
 		[Fact]
 		public async Task B_RoomChatLinksPrivateTabBuzzCamAndProfile()
 		{
-			var ana = await Join("ana", 1);
+			var anaRoom = await Join("ana", 1);
 			var heard = new List<string>();
-			ana.OnMessage += (s, e) => { lock (heard) heard.Add(e.Message.Text); };
+			anaRoom.OnMessage += (s, e) => { lock (heard) heard.Add(e.Message.Text); };
 			var buzzed = false;
-			ana.OnNotification += (s, e) => buzzed |= e.Event.Type == ChatNotificationType.Buzz;
-			await ana.SendMessageAsync("see https://example.com/x :)", null);
+			anaRoom.OnNotification += (s, e) => buzzed |= e.Event.Type == ChatNotificationType.Buzz;
+			await anaRoom.SendMessageAsync("see https://example.com/x :)", null);
 
 			var s = phone.WaitFor("Lobby · 1 in room", Long);
 			phone.Tap(N(s, "Lobby · "));
 			s = phone.WaitFor("see https://example.com/x 🙂", Long);
 			Assert.Contains("Edit", s); // admin
-			Until(() => ana.Users.Any(u => u.Info.Name == "Admin" && u.StreamStatus == (RoomUser.UserStreamStatus.Audio | RoomUser.UserStreamStatus.Video)));
+			Until(() => anaRoom.Users.Any(u => u.Info.Name == "Admin" && u.StreamStatus == (RoomUser.UserStreamStatus.Audio | RoomUser.UserStreamStatus.Video)));
 
 			phone.Tap(N(s, "see https"));
 			phone.Tap(N(phone.WaitFor("Open this link?"), "(Cancel)"));
@@ -196,7 +196,7 @@ namespace TorleRa.Tests
 			s = phone.WaitFor("== Private chat with Ana ==");
 			Assert.Contains("Buzz", s);
 			Assert.DoesNotContain("Close conversation", s);
-			await ana.SendMessageAsync("psst", null, ana.Users.First(u => u.Info.Name == "Admin"));
+			await anaRoom.SendMessageAsync("psst", null, anaRoom.Users.First(u => u.Info.Name == "Admin"));
 			phone.Tap(N(phone.Screen(), "Users"));
 			s = phone.WaitFor("psst", Long);
 			Assert.DoesNotContain("see https", s);
@@ -222,14 +222,14 @@ namespace TorleRa.Tests
 			phone.Tap(N(s, "Users"));
 			phone.Tap(N(phone.WaitFor("Main chat"), "Main chat"));
 			Assert.DoesNotContain("psst", phone.WaitFor("== Lobby =="));
-			await ana.LeaveRoom();
+			await anaRoom.LeaveRoom();
 		}
 
 		[Fact]
 		public async Task C_OpenUserStreamViewBranches()
 		{
-			var dan = await Join("dan", 0);
-			var ana = await Join("ana", 1);
+			var danRoom = await Join("dan", 0);
+			var anaRoom = await Join("ana", 1);
 			var page = Page;
 			RoomUserModel User(string name) => phone.Run(() => page.ViewModel.Users.FirstOrDefault(u => u.Name == name && u.User != null && u.User.IsOnTheRoom && u.User.StreamStatus != RoomUser.UserStreamStatus.OFF == (name == "Ana")));
 			Until(() => User("Dan") != null && User("Ana") != null);
@@ -249,8 +249,8 @@ namespace TorleRa.Tests
 			Call(page, "CloseUserStreamView", model, true);
 			Assert.Equal(0, Cams(model));
 			Assert.True(model.ClosedStreamManually);
-			await ana.LeaveRoom();
-			await dan.LeaveRoom();
+			await anaRoom.LeaveRoom();
+			await danRoom.LeaveRoom();
 		}
 
 		[Fact]
@@ -284,15 +284,15 @@ namespace TorleRa.Tests
 		[Fact]
 		public async Task F_EditRoomCamPopupLockedProfileAndIdleGhost()
 		{
-			var dan = await Join("dan", 0);
-			var ana = await Join("ana", 1);
+			var danRoom = await Join("dan", 0);
+			var anaRoom = await Join("ana", 1);
 			phone.Tap(N(phone.WaitFor("Lobby · 2 in room", Long), "Lobby · "));
 			var s = phone.WaitFor("Edit", Long);
 			phone.Tap(N(s, "Edit"));
 			s = phone.WaitFor("Room name: Lobby");
 			phone.Type(N(s, "Room name:"), "Lobby 2");
 			phone.Tap(N(s, "(Save)"));
-			Until(() => ana.Info.Name == "Lobby 2");
+			Until(() => anaRoom.Info.Name == "Lobby 2");
 
 			phone.Tap(N(phone.WaitFor("== Lobby"), "Users"));
 			phone.Tap(N(phone.WaitFor("Ana"), "(Cam)", "Ana"));
@@ -325,22 +325,22 @@ namespace TorleRa.Tests
 		[Fact]
 		public async Task G_UpdateUserInfoAsksForTheNameAndGenderTheSiteWants()
 		{
-			var ana = await Join("ana", 0, "Music");
+			var anaRoom = await Join("ana", 0, "Music");
 			var device = Xamarin.Forms.DependencyService.Get<IChatDelegate>();
-			var kim = Join("kim", 0, "Music", device); // no name or gender on the site
+			var kimJoin = Join("kim", 0, "Music", device); // no name or gender on the site
 			phone.WaitFor("Chat name");
 			phone.Answer("Bob");
 			phone.WaitFor("Female");
 			phone.Answer("Male");
-			await kim;
-			Until(() => ana.Users.Any(u => u.Info.Name == "Bob" && u.Info.Gender == Gender.Male));
+			await kimJoin;
+			Until(() => anaRoom.Users.Any(u => u.Info.Name == "Bob" && u.Info.Gender == Gender.Male));
 
 			// A refused name keeps the site's, taken from the e-mail address.
-			kim = Join("kim", 0, "Music", device);
+			kimJoin = Join("kim", 0, "Music", device);
 			phone.WaitFor("Chat name");
 			phone.Answer("Cancel");
-			await kim;
-			Until(() => ana.Users.Any(u => u.Info.Name == "kim"));
+			await kimJoin;
+			Until(() => anaRoom.Users.Any(u => u.Info.Name == "kim"));
 		}
 
 		[Fact]

@@ -172,8 +172,8 @@ namespace WeldaFen.Tests {
 
 		[Fact]
 		public async Task PublicCamPlaysAsFlvAndPrivateCamIsRefused() {
-			var (_, anaRoom) = await Join("ana");
-			var (_, danRoom) = await Join("dan");
+			await Join("ana");
+			await Join("dan");
 			var (_, evaRoom) = await Join("eva");
 			var ana = User(evaRoom, "Ana");
 			Assert.Equal((RoomUser.UserStreamStatus.Audio | RoomUser.UserStreamStatus.Video, true), (ana.StreamStatus, ana.IsPublicStream));
