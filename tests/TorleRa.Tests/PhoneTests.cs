@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -371,6 +372,28 @@ namespace TorleRa.Tests
 			Thread.Sleep(2000);
 			phone.Back();
 			phone.WaitFor("Users", Long);
+		}
+
+		[Fact]
+		public async Task J_TheRoomsListFollowsTheChatOnTheMainThread()
+		{
+			var anaRoom = await Join("ana", 0, "Music");
+			var main = phone.Run(() => Thread.CurrentThread);
+			var threads = new List<Thread>();
+			var model = phone.Run(() => new RoomsListPageModel { TorleRa = anaRoom.Client });
+			phone.Run(() => ((INotifyCollectionChanged)model.Rooms).CollectionChanged += (s, e) => { lock (threads) threads.Add(Thread.CurrentThread); });
+			bool Listed(string name) => phone.Run(() => model.Rooms.Any(r => r.Info.Name == name));
+			Assert.True(Listed("Music"));
+
+			var danRoom = await Join("dan", 0, "Music");
+			var blues = await danRoom.Client.CreateRoomAsync("Blues");
+			Until(() => Listed("Blues"));
+			await blues.DeleteAsync();
+			Until(() => !Listed("Blues"));
+			lock (threads)
+				Assert.All(threads, t => Assert.Same(main, t));
+			await danRoom.LeaveRoom();
+			await anaRoom.LeaveRoom();
 		}
 	}
 }

@@ -1,8 +1,13 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
 using System.Threading.Tasks;
 using WeldaFen;
 using RtmpSharp.Net;
+using Xamarin.Forms;
 
 namespace TorleRa.ViewModels
 {
@@ -26,6 +31,7 @@ namespace TorleRa.ViewModels
 				SetProperty(ref rooms, value);
 			}
 		}
+		private readonly ObservableCollection<RoomInfo> availableRooms = new ObservableCollection<RoomInfo>();
 		private WeldaFenClient torlera;
 		public WeldaFenClient TorleRa
 		{
@@ -36,6 +42,7 @@ namespace TorleRa.ViewModels
 				if (value == null)
 				{
 					torlera.Disconnected -= TorleRa_Disconnected;
+					((INotifyCollectionChanged)torlera.AvailableRooms).CollectionChanged -= AvailableRooms_CollectionChanged;
 					(Rooms as IDisposable)?.Dispose();
 					Rooms = null;
 					SetProperty(ref torlera, null);
@@ -43,12 +50,15 @@ namespace TorleRa.ViewModels
 				}
 				(Rooms as IDisposable)?.Dispose();
 				value.Disconnected += TorleRa_Disconnected;
+				((INotifyCollectionChanged)value.AvailableRooms).CollectionChanged += AvailableRooms_CollectionChanged;
 
 				SetProperty(ref torlera, value);
-				// Rooms follow the client's AvailableRooms, ordered by creation time.
+				SyncRooms();
+				// Rooms follow the client's AvailableRooms through their copy on the main thread,
+				// ordered by creation time.
 				Rooms = new DataView<RoomInfo, RoomModel>(
 					i => new RoomModel { Chat = null, Info = i },
-					value.AvailableRooms,
+					new ReadOnlyObservableCollection<RoomInfo>(availableRooms),
 					r => r.Info.CreationTime,
 					null,
 					null
@@ -109,6 +119,27 @@ namespace TorleRa.ViewModels
 
 			IsBusy = false;
 			await SetReadyAsync(true);
+		}
+
+		void AvailableRooms_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			Device.BeginInvokeOnMainThread(SyncRooms);
+		}
+
+		/// <summary>
+		/// Copies the client's rooms, which it changes on the chat's threads, on the main thread.
+		/// </summary>
+		void SyncRooms()
+		{
+			var client = torlera;
+			if (client == null) return;
+			List<RoomInfo> now;
+			lock (((ICollection)client.AvailableRooms).SyncRoot)
+				now = client.AvailableRooms.ToList();
+			foreach (var room in availableRooms.Except(now).ToList())
+				availableRooms.Remove(room);
+			foreach (var room in now.Except(availableRooms).ToList())
+				availableRooms.Add(room);
 		}
 
 		void TorleRa_Disconnected(object sender, ClientDisconnectedException e)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -270,6 +271,8 @@ namespace WeldaFen
 		private event EventHandler<RtmpSharp.Net.ClientDisconnectedException> _disconnected;
 
 		private readonly Dictionary<string, TaskCompletionSource<string>> pendingStreamRequests = new Dictionary<string, TaskCompletionSource<string>>();
+		// Changed and read under its SyncRoot, which AvailableRooms shares: the rooms list's syncs come on
+		// the connection's thread while the connect's first load and the app's readers run on others.
 		private readonly ObservableCollection<RoomInfo> availableRooms = new ObservableCollection<RoomInfo>();
 		// Locked on each use: leaves, joins, kicks and disconnects reach it from several threads at once.
 		private readonly HashSet<ChatRoom> joinedRooms = new HashSet<ChatRoom>();
@@ -377,7 +380,8 @@ namespace WeldaFen
 
 		private void OnRoomsListSync(object sender, EventArgs args)
 		{
-			ReloadRooms();
+			lock (((ICollection)availableRooms).SyncRoot)
+				ReloadRooms();
 		}
 
 		private void ReloadRooms()
@@ -453,7 +457,8 @@ namespace WeldaFen
 			soRooms.OnSync += OnRoomsListSync;
 			soRooms.ClientDelegate = ClientDelegate.UseReflection(this, true, nameof(soRooms));
 
-			ReloadRooms();
+			lock (((ICollection)availableRooms).SyncRoot)
+				ReloadRooms();
 		}
 
 		public async Task<RoomInfo> CreateRoomAsync(string name, string description = null, string welcomeMessage = null, string password = null, int? maxUsers = null)
@@ -471,7 +476,8 @@ namespace WeldaFen
 
 			// The lookup uses the trimmed, unencoded name. It returns null if the room list has
 			// not synced the new room yet.
-			return AvailableRooms.FirstOrDefault(r => r.Name == name);
+			lock (((ICollection)availableRooms).SyncRoot)
+				return AvailableRooms.FirstOrDefault(r => r.Name == name);
 		}
 
 		internal async Task EditRoom(RoomInfo room, string name = null, string description = null, string welcomeMessage = null, string password = null,
