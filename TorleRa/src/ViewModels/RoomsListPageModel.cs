@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
 using WeldaFen;
@@ -42,7 +41,7 @@ namespace TorleRa.ViewModels
 				if (value == null)
 				{
 					torlera.Disconnected -= TorleRa_Disconnected;
-					((INotifyCollectionChanged)torlera.AvailableRooms).CollectionChanged -= AvailableRooms_CollectionChanged;
+					torlera.RoomsChanged -= TorleRa_RoomsChanged;
 					(Rooms as IDisposable)?.Dispose();
 					Rooms = null;
 					SetProperty(ref torlera, null);
@@ -50,7 +49,7 @@ namespace TorleRa.ViewModels
 				}
 				(Rooms as IDisposable)?.Dispose();
 				value.Disconnected += TorleRa_Disconnected;
-				((INotifyCollectionChanged)value.AvailableRooms).CollectionChanged += AvailableRooms_CollectionChanged;
+				value.RoomsChanged += TorleRa_RoomsChanged;
 
 				SetProperty(ref torlera, value);
 				SyncRooms();
@@ -121,7 +120,7 @@ namespace TorleRa.ViewModels
 			await SetReadyAsync(true);
 		}
 
-		void AvailableRooms_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+		void TorleRa_RoomsChanged(object sender, EventArgs e)
 		{
 			Device.BeginInvokeOnMainThread(SyncRooms);
 		}
